@@ -1,0 +1,3 @@
+namespace SELDENOR.Player.Views {
+    public delegate void MenuEventHandler(object sender,MenuEventArgs e );
+}

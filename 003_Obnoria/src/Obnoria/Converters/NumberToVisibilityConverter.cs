@@ -1,0 +1,61 @@
+/*
+ * Extends the base visibility converter with greater-than and less-than tests on numbers. The
+ * EQUALS comparator hands the whole conversion to the base class. Any other comparator parses both
+ * values as numbers and returns MatchVisibility or MismatchVisibility.
+ */
+using System;
+using System.Globalization;
+using System.Windows;
+
+namespace Obnoria.Converters
+{
+  public class NumberToVisibilityConverter : ValueToVisibilityConverter
+  {
+    private const ValueComparator DEFAULT_COMPARATOR = ValueComparator.EQUALS;
+    public ValueComparator Comparator { get; set; }
+
+    public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+      if (Comparator == DEFAULT_COMPARATOR)
+      {
+        return base.Convert(value, targetType, parameter, culture);
+      }
+
+      if (value == null && CompareValue == null)
+      {
+        return MatchVisibility;
+      }
+
+      if (value != null && CompareValue != null)
+      {
+        double value2, comparator;
+
+        try
+        {
+          // Invariant culture makes "2.5" parse as 2.5 whatever the UI culture is. If either
+          // string fails to parse, the catch returns MismatchVisibility.
+          value2 = double.Parse(value.ToString(), System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+          comparator = double.Parse(CompareValue.ToString(), System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+        }
+        catch(Exception)
+        {
+          return MismatchVisibility;
+        }
+
+        // With GREATER_THAN, a value of 5 against a CompareValue of 3 matches. Equal numbers, or
+        // any comparator other than GREATER_THAN or LESS_THAN, fall through to MismatchVisibility.
+        if (Comparator == ValueComparator.GREATER_THAN && value2 > comparator)
+        {
+          return MatchVisibility;
+        }
+
+        if (Comparator == ValueComparator.LESS_THAN && value2 < comparator)
+        {
+          return MatchVisibility;
+        }
+      }
+
+      return MismatchVisibility;
+    }
+  }
+}

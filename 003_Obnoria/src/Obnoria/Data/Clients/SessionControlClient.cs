@@ -1,0 +1,27 @@
+using Microsoft.SilverlightMediaFramework;
+using Microsoft.SilverlightMediaFramework.Data;
+using Obnoria.Data.oldAndBad;
+using Obnoria.Model;
+using Obnoria.Common.Data;
+using Obnoria.Common.Utility.Helpers.Converters;
+using Obnoria.Model.Settings;
+
+namespace Obnoria.Data.Clients
+{
+   public  class SessionControlClient : DataClient<bool>
+    {
+
+
+        protected override void OnRequestCompleted(object sender, SimpleEventArgs<string> e)
+        {
+            var isStillLoggedIn = e.Result.Contains("sessionLoggedOut");
+
+            OnFetchCompleted(!isStillLoggedIn);
+        }
+
+        internal SessionControlClient(Source source)
+            : base(source)
+		{
+		}
+    }
+}

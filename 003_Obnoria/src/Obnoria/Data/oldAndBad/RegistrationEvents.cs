@@ -1,0 +1,7 @@
+/*
+ * Handler for a registration result, carried in RegisterUserEventArgs.
+ */
+namespace Obnoria.Data.oldAndBad
+{
+    public delegate void RegisterUserEvent(object sender, RegisterUserEventArgs args);
+}

@@ -1,0 +1,3 @@
+namespace Obnoria.Data.oldAndBad
+{
+}

@@ -1,0 +1,27 @@
+/*
+ * Kinds of playback log record: entries starting and ending, ads starting and completing, overall
+ * playback starting, ending, stopping or failing, and whether the primary or fallback stream
+ * began.
+ */
+using Microsoft.SilverlightMediaFramework.Core;
+using Microsoft.SilverlightMediaFramework.Data.Analytics;
+using Microsoft.SilverlightMediaFramework.Data.Analytics.Logging;
+using Microsoft.SilverlightMediaFramework.Data.Playlists.MediaElement;
+using Microsoft.SilverlightMediaFramework.Data.Playlists.MediaElement.Logging;
+
+namespace Obnoria.Model.Logging
+{
+    public enum PlaybackLogType
+    {
+        PlaybackEntryStarted, 
+        PlaybackEntryEnded, 
+        AdEntryStarted, 
+        AdEntryCompleted,
+        PlaybackStopped, 
+        PlaybackFailed, 
+        PlaybackStarted,
+        PlaybackEnded, 
+        PrimaryStreamStarted,
+        FallbackStreamStarted
+    }
+}

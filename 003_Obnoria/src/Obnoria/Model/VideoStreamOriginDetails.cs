@@ -1,0 +1,7 @@
+using System.Xml.XPath;
+using Microsoft.SilverlightMediaFramework.Core;
+using Obnoria.Resources;
+
+namespace Obnoria.Model
+{
+}

@@ -1,0 +1,7 @@
+using Obnoria.Data;
+using Obnoria.Model;
+using Obnoria.Data.oldAndBad;
+
+namespace Obnoria.Services.Access
+{
+}
