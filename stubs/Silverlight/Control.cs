@@ -1,0 +1,500 @@
+// Stand-in for Silverlight's Control, ContentControl, ContentPresenter and UserControl
+// (System.Windows.Controls): a control's template comes from its Style or, by DefaultStyleKey,
+// from Themes/generic.xaml in the assembly of its type; it is built when the control joins the
+// live tree (or ApplyTemplate is called), then OnApplyTemplate runs.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Input;
+using System.Windows.Markup;
+using System.Windows.Media;
+
+namespace System.Windows.Controls
+{
+    public abstract class Control : FrameworkElement
+    {
+        public static readonly DependencyProperty TemplateProperty = DependencyProperty.Register("Template", typeof(ControlTemplate), typeof(Control), new PropertyMetadata(null, (d, e) => ((Control)d).TemplateChanged()));
+        public static readonly DependencyProperty IsEnabledProperty = DependencyProperty.Register("IsEnabled", typeof(bool), typeof(Control), new PropertyMetadata(true, (d, e) => ((Control)d).RaiseIsEnabledChanged(e)));
+        public static readonly DependencyProperty IsTabStopProperty = DependencyProperty.Register("IsTabStop", typeof(bool), typeof(Control), new PropertyMetadata(true));
+        public static readonly DependencyProperty TabIndexProperty = DependencyProperty.Register("TabIndex", typeof(int), typeof(Control), new PropertyMetadata(int.MaxValue));
+        public static readonly DependencyProperty TabNavigationProperty = DependencyProperty.Register("TabNavigation", typeof(KeyboardNavigationMode), typeof(Control), null);
+        public static readonly DependencyProperty BackgroundProperty = DependencyProperty.Register("Background", typeof(Brush), typeof(Control), null);
+        public static readonly DependencyProperty ForegroundProperty = DependencyProperty.Register("Foreground", typeof(Brush), typeof(Control), null);
+        public static readonly DependencyProperty BorderBrushProperty = DependencyProperty.Register("BorderBrush", typeof(Brush), typeof(Control), null);
+        public static readonly DependencyProperty BorderThicknessProperty = DependencyProperty.Register("BorderThickness", typeof(Thickness), typeof(Control), null);
+        public static readonly DependencyProperty PaddingProperty = DependencyProperty.Register("Padding", typeof(Thickness), typeof(Control), null);
+        public static readonly DependencyProperty FontSizeProperty = DependencyProperty.Register("FontSize", typeof(double), typeof(Control), new PropertyMetadata(11.0));
+        public static readonly DependencyProperty FontFamilyProperty = DependencyProperty.Register("FontFamily", typeof(FontFamily), typeof(Control), null);
+        public static readonly DependencyProperty FontWeightProperty = DependencyProperty.Register("FontWeight", typeof(FontWeight), typeof(Control), null);
+        public static readonly DependencyProperty FontStyleProperty = DependencyProperty.Register("FontStyle", typeof(FontStyle), typeof(Control), null);
+        public static readonly DependencyProperty FontStretchProperty = DependencyProperty.Register("FontStretch", typeof(FontStretch), typeof(Control), null);
+        public static readonly DependencyProperty HorizontalContentAlignmentProperty = DependencyProperty.Register("HorizontalContentAlignment", typeof(HorizontalAlignment), typeof(Control), null);
+        public static readonly DependencyProperty VerticalContentAlignmentProperty = DependencyProperty.Register("VerticalContentAlignment", typeof(VerticalAlignment), typeof(Control), null);
+
+        FrameworkElement templateRoot;
+        bool defaultStyleApplied;
+
+        public ControlTemplate Template
+        {
+            get { return (ControlTemplate)GetValue(TemplateProperty); }
+            set { SetValue(TemplateProperty, value); }
+        }
+
+        public bool IsEnabled
+        {
+            get { return (bool)GetValue(IsEnabledProperty); }
+            set { SetValue(IsEnabledProperty, value); }
+        }
+
+        public bool IsTabStop
+        {
+            get { return (bool)GetValue(IsTabStopProperty); }
+            set { SetValue(IsTabStopProperty, value); }
+        }
+
+        public int TabIndex
+        {
+            get { return (int)GetValue(TabIndexProperty); }
+            set { SetValue(TabIndexProperty, value); }
+        }
+
+        public KeyboardNavigationMode TabNavigation
+        {
+            get { return (KeyboardNavigationMode)GetValue(TabNavigationProperty); }
+            set { SetValue(TabNavigationProperty, value); }
+        }
+
+        public Brush Background
+        {
+            get { return (Brush)GetValue(BackgroundProperty); }
+            set { SetValue(BackgroundProperty, value); }
+        }
+
+        public Brush Foreground
+        {
+            get { return (Brush)GetValue(ForegroundProperty); }
+            set { SetValue(ForegroundProperty, value); }
+        }
+
+        public Brush BorderBrush
+        {
+            get { return (Brush)GetValue(BorderBrushProperty); }
+            set { SetValue(BorderBrushProperty, value); }
+        }
+
+        public Thickness BorderThickness
+        {
+            get { return (Thickness)GetValue(BorderThicknessProperty); }
+            set { SetValue(BorderThicknessProperty, value); }
+        }
+
+        public Thickness Padding
+        {
+            get { return (Thickness)GetValue(PaddingProperty); }
+            set { SetValue(PaddingProperty, value); }
+        }
+
+        public double FontSize
+        {
+            get { return (double)GetValue(FontSizeProperty); }
+            set { SetValue(FontSizeProperty, value); }
+        }
+
+        public FontFamily FontFamily
+        {
+            get { return (FontFamily)GetValue(FontFamilyProperty); }
+            set { SetValue(FontFamilyProperty, value); }
+        }
+
+        public FontWeight FontWeight
+        {
+            get { return (FontWeight)GetValue(FontWeightProperty); }
+            set { SetValue(FontWeightProperty, value); }
+        }
+
+        public FontStyle FontStyle
+        {
+            get { return (FontStyle)GetValue(FontStyleProperty); }
+            set { SetValue(FontStyleProperty, value); }
+        }
+
+        public FontStretch FontStretch
+        {
+            get { return (FontStretch)GetValue(FontStretchProperty); }
+            set { SetValue(FontStretchProperty, value); }
+        }
+
+        public HorizontalAlignment HorizontalContentAlignment
+        {
+            get { return (HorizontalAlignment)GetValue(HorizontalContentAlignmentProperty); }
+            set { SetValue(HorizontalContentAlignmentProperty, value); }
+        }
+
+        public VerticalAlignment VerticalContentAlignment
+        {
+            get { return (VerticalAlignment)GetValue(VerticalContentAlignmentProperty); }
+            set { SetValue(VerticalContentAlignmentProperty, value); }
+        }
+
+        /// <summary>The key of the control's style in its assembly's Themes/generic.xaml.</summary>
+        protected object DefaultStyleKey { get; set; }
+
+        public event DependencyPropertyChangedEventHandler IsEnabledChanged;
+
+        void RaiseIsEnabledChanged(DependencyPropertyChangedEventArgs e)
+        {
+            var handler = IsEnabledChanged;
+            if (handler != null) handler(this, e);
+        }
+
+        internal FrameworkElement TemplateRoot
+        {
+            get { return templateRoot; }
+        }
+
+        /// <summary>Where a control without a template keeps its visual states (a UserControl's content).</summary>
+        internal virtual FrameworkElement ContentRoot
+        {
+            get { return null; }
+        }
+
+        public bool ApplyTemplate()
+        {
+            ApplyDefaultStyle();
+            if (templateRoot != null || Template == null) return false;
+            templateRoot = Template.Build(this);
+            if (templateRoot == null) return false;
+            AddChild(templateRoot);
+            OnApplyTemplate();
+            return true;
+        }
+
+        void TemplateChanged()
+        {
+            if (templateRoot != null)
+            {
+                RemoveChild(templateRoot);
+                templateRoot = null;
+            }
+            if (IsLoaded) ApplyTemplate();
+        }
+
+        void ApplyDefaultStyle()
+        {
+            if (defaultStyleApplied) return;
+            defaultStyleApplied = true;
+            var key = DefaultStyleKey as Type;
+            if (key == null) return;
+            var style = Themes.StyleFor(key);
+            if (style == null) return;
+            foreach (var setter in style.AllSetters().Reverse())
+            {
+                var dp = setter.ResolveProperty(GetType());
+                if (dp != null && !HasLocalOrStyleValue(dp)) SetStyleValue(dp, setter.ValueFor(dp, this));
+            }
+        }
+
+        internal override void OnAttaching()
+        {
+            ApplyTemplate();
+        }
+
+        protected DependencyObject GetTemplateChild(string childName)
+        {
+            if (templateRoot == null || templateRoot.NameScope == null) return null;
+            object found;
+            return templateRoot.NameScope.TryGetValue(childName, out found) ? found as DependencyObject : null;
+        }
+
+        internal override IEnumerable<UIElement> VisualChildren
+        {
+            get
+            {
+                if (templateRoot != null) yield return templateRoot;
+            }
+        }
+
+        public bool Focus()
+        {
+            Silverlight.Hosting.Input.SetFocus(this);
+            return true;
+        }
+
+        protected virtual void OnKeyDown(KeyEventArgs e)
+        {
+        }
+
+        protected virtual void OnKeyUp(KeyEventArgs e)
+        {
+        }
+
+        protected virtual void OnMouseEnter(MouseEventArgs e)
+        {
+        }
+
+        protected virtual void OnMouseLeave(MouseEventArgs e)
+        {
+        }
+
+        protected virtual void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+        }
+
+        protected virtual void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+        }
+
+        protected virtual void OnGotFocus(RoutedEventArgs e)
+        {
+        }
+
+        protected virtual void OnLostFocus(RoutedEventArgs e)
+        {
+        }
+
+        internal override void OnKeyDownCore(KeyEventArgs e)
+        {
+            OnKeyDown(e);
+        }
+
+        internal override void OnKeyUpCore(KeyEventArgs e)
+        {
+            OnKeyUp(e);
+        }
+
+        internal override void OnMouseEnterCore(MouseEventArgs e)
+        {
+            OnMouseEnter(e);
+        }
+
+        internal override void OnMouseLeaveCore(MouseEventArgs e)
+        {
+            OnMouseLeave(e);
+        }
+
+        internal override void OnMouseLeftButtonDownCore(MouseButtonEventArgs e)
+        {
+            OnMouseLeftButtonDown(e);
+        }
+
+        internal override void OnMouseLeftButtonUpCore(MouseButtonEventArgs e)
+        {
+            OnMouseLeftButtonUp(e);
+        }
+
+        internal override void OnGotFocusCore(RoutedEventArgs e)
+        {
+            OnGotFocus(e);
+        }
+
+        internal override void OnLostFocusCore(RoutedEventArgs e)
+        {
+            OnLostFocus(e);
+        }
+    }
+
+    /// <summary>The styles in each assembly's Themes/generic.xaml, read once per assembly.</summary>
+    internal static class Themes
+    {
+        static readonly Dictionary<Assembly, ResourceDictionary> read = new Dictionary<Assembly, ResourceDictionary>();
+
+        public static Style StyleFor(Type key)
+        {
+            var assembly = key.Assembly;
+            ResourceDictionary dictionary;
+            lock (read)
+            {
+                if (!read.TryGetValue(assembly, out dictionary))
+                    read[assembly] = dictionary = XamlReaderContext.LoadGenericTheme(assembly);
+            }
+            return dictionary == null ? null : dictionary[key] as Style;
+        }
+    }
+
+    [ContentProperty("Content")]
+    public class ContentControl : Control
+    {
+        public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(ContentControl), new PropertyMetadata(null, (d, e) => ((ContentControl)d).ContentChanged(e.OldValue, e.NewValue)));
+        public static readonly DependencyProperty ContentTemplateProperty = DependencyProperty.Register("ContentTemplate", typeof(DataTemplate), typeof(ContentControl), new PropertyMetadata(null, (d, e) => ((ContentControl)d).ContentChanged(null, ((ContentControl)d).Content)));
+
+        ContentPresenter implicitPresenter;
+
+        public object Content
+        {
+            get { return GetValue(ContentProperty); }
+            set { SetValue(ContentProperty, value); }
+        }
+
+        public DataTemplate ContentTemplate
+        {
+            get { return (DataTemplate)GetValue(ContentTemplateProperty); }
+            set { SetValue(ContentTemplateProperty, value); }
+        }
+
+        protected virtual void OnContentChanged(object oldContent, object newContent)
+        {
+        }
+
+        void ContentChanged(object oldContent, object newContent)
+        {
+            var oldElement = oldContent as UIElement;
+            if (oldElement != null && ((FrameworkElement)oldElement).Parent == this) RemoveChild(oldElement);
+            if (TemplateRoot == null) ShowWithoutTemplate();
+            OnContentChanged(oldContent, newContent);
+        }
+
+        /// <summary>A content control without a template shows its content as a ContentPresenter would.</summary>
+        void ShowWithoutTemplate()
+        {
+            if (Template != null) return;
+            if (implicitPresenter == null)
+            {
+                implicitPresenter = new ContentPresenter();
+                implicitPresenter.Owner = this;
+                AddChild(implicitPresenter);
+            }
+            implicitPresenter.Show(Content, ContentTemplate);
+        }
+
+        internal override void OnAttaching()
+        {
+            base.OnAttaching();
+            if (TemplateRoot == null) ShowWithoutTemplate();
+        }
+
+        internal override IEnumerable<UIElement> VisualChildren
+        {
+            get
+            {
+                if (TemplateRoot != null) yield return TemplateRoot;
+                else if (implicitPresenter != null) yield return implicitPresenter;
+            }
+        }
+    }
+
+    /// <summary>Shows a content: an element as it is, else its data template or its text.</summary>
+    [ContentProperty("Content")]
+    public class ContentPresenter : FrameworkElement
+    {
+        public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(ContentPresenter), new PropertyMetadata(null, (d, e) => ((ContentPresenter)d).Refresh()));
+        public static readonly DependencyProperty ContentTemplateProperty = DependencyProperty.Register("ContentTemplate", typeof(DataTemplate), typeof(ContentPresenter), new PropertyMetadata(null, (d, e) => ((ContentPresenter)d).Refresh()));
+
+        FrameworkElement child;
+        object shownContent;
+        DataTemplate shownTemplate;
+        bool followingParent;
+
+        public object Content
+        {
+            get { return GetValue(ContentProperty); }
+            set { SetValue(ContentProperty, value); }
+        }
+
+        public DataTemplate ContentTemplate
+        {
+            get { return (DataTemplate)GetValue(ContentTemplateProperty); }
+            set { SetValue(ContentTemplateProperty, value); }
+        }
+
+        /// <summary>The content control that shows its content through this presenter.</summary>
+        internal ContentControl Owner { get; set; }
+
+        internal override void OnAttaching()
+        {
+            // in a content control's template, an unset presenter shows the control's content
+            var parent = TemplatedParent as ContentControl;
+            if (parent != null && !followingParent && ReadLocalValue(ContentProperty) == DependencyProperty.UnsetValue)
+            {
+                followingParent = true;
+                SetBinding(ContentProperty, new Data.Binding("Content") { RelativeSource = new Data.RelativeSource(Data.RelativeSourceMode.TemplatedParent) });
+                if (ReadLocalValue(ContentTemplateProperty) == DependencyProperty.UnsetValue)
+                    SetBinding(ContentTemplateProperty, new Data.Binding("ContentTemplate") { RelativeSource = new Data.RelativeSource(Data.RelativeSourceMode.TemplatedParent) });
+            }
+            Refresh();
+        }
+
+        void Refresh()
+        {
+            if (Owner == null) Show(Content, ContentTemplate);
+        }
+
+        internal void Show(object content, DataTemplate template)
+        {
+            if (child != null && ReferenceEquals(content, shownContent) && template == shownTemplate) return;
+            shownContent = content;
+            shownTemplate = template;
+            if (child != null)
+            {
+                var owner = (FrameworkElement)Owner ?? this;
+                if (child.Parent == this) RemoveChild(child);
+                child = null;
+            }
+            if (content == null && template == null) return;
+            var element = content as FrameworkElement;
+            if (element != null)
+            {
+                child = element;
+                if (element.Parent is Panel) ((Panel)element.Parent).Children.Remove(element);
+                if (element.Parent != null) return;
+            }
+            else if (template != null)
+            {
+                child = template.Build(null);
+                if (child != null) child.DataContext = content;
+            }
+            else
+            {
+                child = new TextBlock { Text = Convert.ToString(content, System.Globalization.CultureInfo.CurrentCulture) };
+            }
+            if (child != null) AddChild(child);
+        }
+
+        internal override IEnumerable<UIElement> VisualChildren
+        {
+            get
+            {
+                if (child != null) yield return child;
+            }
+        }
+    }
+
+    [ContentProperty("Content")]
+    public class UserControl : Control
+    {
+        public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(UIElement), typeof(UserControl), new PropertyMetadata(null, (d, e) => ((UserControl)d).ContentChanged((UIElement)e.OldValue, (UIElement)e.NewValue)));
+
+        public UIElement Content
+        {
+            get { return (UIElement)GetValue(ContentProperty); }
+            set { SetValue(ContentProperty, value); }
+        }
+
+        void ContentChanged(UIElement old, UIElement now)
+        {
+            if (old != null) RemoveChild(old);
+            if (now != null) AddChild(now);
+        }
+
+        internal override FrameworkElement ContentRoot
+        {
+            get { return Content as FrameworkElement; }
+        }
+
+        internal override IEnumerable<UIElement> VisualChildren
+        {
+            get
+            {
+                if (TemplateRoot != null) yield return TemplateRoot;
+                else if (Content != null) yield return Content;
+            }
+        }
+    }
+
+    public enum KeyboardNavigationMode
+    {
+        Local = 0,
+        Cycle = 1,
+        Once = 2
+    }
+}

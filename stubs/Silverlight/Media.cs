@@ -1,0 +1,517 @@
+// Stand-in for Silverlight's System.Windows.Media: brushes, colours, fonts, transforms,
+// geometries, projections and effects are plain values (nothing is drawn); images are fetched
+// over HTTP; VisualTreeHelper walks the element tree.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Net;
+using System.Windows.Markup;
+
+namespace System.Windows.Media
+{
+    public struct Color
+    {
+        public byte A { get; set; }
+        public byte R { get; set; }
+        public byte G { get; set; }
+        public byte B { get; set; }
+
+        public static Color FromArgb(byte a, byte r, byte g, byte b)
+        {
+            return new Color { A = a, R = r, G = g, B = b };
+        }
+
+        public override string ToString()
+        {
+            return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", A, R, G, B);
+        }
+
+        public static bool operator ==(Color x, Color y) { return x.A == y.A && x.R == y.R && x.G == y.G && x.B == y.B; }
+        public static bool operator !=(Color x, Color y) { return !(x == y); }
+        public override bool Equals(object o) { return o is Color && (Color)o == this; }
+        public override int GetHashCode() { return (A << 24) | (R << 16) | (G << 8) | B; }
+    }
+
+    public static class Colors
+    {
+        static Color C(uint argb) { return Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb); }
+        public static Color Black { get { return C(0xFF000000); } }
+        public static Color White { get { return C(0xFFFFFFFF); } }
+        public static Color Transparent { get { return C(0x00FFFFFF); } }
+        public static Color Red { get { return C(0xFFFF0000); } }
+        public static Color Green { get { return C(0xFF008000); } }
+        public static Color Blue { get { return C(0xFF0000FF); } }
+        public static Color Gray { get { return C(0xFF808080); } }
+        public static Color DarkGray { get { return C(0xFFA9A9A9); } }
+        public static Color LightGray { get { return C(0xFFD3D3D3); } }
+        public static Color Yellow { get { return C(0xFFFFFF00); } }
+        public static Color Orange { get { return C(0xFFFFA500); } }
+        public static Color Brown { get { return C(0xFFA52A2A); } }
+        public static Color Cyan { get { return C(0xFF00FFFF); } }
+        public static Color Magenta { get { return C(0xFFFF00FF); } }
+        public static Color Purple { get { return C(0xFF800080); } }
+
+        /// <summary>A colour by its XAML name.</summary>
+        internal static Color? Named(string name)
+        {
+            var pi = typeof(Colors).GetProperty(name, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.IgnoreCase);
+            return pi == null ? (Color?)null : (Color)pi.GetValue(null, null);
+        }
+    }
+
+    public abstract class Brush : DependencyObject
+    {
+        public double Opacity { get; set; }
+        public Transform Transform { get; set; }
+        public Transform RelativeTransform { get; set; }
+
+        protected Brush()
+        {
+            Opacity = 1;
+        }
+    }
+
+    public sealed class SolidColorBrush : Brush
+    {
+        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register("Color", typeof(Color), typeof(SolidColorBrush), null);
+
+        public SolidColorBrush()
+        {
+        }
+
+        public SolidColorBrush(Color color)
+        {
+            Color = color;
+        }
+
+        public Color Color
+        {
+            get { return (Color)GetValue(ColorProperty); }
+            set { SetValue(ColorProperty, value); }
+        }
+
+        public override string ToString()
+        {
+            return Color.ToString();
+        }
+    }
+
+    public enum BrushMappingMode
+    {
+        Absolute = 0,
+        RelativeToBoundingBox = 1
+    }
+
+    [ContentProperty("GradientStops")]
+    public abstract class GradientBrush : Brush
+    {
+        protected GradientBrush()
+        {
+            GradientStops = new GradientStopCollection();
+        }
+
+        public GradientStopCollection GradientStops { get; set; }
+        public BrushMappingMode MappingMode { get; set; }
+    }
+
+    public sealed class LinearGradientBrush : GradientBrush
+    {
+        public Point StartPoint { get; set; }
+        public Point EndPoint { get; set; }
+    }
+
+    public sealed class RadialGradientBrush : GradientBrush
+    {
+        public Point Center { get; set; }
+        public Point GradientOrigin { get; set; }
+        public double RadiusX { get; set; }
+        public double RadiusY { get; set; }
+    }
+
+    public sealed class GradientStop : DependencyObject
+    {
+        public Color Color { get; set; }
+        public double Offset { get; set; }
+    }
+
+    public sealed class GradientStopCollection : List<GradientStop>
+    {
+    }
+
+    public enum AlignmentX
+    {
+        Left = 0,
+        Center = 1,
+        Right = 2
+    }
+
+    public enum AlignmentY
+    {
+        Top = 0,
+        Center = 1,
+        Bottom = 2
+    }
+
+    public sealed class ImageBrush : Brush
+    {
+        public ImageSource ImageSource { get; set; }
+        public Stretch Stretch { get; set; }
+        public AlignmentX AlignmentX { get; set; }
+        public AlignmentY AlignmentY { get; set; }
+    }
+
+    public enum Stretch
+    {
+        None = 0,
+        Fill = 1,
+        Uniform = 2,
+        UniformToFill = 3
+    }
+
+    public class FontFamily
+    {
+        public FontFamily(string familyName)
+        {
+            Source = familyName;
+        }
+
+        public string Source { get; private set; }
+
+        public override string ToString()
+        {
+            return Source;
+        }
+    }
+
+    public abstract class ImageSource : DependencyObject
+    {
+    }
+
+    public class DoubleCollection : List<double>
+    {
+    }
+
+    public class PointCollection : List<Point>
+    {
+    }
+
+    public enum PenLineCap
+    {
+        Flat = 0,
+        Square = 1,
+        Round = 2,
+        Triangle = 3
+    }
+
+    public enum PenLineJoin
+    {
+        Miter = 0,
+        Bevel = 1,
+        Round = 2
+    }
+
+    public struct Matrix
+    {
+        public static Matrix Identity { get { return new Matrix(); } }
+    }
+
+    public abstract class GeneralTransform : DependencyObject
+    {
+        public Point Transform(Point point)
+        {
+            return point;
+        }
+
+        public GeneralTransform Inverse { get { return this; } }
+    }
+
+    public abstract class Transform : GeneralTransform
+    {
+    }
+
+    public sealed class MatrixTransform : Transform
+    {
+        public Matrix Matrix { get; set; }
+    }
+
+    public sealed class ScaleTransform : Transform
+    {
+        public static readonly DependencyProperty ScaleXProperty = DependencyProperty.Register("ScaleX", typeof(double), typeof(ScaleTransform), new PropertyMetadata(1.0));
+        public static readonly DependencyProperty ScaleYProperty = DependencyProperty.Register("ScaleY", typeof(double), typeof(ScaleTransform), new PropertyMetadata(1.0));
+
+        public double ScaleX
+        {
+            get { return (double)GetValue(ScaleXProperty); }
+            set { SetValue(ScaleXProperty, value); }
+        }
+
+        public double ScaleY
+        {
+            get { return (double)GetValue(ScaleYProperty); }
+            set { SetValue(ScaleYProperty, value); }
+        }
+
+        public double CenterX { get; set; }
+        public double CenterY { get; set; }
+    }
+
+    public sealed class TranslateTransform : Transform
+    {
+        public static readonly DependencyProperty XProperty = DependencyProperty.Register("X", typeof(double), typeof(TranslateTransform), null);
+        public static readonly DependencyProperty YProperty = DependencyProperty.Register("Y", typeof(double), typeof(TranslateTransform), null);
+
+        public double X
+        {
+            get { return (double)GetValue(XProperty); }
+            set { SetValue(XProperty, value); }
+        }
+
+        public double Y
+        {
+            get { return (double)GetValue(YProperty); }
+            set { SetValue(YProperty, value); }
+        }
+    }
+
+    public sealed class RotateTransform : Transform
+    {
+        public static readonly DependencyProperty AngleProperty = DependencyProperty.Register("Angle", typeof(double), typeof(RotateTransform), null);
+
+        public double Angle
+        {
+            get { return (double)GetValue(AngleProperty); }
+            set { SetValue(AngleProperty, value); }
+        }
+
+        public double CenterX { get; set; }
+        public double CenterY { get; set; }
+    }
+
+    public sealed class SkewTransform : Transform
+    {
+        public double AngleX { get; set; }
+        public double AngleY { get; set; }
+    }
+
+    public sealed class CompositeTransform : Transform
+    {
+        public static readonly DependencyProperty ScaleXProperty = DependencyProperty.Register("ScaleX", typeof(double), typeof(CompositeTransform), new PropertyMetadata(1.0));
+        public static readonly DependencyProperty ScaleYProperty = DependencyProperty.Register("ScaleY", typeof(double), typeof(CompositeTransform), new PropertyMetadata(1.0));
+        public static readonly DependencyProperty TranslateXProperty = DependencyProperty.Register("TranslateX", typeof(double), typeof(CompositeTransform), null);
+        public static readonly DependencyProperty TranslateYProperty = DependencyProperty.Register("TranslateY", typeof(double), typeof(CompositeTransform), null);
+        public static readonly DependencyProperty RotationProperty = DependencyProperty.Register("Rotation", typeof(double), typeof(CompositeTransform), null);
+
+        public double ScaleX { get { return (double)GetValue(ScaleXProperty); } set { SetValue(ScaleXProperty, value); } }
+        public double ScaleY { get { return (double)GetValue(ScaleYProperty); } set { SetValue(ScaleYProperty, value); } }
+        public double TranslateX { get { return (double)GetValue(TranslateXProperty); } set { SetValue(TranslateXProperty, value); } }
+        public double TranslateY { get { return (double)GetValue(TranslateYProperty); } set { SetValue(TranslateYProperty, value); } }
+        public double Rotation { get { return (double)GetValue(RotationProperty); } set { SetValue(RotationProperty, value); } }
+        public double CenterX { get; set; }
+        public double CenterY { get; set; }
+    }
+
+    [ContentProperty("Children")]
+    public sealed class TransformGroup : Transform
+    {
+        public TransformGroup()
+        {
+            Children = new TransformCollection();
+        }
+
+        public TransformCollection Children { get; set; }
+    }
+
+    public sealed class TransformCollection : List<Transform>
+    {
+    }
+
+    public abstract class Geometry : DependencyObject
+    {
+        public Rect Bounds { get { return new Rect(); } }
+    }
+
+    public sealed class RectangleGeometry : Geometry
+    {
+        public Rect Rect { get; set; }
+        public double RadiusX { get; set; }
+        public double RadiusY { get; set; }
+    }
+
+    public sealed class EllipseGeometry : Geometry
+    {
+        public Point Center { get; set; }
+        public double RadiusX { get; set; }
+        public double RadiusY { get; set; }
+    }
+
+    /// <summary>Path data as written (nothing is drawn).</summary>
+    public sealed class PathGeometry : Geometry
+    {
+        internal string Data { get; set; }
+    }
+
+    public abstract class Projection : DependencyObject
+    {
+    }
+
+    public sealed class PlaneProjection : Projection
+    {
+        public double RotationX { get; set; }
+        public double RotationY { get; set; }
+        public double RotationZ { get; set; }
+    }
+
+    public abstract class CacheMode : DependencyObject
+    {
+    }
+
+    public sealed class BitmapCache : CacheMode
+    {
+    }
+
+    public enum MediaElementState
+    {
+        Closed = 0,
+        Opening = 1,
+        Buffering = 2,
+        Playing = 3,
+        Paused = 4,
+        Stopped = 5,
+        Individualizing = 6,
+        AcquiringLicense = 7
+    }
+
+    public enum MediaStreamType
+    {
+        Audio = 0,
+        Video = 1,
+        Script = 2
+    }
+
+    public sealed class TimelineMarker : DependencyObject
+    {
+        public string Text { get; set; }
+        public string Type { get; set; }
+        public TimeSpan Time { get; set; }
+    }
+
+    public static class VisualTreeHelper
+    {
+        public static DependencyObject GetParent(DependencyObject reference)
+        {
+            var e = reference as UIElement;
+            return e == null ? null : e.VisualParent;
+        }
+
+        public static int GetChildrenCount(DependencyObject reference)
+        {
+            var e = reference as UIElement;
+            return e == null ? 0 : e.VisualChildren.Count();
+        }
+
+        public static DependencyObject GetChild(DependencyObject reference, int childIndex)
+        {
+            return ((UIElement)reference).VisualChildren.ElementAt(childIndex);
+        }
+
+        public static IEnumerable<UIElement> FindElementsInHostCoordinates(Point intersectingPoint, UIElement subtree)
+        {
+            return new UIElement[0];
+        }
+    }
+}
+
+namespace System.Windows.Media.Effects
+{
+    public abstract class Effect : DependencyObject
+    {
+    }
+
+    public sealed class DropShadowEffect : Effect
+    {
+        public double BlurRadius { get; set; }
+        public double ShadowDepth { get; set; }
+        public double Opacity { get; set; }
+        public double Direction { get; set; }
+        public Color Color { get; set; }
+    }
+
+    public sealed class BlurEffect : Effect
+    {
+        public double Radius { get; set; }
+    }
+}
+
+namespace System.Windows.Media.Imaging
+{
+    public abstract class BitmapSource : ImageSource
+    {
+        public int PixelWidth { get; protected set; }
+        public int PixelHeight { get; protected set; }
+    }
+
+    public enum BitmapCreateOptions
+    {
+        None = 0,
+        DelayCreation = 2,
+        IgnoreImageCache = 8
+    }
+
+    /// <summary>An image at an address; the bytes are fetched when an Image shows it.</summary>
+    public sealed class BitmapImage : BitmapSource
+    {
+        public static readonly DependencyProperty UriSourceProperty = DependencyProperty.Register("UriSource", typeof(Uri), typeof(BitmapImage), null);
+
+        public BitmapImage()
+        {
+        }
+
+        public BitmapImage(Uri uriSource)
+        {
+            UriSource = uriSource;
+        }
+
+        public Uri UriSource
+        {
+            get { return (Uri)GetValue(UriSourceProperty); }
+            set { SetValue(UriSourceProperty, value); }
+        }
+
+        public BitmapCreateOptions CreateOptions { get; set; }
+
+        public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
+        public event EventHandler<RoutedEventArgs> ImageOpened;
+        public event EventHandler<DownloadProgressEventArgs> DownloadProgress;
+
+        /// <summary>Fetches the image (relative addresses from the page) and reports the outcome on the UI thread.</summary>
+        internal void Fetch(Action<Exception> done)
+        {
+            var uri = UriSource.IsAbsoluteUri ? UriSource : new Uri(Silverlight.Hosting.BrowserPage.Current.DocumentUri, UriSource);
+            if (uri.Scheme != "http" && uri.Scheme != "https") return;
+            var client = new WebClient();
+            client.OpenReadCompleted += (s, e) =>
+            {
+                var error = e.Error;
+                if (error == null) e.Result.Dispose();
+                done(error);
+                if (error != null)
+                {
+                    var failed = ImageFailed;
+                    if (failed != null) failed(this, new ExceptionRoutedEventArgs(error));
+                }
+                else
+                {
+                    var opened = ImageOpened;
+                    if (opened != null) opened(this, new RoutedEventArgs());
+                }
+            };
+            client.OpenReadAsync(uri);
+        }
+    }
+
+    public sealed class DownloadProgressEventArgs : EventArgs
+    {
+        public int Progress { get; internal set; }
+    }
+}
