@@ -44,6 +44,7 @@ namespace StandIn.Server
         }
 
         public string DataFolder { get; private set; }
+        public ServerState State { get; private set; }
         public Uri Address { get; private set; }
 
         /// <summary>Everything requested so far.</summary>
@@ -70,7 +71,7 @@ namespace StandIn.Server
                 await server.RecordAsync(context);
                 await next();
             });
-            var state = new ServerState(server);
+            var state = server.State = new ServerState(server);
             Monitoring.Map(app, state);
             Statistics.Map(app, state);
             TvSite.Map(app, state);
@@ -141,5 +142,8 @@ namespace StandIn.Server
         {
             get { return server.Records; }
         }
+
+        /// <summary>The bitrate cap the rate-control collector answers (0: none).</summary>
+        public ulong MaxBitrate { get; set; }
     }
 }

@@ -10,6 +10,9 @@ using System.Windows.Interop;
 using System.Windows.Markup;
 using System.Windows.Threading;
 
+// the media framework stand-in builds its elements on the runtime's internals (tree, clock, host)
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("MediaFramework")]
+
 namespace System.Windows
 {
     public delegate void StartupEventHandler(object sender, StartupEventArgs e);

@@ -46,11 +46,10 @@ namespace Silverlight.Hosting
         }
 
         /// <summary>Creates the application on the UI thread, then raises Startup with the init params.</summary>
-        public static PluginHost Start(Type appType, IDictionary<string, string> initParams, Uri pageUri = null, string storageFolder = null)
+        public static PluginHost Start(Type appType, IDictionary<string, string> initParams, BrowserPage page = null, string storageFolder = null)
         {
             var host = new PluginHost();
-            host.Page = new BrowserPage();
-            if (pageUri != null) host.Page.DocumentUri = pageUri;
+            host.Page = page ?? new BrowserPage();
             BrowserPage.Current = host.Page;
             if (storageFolder != null) Storage.Folder = storageFolder;
             Keyboard.Modifiers = ModifierKeys.None;
@@ -384,7 +383,7 @@ namespace Silverlight.Hosting
             if (e.Visibility == Visibility.Collapsed || e.Opacity == 0) return;
             var popup = e as Popup;
             bool show = !string.IsNullOrEmpty(e.Name) || e is Control && !(e is UserControl) || e is TextBlock || e is System.Windows.Controls.Image;
-            var text = e is TextBlock ? ((TextBlock)e).Text : e is ContentControl ? null : TextOf(e);
+            var text = TextOf(e);
             if (e is TextBlock && string.IsNullOrEmpty(text) && string.IsNullOrEmpty(e.Name)) show = false;
             if (show)
             {
@@ -408,6 +407,7 @@ namespace Silverlight.Hosting
                 depth++;
             }
             if (popup != null && !popup.IsOpen) return;
+            if (e is ContentControl && ((ContentControl)e).Content is string) return;
             foreach (var child in e.VisualChildren.OfType<FrameworkElement>()) Describe(child, depth, sb);
         }
     }

@@ -68,3 +68,11 @@ namespace System.Windows.Shapes
         public PointCollection Points { get; set; }
     }
 }
+
+namespace System.Windows.Ink
+{
+    /// <summary>Ink strokes (nothing here draws or collects ink); the namespace is imported by the parts.</summary>
+    public sealed class Stroke : DependencyObject
+    {
+    }
+}
