@@ -28,7 +28,7 @@ namespace SELDENOR.View {
             PartnerPayment.SetBinding(UserControl.VisibilityProperty, createVisibilityBinding(ProductProviderType.PARTNER));
             CpaPayment.SetBinding(UserControl.VisibilityProperty, createVisibilityBinding(ProductProviderType.CPA));
             VoucherPayment.SetBinding(UserControl.VisibilityProperty, createVisibilityBinding(ProductProviderType.VOUCHER));
-            KlarnaMobilPayment.SetBinding(UserControl.VisibilityProperty, createVisibilityBinding(ProductProviderType.KLARNA_MOBIL));
+            KlarnaMobilPayment.SetBinding(UserControl.VisibilityProperty, createVisibilityBinding(ProductProviderType.KLARNA));
 
             // PaymentOptions
             PaymentOptions.SetBinding(ListBox.ItemsSourceProperty, new Binding("SelectedProduct.ProductProviders"));

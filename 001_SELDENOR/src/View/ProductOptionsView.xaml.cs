@@ -46,7 +46,7 @@ namespace SELDENOR.View
             Binding periodBinding = new Binding("SelectedProduct.MinimumPeriods") { Source = this.DataContext, Converter = new ValueToVisibilityConverter() { CompareValue = 1, MatchVisibility = Visibility.Collapsed, MismatchVisibility = Visibility.Visible } };
             LockInNote.SetBinding(VisibilityProperty, periodBinding);
 
-            Binding subscriptionTypeBinding = new Binding("SelectedProduct.PaymentType") { Source = this.DataContext, Converter = new ValueToVisibilityConverter() { CompareValue = PaymentType.Recurring, MatchVisibility = Visibility.Visible, MismatchVisibility = Visibility.Collapsed } };
+            Binding subscriptionTypeBinding = new Binding("SelectedProduct.PaymentType") { Source = this.DataContext, Converter = new ValueToVisibilityConverter() { CompareValue = PaymentType.SUBSCRIPTION, MatchVisibility = Visibility.Visible, MismatchVisibility = Visibility.Collapsed } };
             SubscriptionNotes.SetBinding(VisibilityProperty, subscriptionTypeBinding);
             #endregion Set Bindings
 

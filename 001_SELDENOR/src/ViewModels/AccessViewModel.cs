@@ -1062,7 +1062,7 @@ namespace SELDENOR.ViewModels
             var selectedProduct = new Product();
             selectedProduct.Name = "Gavekort";
             selectedProduct.ProductProviders = new ObservableCollection<ProductProvider>();
-            selectedProduct.ProductProviders.Add(new ProductProvider { Name = "Gavekort", Type = ProductProviderType.Voucher });
+            selectedProduct.ProductProviders.Add(new ProductProvider { Name = "Gavekort", Type = ProductProviderType.VOUCHER });
             this.SelectedProduct = selectedProduct;
             this.SelectedProductProvider = this.SelectedProduct.ProductProviders[0];
             this.SelectedProductGroup = null;
@@ -1597,16 +1597,16 @@ namespace SELDENOR.ViewModels
             this.ErrorMessage = string.Empty;
             switch (productProvider.Type)
             {
-                case ProductProviderType.CreditCard:
+                case ProductProviderType.CREDITCARD:
                     this.SubmitCreditCardPayment(productGroup, product, productProvider, progId);
                     return;
-                case ProductProviderType.Partner:
+                case ProductProviderType.PARTNER:
                     this.SubmitPartnerPayment(productGroup, product, productProvider, progId);
                     return;
-                case ProductProviderType.Voucher:
+                case ProductProviderType.VOUCHER:
                     this.SubmitVoucherPayment(progId);
                     return;
-                case ProductProviderType.Klarna:
+                case ProductProviderType.KLARNA:
                     this.SubmitKlarnaPayment(productGroup, product, productProvider, progId);
                     return;
                 default:

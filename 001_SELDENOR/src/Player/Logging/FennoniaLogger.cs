@@ -35,13 +35,11 @@ namespace SELDENOR.Player.Logging {
                 {
                     Obnoria.Model.Logging.StreamLog streamLog = e.Result as Obnoria.Model.Logging.StreamLog;
                     
-                    // switch on RequestStreamInfo and TransferStarted log types - these are the two types where we can get the bitrate - the
-                    // RequestStreamInfo comes first, the TransferStarted comes after the player has started playing - but the media element
-                    // raises different events based on the playback type - fallback/smooth/adaptive so sometimes both log types 
-                    // appear before the MediaOpened or MediaPlay events fire!
+                    // switch on PrimaryStreamStarted and FallbackStreamStarted log types - the player logs one of them each time it
+                    // starts a stream (the primary one, or a fallback after a media failure)
                     // we use this event to reinitialize the Fennonia monitor
-                    if (streamLog.LogType == Obnoria.Model.Logging.PlaybackLogType.RequestStreamInfo ||
-                        streamLog.LogType == Obnoria.Model.Logging.PlaybackLogType.TransferStarted)
+                    if (streamLog.LogType == Obnoria.Model.Logging.PlaybackLogType.PrimaryStreamStarted ||
+                        streamLog.LogType == Obnoria.Model.Logging.PlaybackLogType.FallbackStreamStarted)
                     {
                         this.StartFennonia(sender, streamLog);
                     }

@@ -5,7 +5,7 @@
 using System;
 using System.Globalization;
 using Obnoria.Model;
-using Obnoria.Model.Settings;
+using static Obnoria.Model.Settings;
 using System.Windows.Media.Imaging;
 
 namespace Obnoria.Converters

@@ -10,7 +10,7 @@ namespace Obnoria.Converters
     {
         public override object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (Comparator == ValueComparator.NONE)
+            if (Comparator == ValueComparator.EQUALS)
                 return base.Convert(value, targetType, parameter, culture);            
 
             // don't throw an exception if null is passed in, just safty catch the conversion failure and return the mismatch

@@ -8,6 +8,7 @@ using System;
 using System.Net;
 using System.IO;
 using System.Text;
+using System.Windows.Media;
 using Obnoria.Data;
 
 namespace Obnoria.Data

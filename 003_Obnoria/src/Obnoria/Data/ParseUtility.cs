@@ -14,7 +14,7 @@ using System.Globalization;
 
 namespace Obnoria.Data
 {
-	public class ParseUtility
+	public static class ParseUtility
 	{
         /// <summary>
         /// Copies of the current UI culture's number format that differ only in the decimal
@@ -41,7 +41,7 @@ namespace Obnoria.Data
 		/// Null, empty and whitespace-only values fall back to the default; any other value is
 		/// returned untrimmed, so "  a " keeps its spaces.
 		/// </summary>
-		public static string ParseString(string pValue, string pDefaultValue)
+		public static string ParseString(this string pValue, string pDefaultValue)
 		{
 			if (pValue == null || pValue.Trim() == string.Empty)
 			{
@@ -69,7 +69,7 @@ namespace Obnoria.Data
 		/// XElement.Value is the concatenated text of all descendant nodes, so nested markup is
 		/// flattened before the check.
 		/// </summary>
-		public static string ParseString(XElement pElement, string pDefaultValue)
+		public static string ParseString(XElement pElement, string pDefaultValue = "")
 		{
 			if (pElement == null || pElement.Value == null)
 			{
@@ -89,7 +89,7 @@ namespace Obnoria.Data
 		/// The text is trimmed and then parsed with the current culture; out-of-range text such as
 		/// "3000000000", and decimals such as "1.5", throw and fall back to the default.
 		/// </summary>
-		public static int ParseInt(string pValue, int pDefaultValue)
+		public static int ParseInt(this string pValue, int pDefaultValue)
 		{
 			if (pValue == null || pValue.Trim() == string.Empty)
 			{
@@ -122,7 +122,7 @@ namespace Obnoria.Data
 		#endregion
 
 		#region ParseInt(XElement pElement, int pDefaultValue)
-		public static int ParseInt(XElement pElement, int pDefaultValue)
+		public static int ParseInt(XElement pElement, int pDefaultValue = 0)
 		{
 			if (pElement == null || pElement.Value == null)
 			{
@@ -184,7 +184,7 @@ namespace Obnoria.Data
         #endregion
 
         #region ParseLong(XElement pElement, long pDefaultValue)
-        public static long ParseLong(XElement pElement, long pDefaultValue)
+        public static long ParseLong(XElement pElement, long pDefaultValue = 0)
         {
             if (pElement == null || pElement.Value == null)
             {
@@ -205,7 +205,7 @@ namespace Obnoria.Data
         /// dotFormat, "1,5" uses commaFormat, and both give 1.5. Text with neither separator goes
         /// through int.Parse, so "15" gives 15, but "3000000000" or "1e5" gives the default.
         /// </summary>
-        public static double ParseDouble(string pValue, double pDefaultValue)
+        public static double ParseDouble(this string pValue, double pDefaultValue)
         {
             if (pValue == null || pValue.Trim() == string.Empty)
             {
@@ -243,7 +243,7 @@ namespace Obnoria.Data
         #endregion
 
         #region ParseDouble(XElement pElement, double pDefaultValue)
-        public static double ParseDouble(XElement pElement, double pDefaultValue)
+        public static double ParseDouble(XElement pElement, double pDefaultValue = 0)
         {
             if (pElement == null || pElement.Value == null)
             {
@@ -263,7 +263,7 @@ namespace Obnoria.Data
 		/// bool.Parse accepts only "true" or "false" in any letter case; text such as "1" or "yes"
 		/// returns the default.
 		/// </summary>
-		public static bool ParseBool(string pValue, bool pDefaultValue)
+		public static bool ParseBool(this string pValue, bool pDefaultValue)
 		{
 			if (pValue == null || pValue.Trim() == string.Empty)
 			{
@@ -295,7 +295,7 @@ namespace Obnoria.Data
 		#endregion
 
 		#region ParseBool(XElement pElement, bool pDefaultValue)
-		public static bool ParseBool(XElement pElement, bool pDefaultValue)
+		public static bool ParseBool(XElement pElement, bool pDefaultValue = false)
 		{
 			if (pElement == null || pElement.Value == null)
 			{

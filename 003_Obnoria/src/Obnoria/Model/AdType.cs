@@ -1,13 +1,7 @@
 /*
  * Where an ad break sits relative to the main video.
  */
-using Microsoft.SilverlightMediaFramework.Core;
 using Microsoft.SilverlightMediaFramework.Data;
-using Microsoft.SilverlightMediaFramework.Data.Advertising.Vast;
-using Microsoft.SilverlightMediaFramework.Data.Playlists;
-using Microsoft.SilverlightMediaFramework.Data.Playlists.MediaElement;
-using Microsoft.SilverlightMediaFramework.Utilities;
-using Microsoft.SilverlightMediaFramework.Utilities.Extensions;
 using Obnoria.ViewModels;
 
 namespace Obnoria.Model

@@ -4,14 +4,8 @@
  * no login, no subscription, geo-blocking, a missing program, an unset bandwidth or a transmission
  * not yet started.
  */
-using Microsoft.SilverlightMediaFramework.Core;
 using Microsoft.SilverlightMediaFramework.Data;
-using Microsoft.SilverlightMediaFramework.Data.Ads;
-using Microsoft.SilverlightMediaFramework.Data.Analytics;
-using Microsoft.SilverlightMediaFramework.Data.Playlists;
-using Microsoft.SilverlightMediaFramework.Data.Playlists.MediaElement;
 using Microsoft.SilverlightMediaFramework.Data.Settings;
-using Microsoft.SilverlightMediaFramework.Utilities;
 using Obnoria.Model.Helpers;
  
 

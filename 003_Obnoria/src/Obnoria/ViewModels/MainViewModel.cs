@@ -730,7 +730,7 @@ namespace Obnoria.ViewModels
         {
             // Turn off player screen if AutoPlay is off, or the the current video has not matching EndSuggetions
             if (!AutoPlay || EndSuggestions > 0)
-                PlayerMode = EndSuggestions > 0 ? PlayerMode.EndSuggestions : PlayerMode.EndScreen;
+                PlayerMode = EndSuggestions > 0 ? PlayerMode.EndSuggestions : PlayerMode.End;
         }
 
         internal void StopPlaybackSession()
@@ -1152,7 +1152,7 @@ namespace Obnoria.ViewModels
                 }
 
                 if (adManager == null || isStoppedOnly)
-                    PlayerMode = EndSuggestions > 0 ? PlayerMode.EndSuggestions : PlayerMode.EndScreen;
+                    PlayerMode = EndSuggestions > 0 ? PlayerMode.EndSuggestions : PlayerMode.End;
             }
 
             considerStreamAsFallback = false;

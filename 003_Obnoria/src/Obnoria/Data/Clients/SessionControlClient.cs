@@ -2,9 +2,7 @@ using Microsoft.SilverlightMediaFramework;
 using Microsoft.SilverlightMediaFramework.Data;
 using Obnoria.Data.oldAndBad;
 using Obnoria.Model;
-using Obnoria.Common.Data;
-using Obnoria.Common.Utility.Helpers.Converters;
-using Obnoria.Model.Settings;
+using static Obnoria.Model.Settings;
 
 namespace Obnoria.Data.Clients
 {

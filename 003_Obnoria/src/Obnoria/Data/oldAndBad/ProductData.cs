@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
-using Microsoft.SilverlightMediaFramework.Utilities.Logging;
 using Obnoria.Data;
 using Obnoria.Model;
 using Obnoria.Model.Helpers;

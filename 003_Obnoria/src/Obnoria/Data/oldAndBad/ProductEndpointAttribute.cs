@@ -1,12 +1,9 @@
 using System;
 using Microsoft.SilverlightMediaFramework.Data;
-using Obnoria.Common.Data;
-using Obnoria.Common.Extensions;
 using Microsoft.SilverlightMediaFramework;
 using System.Windows;
 using Microsoft.SilverlightMediaFramework.Logging;
-using Obnoria.Common.Utility.Helpers.Converters;
-using Obnoria.Model.Settings;
+using static Obnoria.Model.Settings;
 
 
 namespace Obnoria.Data.oldAndBad

@@ -9,7 +9,7 @@ using System.Resources;
 using System.Windows;
 using System.Xml.Linq;
 using Obnoria.Model;
-using Obnoria.Model.Settings;
+using static Obnoria.Model.Settings;
 
 namespace Obnoria.Data.oldAndBad {
 	public class ProductService : IProductService {
@@ -176,7 +176,7 @@ namespace Obnoria.Data.oldAndBad {
 						product.ProductProviders = new ObservableCollection<ProductProvider>();
 						product.TotalPrice = 0;
                         productProviders.ForEach(p => {
-							p.Type = p.Name.Contains("Kredittkort") ? ProductProviderType.CREDIT : (p.Name.Contains("SMS") ? ProductProviderType.SMS : (p.Name.Contains("NextGenTel") ? ProductProviderType.NGC : (p.Name.Contains("Telenor") ? ProductProviderType.NGC : (p.Name.Contains("Klarna") ? ProductProviderType.ZIMPLER : (p.Name.Contains("DIBS") ? ProductProviderType.DIBS : ProductProviderType.REDBILLY)))));
+							p.Type = p.Name.Contains("Kredittkort") ? ProductProviderType.CREDITCARD : (p.Name.Contains("SMS") ? ProductProviderType.CPA : (p.Name.Contains("NextGenTel") ? ProductProviderType.PARTNER : (p.Name.Contains("Telenor") ? ProductProviderType.PARTNER : (p.Name.Contains("Klarna") ? ProductProviderType.KLARNA : (p.Name.Contains("DIBS") ? ProductProviderType.DIBS : ProductProviderType.UNKNOWN)))));
 							p.ShortName = p.Name.Contains("NextGenTel") ? "NextGenTel" : p.Name.Contains("Telenor") ? "Telenor" : p.Name;
 							product.TotalPrice = (p.TotalPrice > product.TotalPrice) ? p.TotalPrice : product.TotalPrice;
 							p.Enabled = true;

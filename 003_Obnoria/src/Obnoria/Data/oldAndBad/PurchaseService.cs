@@ -5,17 +5,12 @@ using System.Net;
 using System.Windows.Browser;
 using System.Xml.Linq;
 using Obnoria.Model;
-using Obnoria.Model.Settings;
+using static Obnoria.Model.Settings;
 using Obnoria.Utilities.App;
 using Microsoft.SilverlightMediaFramework.Logging;
-using Obnoria.Model.Hydration;
 
 namespace Obnoria.Data.oldAndBad
 {
-    public delegate void PaymentCompleteEvent(object sender, PaymentCompleteEventArgs e);
-    public delegate void KlarnaPincodeEvent(object sender, PaymentCompleteEventArgs e);
-    public delegate void RedirectOrderStatusEvent(object sender, PaymentCompleteEventArgs e);
-
     public class PurchaseService : IPurchaseService
     {
         private int lastProgId;

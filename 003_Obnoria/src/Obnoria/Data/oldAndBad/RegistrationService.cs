@@ -3,13 +3,10 @@ using System.Globalization;
 using System.Net;
 using System.Xml.Linq;
 using Obnoria.Model;
-using Obnoria.Model.Hydration;
-using Obnoria.Model.Settings;
+using static Obnoria.Model.Settings;
 
 namespace Obnoria.Data.oldAndBad
 {
-    public delegate void RegisterUserEvent(object sender, RegisterUserEventArgs e);
-
     public class RegistrationService : IRegistrationService
     {
         private string EndPoint { get; set; }

@@ -3,7 +3,7 @@ using System.Net;
 using System.Xml.Linq;
 using Obnoria.Model;
 using System.Windows;
-using Obnoria.Model.Settings;
+using static Obnoria.Model.Settings;
 
 namespace Obnoria.Data.oldAndBad
 {

@@ -1,7 +1,7 @@
 using System.Net;
 using System.Windows.Browser;
 using System.Xml.Linq;
-using Obnoria.Model.Settings;
+using static Obnoria.Model.Settings;
 using System;
 
 namespace Obnoria.Data.oldAndBad

@@ -3,11 +3,6 @@
  * playback starting, ending, stopping or failing, and whether the primary or fallback stream
  * began.
  */
-using Microsoft.SilverlightMediaFramework.Core;
-using Microsoft.SilverlightMediaFramework.Data.Analytics;
-using Microsoft.SilverlightMediaFramework.Data.Analytics.Logging;
-using Microsoft.SilverlightMediaFramework.Data.Playlists.MediaElement;
-using Microsoft.SilverlightMediaFramework.Data.Playlists.MediaElement.Logging;
 
 namespace Obnoria.Model.Logging
 {

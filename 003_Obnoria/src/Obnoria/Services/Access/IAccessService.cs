@@ -1,3 +1,7 @@
+/*
+ * Service contract driving the access view. Initialize binds the view, and login, purchase and
+ * receipt flows start from a playback or an order id.
+ */
 using Obnoria.Data.oldAndBad;
 using Obnoria.Model;
 using System;
@@ -9,6 +13,8 @@ namespace Obnoria.Services.Access
     /// </summary>
     public interface IAccessService
     {
+        void Initialize(IAccessView accessView);
+
         /// <summary>
         /// Init the login, will display the login view and fill the acccessData when complete
         /// </summary>

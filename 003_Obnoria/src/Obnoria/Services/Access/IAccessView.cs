@@ -15,7 +15,7 @@ namespace Obnoria.Services.Access
         IAccessViewModel AccessViewModel { get; set; }
 
         void ShowLogin(PlaybackDetails playback);
-        void ShowPurchase(PlaybackDetails playback, List<ProductGroup> productGroups, Program program, int? productGroupId, int? productId);
-        void ShowReceipt(string orderId, OrderResult orderResult, Program program, List<ProductGroup> productGroups, int? productGroupId, int? productId);
+        void ShowPurchase(PlaybackDetails playback, List<ProductGroup> productGroups, Asset program, int? productGroupId, int? productId);
+        void ShowReceipt(string orderId, CompletedOrderDetails orderResult, Asset program, List<ProductGroup> productGroups, int? productGroupId, int? productId);
     }
 }

@@ -111,7 +111,7 @@ namespace Obnoria.Utilities.App
         if (videoUrl.Length == 0)
         {
             //Player needs either an asset ID or a video URL to play back.
-            ResourceManager rm = new ResourceManager(typeof(Resources.PlayerStrings));
+            ResourceManager rm = new ResourceManager(typeof(PlayerStrings));
             return new Border()
             {
               Background = new SolidColorBrush(Colors.Black),

@@ -1,5 +1,0 @@
-using System.Resources;
-
-namespace Obnoria.Data.oldAndBad
-{
-}

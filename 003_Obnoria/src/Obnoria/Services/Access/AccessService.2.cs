@@ -1,7 +1,0 @@
-using Obnoria.Data;
-using Obnoria.Model;
-using Obnoria.Data.oldAndBad;
-
-namespace Obnoria.Services.Access
-{
-}
