@@ -6,6 +6,7 @@ using System.Threading;
 using System.Net;
 using System.Windows;
 using System.Linq;
+using Microsoft.SilverlightMediaFramework.Core;
 
 namespace ReportingSilverlightApp
 {

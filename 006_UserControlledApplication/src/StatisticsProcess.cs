@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Ink;
+using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Microsoft.Web.Media.SmoothStreaming;
 
@@ -44,7 +45,6 @@ namespace UserControlledApplication
             _uiView = uiView;
             _infoBlock = infoBlock;
             _smoothPlayer = smoothPlayer;
-            this.StartInfoThread();
             
             _guid = Guid.NewGuid();
 

@@ -145,5 +145,8 @@ namespace StandIn.Server
 
         /// <summary>The bitrate cap the rate-control collector answers (0: none).</summary>
         public ulong MaxBitrate { get; set; }
+
+        /// <summary>While true the statistics collectors answer 503.</summary>
+        public bool CollectorDown { get; set; }
     }
 }

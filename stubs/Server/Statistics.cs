@@ -2,6 +2,7 @@
 // the AS from data/statistics/as.txt; receiveParams2.php and logger/logScript.php take the posts
 // (recorded by the server) and answer one line; the rate-control collector's line ends in
 // "=<maxBitrate>" (0: no cap), from data/statistics/maxbitrate.txt unless a run changes it.
+// A run can also take the collectors down (they answer 503).
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -22,10 +23,11 @@ namespace StandIn.Server
 
             app.MapPost("/receiveParams2.php", async (HttpContext context) =>
             {
+                if (state.CollectorDown) return Results.StatusCode(503);
                 var form = await context.Request.ReadFormAsync();
                 var line = "Received " + form["event"] + " " + form["eventMessage"] + " from " + form["clientId"];
                 if (context.Request.Host.Host == "rate-control.example") line += " maxBitrate=" + state.MaxBitrate;
-                return line;
+                return Results.Text(line);
             });
 
             app.MapPost("/logger/logScript.php", async (HttpContext context) =>

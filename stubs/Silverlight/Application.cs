@@ -78,13 +78,23 @@ namespace System.Windows
                 if (rootVisual != null) throw new InvalidOperationException("The root visual is already set.");
                 rootVisual = value;
                 var fe = value as FrameworkElement;
-                if (fe != null) fe.Attach();
+                if (fe == null) return;
+                fe.Attach();
+                Host.Content.Resized += (s, e) => Arrange();
+                Dispatcher.UI.Post(Arrange);
             }
         }
 
         public event StartupEventHandler Startup;
         public event EventHandler Exit;
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
+
+        /// <summary>Gives the root visual the plug-in's size (again when it goes full screen).</summary>
+        void Arrange()
+        {
+            var fe = rootVisual as FrameworkElement;
+            if (fe != null) fe.ArrangeTree(new Size(Host.Content.ActualWidth, Host.Content.ActualHeight));
+        }
 
         /// <summary>Builds the component's tree from the XAML embedded beside it.</summary>
         public static void LoadComponent(object component, Uri resourceLocator)
@@ -158,6 +168,8 @@ namespace System.Windows
             {
                 if (fullScreen == value) return;
                 fullScreen = value;
+                ActualWidth = value ? 1920 : 640;
+                ActualHeight = value ? 1080 : 360;
                 var handler = FullScreenChanged;
                 if (handler != null) handler(this, EventArgs.Empty);
                 var resized = Resized;

@@ -593,13 +593,19 @@ namespace System.Windows
             get { return inheritingObjects; }
         }
 
-        internal void RaiseSizeChanged(Size size)
+        /// <summary>The plain layout there is: an element takes its set size, else the size it is given, and passes it on.</summary>
+        internal void ArrangeTree(Size available)
         {
+            var size = new Size(double.IsNaN(Width) ? available.Width : Width, double.IsNaN(Height) ? available.Height : Height);
             RenderSize = size;
-            var previous = lastSize;
-            lastSize = size;
-            var handler = SizeChanged;
-            if (handler != null) handler(this, new SizeChangedEventArgs(previous, size));
+            if (size != lastSize)
+            {
+                var previous = lastSize;
+                lastSize = size;
+                var handler = SizeChanged;
+                if (handler != null) handler(this, new SizeChangedEventArgs(previous, size));
+            }
+            foreach (var child in VisualChildren.OfType<FrameworkElement>().ToList()) child.ArrangeTree(size);
         }
 
         internal void RaiseLayoutUpdated()

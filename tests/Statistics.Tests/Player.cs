@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Controls;
+using Silverlight.Hosting;
+using TestSupport;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Statistics.Tests
+{
+    /// <summary>One statistics program started by the host, and what it posted to the collectors.</summary>
+    sealed class Player
+    {
+        public PluginHost Host { get; private set; }
+        public string ClientId { get; private set; }
+
+        public static Player Start(Type app)
+        {
+            var server = Backend.Server;
+            var player = new Player { Host = PluginHost.Start(app, null) };
+            string greeting = null;
+            Assert.True(player.Host.WaitFor(() => (greeting = player.Info) != null && greeting.Contains("clientId: ")), "no greeting");
+            player.ClientId = greeting.Substring(greeting.IndexOf("clientId: ") + 10).Trim();
+            return player;
+        }
+
+        public string Info
+        {
+            get { return Host.Ui(() => ((TextBlock)Host.Find("infoBlock")).Text); }
+        }
+
+        /// <summary>The forms this client posted to the collector (or logger) path, in order.</summary>
+        public List<Dictionary<string, string>> Posts(string host, string path)
+        {
+            return Backend.Server.RecordsFor(path)
+                .Where(r => r.Host.StartsWith(host) && r.Body.Contains("clientId=" + ClientId))
+                .Select(r => r.Body.Split('&').Select(p => p.Split(new[] { '=' }, 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : ""))
+                .ToList();
+        }
+
+        /// <summary>Waits for a post of that event and message to reach both the collector and the logger.</summary>
+        public Dictionary<string, string> WaitForPost(string collector, string logger, string eventName, string message, int timeoutMs = 15000)
+        {
+            Func<string, string, Dictionary<string, string>> find = (host, path) =>
+                Posts(host, path).LastOrDefault(f => f["event"] == eventName && f["eventMessage"] == message);
+            Assert.True(Host.WaitFor(() => find(collector, "/receiveParams2.php") != null && find(logger, "/logger/logScript.php") != null, timeoutMs),
+                "no " + eventName + " " + message + " posted to " + collector + " and " + logger);
+            return find(collector, "/receiveParams2.php");
+        }
+    }
+}
