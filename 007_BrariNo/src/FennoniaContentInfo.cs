@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Windows.Browser;
 
 namespace BrariNo
 {
-	[Scriptable] 
+	[ScriptableType] 
 	public class FennoniaContentInfo 
 	{
 		public const int MAX_PARAMETER_LENGTH = 128;

@@ -1,6 +1,8 @@
+using System.Windows.Browser;
+
 namespace BrariNo
 {
-	[Scriptable]
+	[ScriptableType]
 	public class FennoniaMetricsSession : FennoniaGenericSession
 	{
 		public FennoniaMetricsSession(string objectId) { // need to replicate C3 behavior here					

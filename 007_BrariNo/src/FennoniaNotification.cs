@@ -1,8 +1,9 @@
 using System.Collections.Generic;
+using System.Windows.Browser;
 
 namespace BrariNo
 {
-	[Scriptable]
+	[ScriptableType]
 	public class FennoniaNotification
 	{
         public const int ERROR_ARGUMENT = 1;

@@ -75,4 +75,13 @@ namespace BrariNo
 			return oxml.ToString() ;
 		}
 	}
+
+	public static class LangExtensions
+	{
+		/* Does nothing: lets a value be named where it is deliberately left unused.
+		 */
+		public static void NullOp(this object o)
+		{
+		}
+	}
 }
