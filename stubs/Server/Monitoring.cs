@@ -7,6 +7,7 @@
 // Every request is recorded by the server; pings and reports are answered "OK".
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 
@@ -30,7 +31,7 @@ namespace StandIn.Server
             return context.Request.Path.Value.EndsWith(file, StringComparison.OrdinalIgnoreCase);
         }
 
-        static System.Threading.Tasks.Task Configuration(HttpContext context, ServerState state)
+        static Task Configuration(HttpContext context, ServerState state)
         {
             var path = context.Request.Path.Value;
             var service = path.Substring(0, path.Length - "/livepass.xml".Length);
