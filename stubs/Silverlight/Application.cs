@@ -131,69 +131,6 @@ namespace System.Windows
         }
     }
 
-    public sealed class SilverlightHost
-    {
-        internal SilverlightHost()
-        {
-            Content = new Content();
-            Settings = new Settings();
-        }
-
-        public Content Content { get; private set; }
-        public Settings Settings { get; private set; }
-        public Uri Source { get { return Silverlight.Hosting.BrowserPage.Current.DocumentUri; } }
-        public string Background { get { return "White"; } }
-        public bool IsLoaded { get { return true; } }
-    }
-
-    public sealed class Content
-    {
-        bool fullScreen;
-
-        internal Content()
-        {
-            ActualWidth = 640;
-            ActualHeight = 360;
-        }
-
-        public double ActualWidth { get; internal set; }
-        public double ActualHeight { get; internal set; }
-        public FullScreenOptions FullScreenOptions { get; set; }
-        public double ZoomFactor { get { return 1; } }
-
-        public bool IsFullScreen
-        {
-            get { return fullScreen; }
-            set
-            {
-                if (fullScreen == value) return;
-                fullScreen = value;
-                ActualWidth = value ? 1920 : 640;
-                ActualHeight = value ? 1080 : 360;
-                var handler = FullScreenChanged;
-                if (handler != null) handler(this, EventArgs.Empty);
-                var resized = Resized;
-                if (resized != null) resized(this, EventArgs.Empty);
-            }
-        }
-
-        public event EventHandler FullScreenChanged;
-        public event EventHandler Resized;
-    }
-
-    public sealed class Settings
-    {
-        internal Settings()
-        {
-            EnableHTMLAccess = true;
-        }
-
-        public bool EnableHTMLAccess { get; internal set; }
-        public bool EnableFrameRateCounter { get; set; }
-        public int MaxFrameRate { get; set; }
-        public bool EnableRedrawRegions { get; set; }
-    }
-
     public sealed class Deployment : DependencyObject
     {
         static readonly Deployment current = new Deployment();
@@ -292,6 +229,69 @@ namespace System.Windows
 
 namespace System.Windows.Interop
 {
+    public sealed class SilverlightHost
+    {
+        internal SilverlightHost()
+        {
+            Content = new Content();
+            Settings = new Settings();
+        }
+
+        public Content Content { get; private set; }
+        public Settings Settings { get; private set; }
+        public Uri Source { get { return Silverlight.Hosting.BrowserPage.Current.DocumentUri; } }
+        public string Background { get { return "White"; } }
+        public bool IsLoaded { get { return true; } }
+    }
+
+    public sealed class Content
+    {
+        bool fullScreen;
+
+        internal Content()
+        {
+            ActualWidth = 640;
+            ActualHeight = 360;
+        }
+
+        public double ActualWidth { get; internal set; }
+        public double ActualHeight { get; internal set; }
+        public FullScreenOptions FullScreenOptions { get; set; }
+        public double ZoomFactor { get { return 1; } }
+
+        public bool IsFullScreen
+        {
+            get { return fullScreen; }
+            set
+            {
+                if (fullScreen == value) return;
+                fullScreen = value;
+                ActualWidth = value ? 1920 : 640;
+                ActualHeight = value ? 1080 : 360;
+                var handler = FullScreenChanged;
+                if (handler != null) handler(this, EventArgs.Empty);
+                var resized = Resized;
+                if (resized != null) resized(this, EventArgs.Empty);
+            }
+        }
+
+        public event EventHandler FullScreenChanged;
+        public event EventHandler Resized;
+    }
+
+    public sealed class Settings
+    {
+        internal Settings()
+        {
+            EnableHTMLAccess = true;
+        }
+
+        public bool EnableHTMLAccess { get; internal set; }
+        public bool EnableFrameRateCounter { get; set; }
+        public int MaxFrameRate { get; set; }
+        public bool EnableRedrawRegions { get; set; }
+    }
+
     [Flags]
     public enum FullScreenOptions
     {

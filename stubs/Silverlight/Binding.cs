@@ -171,6 +171,12 @@ namespace System.Windows.Data
         }
 
         /// <summary>Follows the path again from the source and updates the target.</summary>
+        /// <summary>True when the source is found through the element tree (a name or the templated parent).</summary>
+        internal bool FollowsTree
+        {
+            get { return ParentBinding.Source == null && (ParentBinding.ElementName != null || ParentBinding.RelativeSource != null || property == FrameworkElement.DataContextProperty); }
+        }
+
         internal void Refresh()
         {
             if (!attached) return;
@@ -421,11 +427,11 @@ namespace System.Windows
                     return true;
                 }
             }
-            var pi = o.GetType().GetProperty(step.Name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.FlattenHierarchy);
+            var pi = o.GetType().GetProperty(step.Name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy);
             if (pi == null || pi.GetIndexParameters().Length > 0) return false;
             try
             {
-                value = pi.GetValue(o, null);
+                value = pi.GetValue(pi.GetGetMethod().IsStatic ? null : o, null);
             }
             catch (TargetInvocationException)
             {

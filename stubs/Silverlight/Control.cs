@@ -316,7 +316,7 @@ namespace System.Windows.Controls
     public class ContentControl : Control
     {
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(ContentControl), new PropertyMetadata(null, (d, e) => ((ContentControl)d).ContentChanged(e.OldValue, e.NewValue)));
-        public static readonly DependencyProperty ContentTemplateProperty = DependencyProperty.Register("ContentTemplate", typeof(DataTemplate), typeof(ContentControl), new PropertyMetadata(null, (d, e) => ((ContentControl)d).ContentChanged(null, ((ContentControl)d).Content)));
+        public static readonly DependencyProperty ContentTemplateProperty = DependencyProperty.Register("ContentTemplate", typeof(DataTemplate), typeof(ContentControl), new PropertyMetadata(null, (d, e) => ((ContentControl)d).ShowWithoutTemplate()));
 
         ContentPresenter implicitPresenter;
 
@@ -338,16 +338,14 @@ namespace System.Windows.Controls
 
         void ContentChanged(object oldContent, object newContent)
         {
-            var oldElement = oldContent as UIElement;
-            if (oldElement != null && ((FrameworkElement)oldElement).Parent == this) RemoveChild(oldElement);
-            if (TemplateRoot == null) ShowWithoutTemplate();
+            ShowWithoutTemplate();
             OnContentChanged(oldContent, newContent);
         }
 
-        /// <summary>A content control without a template shows its content as a ContentPresenter would.</summary>
+        /// <summary>A content control without a template (once its default style is in) shows its content as a ContentPresenter would.</summary>
         void ShowWithoutTemplate()
         {
-            if (Template != null) return;
+            if (!IsLoaded || Template != null) return;
             if (implicitPresenter == null)
             {
                 implicitPresenter = new ContentPresenter();
@@ -360,7 +358,7 @@ namespace System.Windows.Controls
         internal override void OnAttaching()
         {
             base.OnAttaching();
-            if (TemplateRoot == null) ShowWithoutTemplate();
+            ShowWithoutTemplate();
         }
 
         internal override IEnumerable<UIElement> VisualChildren
@@ -426,7 +424,6 @@ namespace System.Windows.Controls
             shownTemplate = template;
             if (child != null)
             {
-                var owner = (FrameworkElement)Owner ?? this;
                 if (child.Parent == this) RemoveChild(child);
                 child = null;
             }
@@ -435,8 +432,9 @@ namespace System.Windows.Controls
             if (element != null)
             {
                 child = element;
-                if (element.Parent is Panel) ((Panel)element.Parent).Children.Remove(element);
-                if (element.Parent != null) return;
+                var parent = element.Parent as FrameworkElement;
+                if (parent is Panel) ((Panel)parent).Children.Remove(element);
+                else if (parent != null) parent.RemoveChild(element);
             }
             else if (template != null)
             {

@@ -241,6 +241,13 @@ namespace System.Windows
             return entries.TryGetValue(dp, out e) ? e.Binding : null;
         }
 
+        /// <summary>After the object joins a tree: bindings to named elements or the templated parent look again.</summary>
+        internal void RefreshTreeBindings()
+        {
+            foreach (var e in new List<Entry>(entries.Values))
+                if (e.Binding != null && e.Binding.FollowsTree) e.Binding.Refresh();
+        }
+
         Entry GetEntry(DependencyProperty dp)
         {
             Entry e;

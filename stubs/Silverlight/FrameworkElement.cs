@@ -533,6 +533,7 @@ namespace System.Windows
         {
             if (loaded) return;
             loaded = true;
+            RefreshTreeBindings();
             OnAttaching();
             foreach (var child in VisualChildren.ToList())
             {

@@ -127,6 +127,7 @@ namespace Microsoft.Web.Media.SmoothStreaming
         /// <summary>The licence server named by the manifest's protection header (null: not protected).</summary>
         internal Uri LicenseServer { get; set; }
         internal bool IsProtected { get; set; }
+        internal string KeyId { get; set; }
         public event EventHandler<StreamUpdatedListEventArgs> SelectStreamsCompleted;
 
         internal void RaiseSelectStreamsCompleted(SegmentInfo segment)
@@ -163,11 +164,32 @@ namespace Microsoft.Web.Media.SmoothStreaming
             {
                 manifest.IsProtected = true;
                 var header = protection.Descendants("ProtectionHeader").Select(h => h.Value).FirstOrDefault();
+                manifest.KeyId = header == null ? "" : System.Text.RegularExpressions.Regex.Match(header, "<KID>([^<]+)</KID>").Groups[1].Value;
                 var server = header == null ? null : System.Text.RegularExpressions.Regex.Match(header, "<LA_URL>([^<]+)</LA_URL>").Groups[1].Value;
                 if (!string.IsNullOrEmpty(server)) manifest.LicenseServer = new Uri(server);
             }
             return manifest;
         }
+    }
+
+    public enum ClipProgress
+    {
+        Start,
+        FirstQuartile,
+        Midpoint,
+        ThirdQuartile,
+        MediaEnded
+    }
+
+    /// <summary>A clip (an ad) played inside the main media; the stand-in schedules none.</summary>
+    public class ClipPlaybackEventArgs : EventArgs
+    {
+        public ClipProgress Progress { get; internal set; }
+    }
+
+    public class ClipEventArgs : EventArgs
+    {
+        public Exception Error { get; internal set; }
     }
 
     public class TrackChangedEventArgs : EventArgs
@@ -253,6 +275,7 @@ namespace Microsoft.Web.Media.SmoothStreaming
         public TrackInfo VideoPlaybackTrack { get; private set; }
         public TrackInfo VideoDownloadTrack { get { return downloadTrack; } }
         public PlaybackStartPosition LivePlaybackStartPosition { get; set; }
+        public LicenseAcquirer LicenseAcquirer { get; set; }
         public int NaturalVideoWidth { get { return VideoPlaybackTrack == null ? 0 : 1280; } }
         public int NaturalVideoHeight { get { return VideoPlaybackTrack == null ? 0 : 720; } }
         public bool IsSmoothStream { get; private set; }
@@ -282,6 +305,8 @@ namespace Microsoft.Web.Media.SmoothStreaming
         public event EventHandler<EventArgs> ManifestReady;
         public event EventHandler<TrackChangedEventArgs> DownloadTrackChanged;
         public event EventHandler<TrackChangedEventArgs> PlaybackTrackChanged;
+        public event EventHandler<ClipPlaybackEventArgs> ClipProgressUpdate;
+        public event EventHandler<ClipEventArgs> ClipError;
 
         void SetState(SmoothStreamingMediaElementState now)
         {
@@ -377,11 +402,23 @@ namespace Microsoft.Web.Media.SmoothStreaming
             if (AutoPlay && state == SmoothStreamingMediaElementState.Stopped) Play();
         }
 
-        /// <summary>Protected content needs a licence, which nothing here can give.</summary>
+        /// <summary>Protected content: the licence acquirer gets a challenge for the manifest's key; a refused licence fails the media.</summary>
         void AcquireLicense()
         {
             SetState(SmoothStreamingMediaElementState.AcquiringLicense);
-            Fail(new InvalidOperationException("No licence for protected content"));
+            var acquirer = LicenseAcquirer ?? new LicenseAcquirer();
+            int mine = generation;
+            EventHandler<System.ComponentModel.AsyncCompletedEventArgs> done = null;
+            done = (s, e) =>
+            {
+                acquirer.AcquireLicenseCompleted -= done;
+                if (mine != generation) return;
+                if (e.Error != null) Fail(e.Error);
+                else FinishOpening();
+            };
+            acquirer.AcquireLicenseCompleted += done;
+            var challenge = "<Challenge><KeyId>" + ManifestInfo.KeyId + "</KeyId></Challenge>";
+            acquirer.AcquireLicense(new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(challenge)), ManifestInfo.LicenseServer);
         }
 
         void Fail(Exception error)

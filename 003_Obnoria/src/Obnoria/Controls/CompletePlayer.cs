@@ -16,19 +16,16 @@ namespace Obnoria.Controls
     using Microsoft.Web.Media.SmoothStreaming;
     using System.Windows.Controls;
     using Microsoft.SilverlightMediaFramework;
-    using Obnoria.Util;
     using Obnoria.Services.Access;
     using Obnoria.Model.Helpers;
     using Obnoria.Model.Logging;
     using Microsoft.SilverlightMediaFramework.Player;
     using Obnoria.Services;
-    using Obnoria.AccessUI;
-    using MVVM.Util;
     using System.Xml.Linq;
-    using Microsoft.SilverlightMediaFramework.Utilities.Extensions;
     using Obnoria.ViewModels;
     using System.Reflection;
     using System.ComponentModel;
+    using CoreSmoothStreamingMediaElement = Obnoria.Controls.Toolbox.CoreSmoothStreamingMediaElement;
 	#endregion
 
     /// <summary>
@@ -82,9 +79,9 @@ namespace Obnoria.Controls
 
 			ControlsPaddingProperty = DependencyProperty.Register("ControlsPadding", typeof(Thickness), typeof(CompletePlayer), new PropertyMetadata(new Thickness(0)));
 
-			AdOptionsProperty = DependencyProperty.Register("AdOptions", typeof(AdOptions), typeof(CompletePlayer), new PropertyMetadata(new AdOptions { IsAdsAllowed = true }));
+			AdOptionsProperty = DependencyProperty.Register("AdOptions", typeof(AdOptions), typeof(CompletePlayer), new PropertyMetadata(new AdOptions { IsAdsAllowed = true }, OnExposedPropertyChanged));
 
-			IsAssetInfoOverlayEnabledProperty = DependencyProperty.Register("IsAssetInfoOverlayEnabled", typeof(bool), typeof(CompletePlayer), new PropertyMetadata(true));
+			IsAssetInfoOverlayEnabledProperty = DependencyProperty.Register("IsAssetInfoOverlayEnabled", typeof(bool), typeof(CompletePlayer), new PropertyMetadata(true, OnExposedPropertyChanged));
 
 			VideoPlayerStyleProperty = DependencyProperty.Register("VideoPlayerStyle", typeof(Style), typeof(CompletePlayer), new PropertyMetadata(null, OnVideoPlayerStylePropertyChanged));
 
@@ -729,23 +726,23 @@ namespace Obnoria.Controls
 				viewModel.ControlPropertyInternallyChanged += viewModel_ControlPropertyInternallyChanged;
 
 				// events
-                viewModel.AccessUserCancelled += AccessUserCancelled;
-                viewModel.BandwidthTestEnded += BandwidthTestEnded;
-                viewModel.BandwidthTestStarting += BandwidthTestStarting;
-                viewModel.PositionUpdated += PositionUpdated;
-                viewModel.LoginRequested += LoginRequested;
-                viewModel.PlaybackCompleted += PlaybackCompleted;
-                viewModel.PlaybackEnded += PlaybackEnded;
-                viewModel.PlaybackFailed += PlaybackFailed;
-                viewModel.PlaybackGeoBlocked += PlaybackGeoBlocked;
-                viewModel.PlaybackReadyToStart += PlaybackReadyToStart;
-                viewModel.PlaybackStarted += PlaybackStarted;
-                viewModel.PlaybackStopped += PlaybackStopped;
-                viewModel.PlaylistEntryChanged += PlaylistEntryChanged;
-                viewModel.PurchaseCompleted += PurchaseCompleted;
-                viewModel.PurchaseRequested += PurchaseRequested;
-                viewModel.TransmissionNotStarted += TransmissionNotStarted;
-                viewModel.UserAuthenticated += UserAuthenticated;
+                viewModel.AccessUserCancelled += (s, e) => { if (AccessUserCancelled != null) AccessUserCancelled(s, e); };
+                viewModel.BandwidthTestEnded += (s, e) => { if (BandwidthTestEnded != null) BandwidthTestEnded(s, e); };
+                viewModel.BandwidthTestStarting += (s, e) => { if (BandwidthTestStarting != null) BandwidthTestStarting(s, e); };
+                viewModel.PositionUpdated += (s, e) => { if (PositionUpdated != null) PositionUpdated(s, e); };
+                viewModel.LoginRequested += (s, e) => { if (LoginRequested != null) LoginRequested(s, e); };
+                viewModel.PlaybackCompleted += (s, e) => { if (PlaybackCompleted != null) PlaybackCompleted(s, e); };
+                viewModel.PlaybackEnded += (s, e) => { if (PlaybackEnded != null) PlaybackEnded(s, e); };
+                viewModel.PlaybackFailed += (s, e) => { if (PlaybackFailed != null) PlaybackFailed(s, e); };
+                viewModel.PlaybackGeoBlocked += (s, e) => { if (PlaybackGeoBlocked != null) PlaybackGeoBlocked(s, e); };
+                viewModel.PlaybackReadyToStart += (s, e) => { if (PlaybackReadyToStart != null) PlaybackReadyToStart(s, e); };
+                viewModel.PlaybackStarted += (s, e) => { if (PlaybackStarted != null) PlaybackStarted(s, e); };
+                viewModel.PlaybackStopped += (s, e) => { if (PlaybackStopped != null) PlaybackStopped(s, e); };
+                viewModel.PlaylistEntryChanged += (s, e) => { if (PlaylistEntryChanged != null) PlaylistEntryChanged(s, e); };
+                viewModel.PurchaseCompleted += (s, e) => { if (PurchaseCompleted != null) PurchaseCompleted(s, e); };
+                viewModel.PurchaseRequested += (s, e) => { if (PurchaseRequested != null) PurchaseRequested(s, e); };
+                viewModel.TransmissionNotStarted += (s, e) => { if (TransmissionNotStarted != null) TransmissionNotStarted(s, e); };
+                viewModel.UserAuthenticated += (s, e) => { if (UserAuthenticated != null) UserAuthenticated(s, e); };
 				// property defaults
 				viewModel.Volume					  = Settings.DefaultVolume;
 				viewModel.IspName					  = Settings.IspName;
@@ -755,6 +752,7 @@ namespace Obnoria.Controls
 				if (mediaElement != null)
 				{
 					ApplyExposedProperties();
+					videoPlayer.DataContext = viewModel;
 					SetupBindingsAndEvents();
 				}
 			}
@@ -787,8 +785,8 @@ namespace Obnoria.Controls
 			backstage = GetTemplateChild(ElementName.Backstage) as Backstage;
 			poster = GetTemplateChild(ElementName.Poster) as Poster;
 
-			// wire up if view model is ready
-			if (viewModel != null)
+			// wire up if view model and media element are ready
+			if (viewModel != null && mediaElement != null)
 			{
 				ApplyExposedProperties();
 				videoPlayer.DataContext = viewModel;
@@ -921,7 +919,7 @@ namespace Obnoria.Controls
 		{
 			if (addRemoveAccessView(true))
 			{
-				accessService.InitPurchase(e.Result);
+				accessService.InitPurchase(e.Result, -1, -1);
 				ObservablePropertyChanged.OnChanged(accessService.Data, s => s.PaymentCompleted).DoOnce(s => OnPaymentCompleted());
 			}
 		}

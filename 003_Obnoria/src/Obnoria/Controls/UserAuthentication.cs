@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Collections.Generic;
-using Microsoft.SilverlightMediaFramework.Utilities.Logging;
 using Obnoria.Data;
 using Obnoria.Data.oldAndBad;
 using Obnoria.Model;
@@ -88,14 +87,14 @@ namespace Obnoria.Controls
 	        {
 		        if (add)
 		        {
-			        if (templateRoot != null && !templateRoot.Children.Contains(accessService.AccessView))
+			        if (templateRoot != null && !templateRoot.Children.Contains((FrameworkElement)accessService.AccessView))
 			        {
-				        templateRoot.Children.Add(accessService.AccessView);
+				        templateRoot.Children.Add((FrameworkElement)accessService.AccessView);
 			        }
 		        }
-		        else if (templateRoot != null && templateRoot.Children.Contains(accessService.AccessView))
+		        else if (templateRoot != null && templateRoot.Children.Contains((FrameworkElement)accessService.AccessView))
 		        {
-			        templateRoot.Children.Remove(accessService.AccessView);
+			        templateRoot.Children.Remove((FrameworkElement)accessService.AccessView);
 		        }
 		        return true;
 	        }

@@ -59,6 +59,15 @@ namespace Obnoria.Services
         protected AdType currentAdType;
         protected AdOptions currentAdOptions;
 
+        public virtual void Init(CoreSmoothStreamingMediaElement mediaElement)
+        {
+            this.mediaElement = mediaElement;
+            mediaElement.ClipProgressUpdate += mediaElement_ClipProgressUpdate;
+            mediaElement.ClipError += mediaElement_ClipError;
+            mediaElement.MediaEnded += mediaElement_MediaEnded;
+            mediaElement.MediaOpened += mediaElement_MediaOpened;
+        }
+
         /// <summary>
         /// Only the Start and MediaEnded stages raise events; every other clip progress value is
         /// ignored.

@@ -1,7 +1,6 @@
 /*
  * Assembly-internal handler signature for control property changes.
  */
-using Obnoria.ViewModels.Helpers;
 
 namespace Obnoria.ViewModels
 {

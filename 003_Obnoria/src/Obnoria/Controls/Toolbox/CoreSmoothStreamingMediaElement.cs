@@ -136,7 +136,7 @@ namespace Obnoria.Controls.Toolbox
                 this.CurrentStateChanged += new RoutedEventHandler(VideoElement_CurrentStateChanged);
                 this.MediaOpened += new RoutedEventHandler(VideoElement_MediaOpened);
                 this.ManifestReady += new EventHandler<EventArgs>(CoreSmoothStreamingMediaElement_ManifestReady);
-                this.MediaEnded += new RoutedEventHandler(VideoElement_MediaEnded);
+                base.MediaEnded += new RoutedEventHandler(VideoElement_MediaEnded);
                 this.MediaFailed += new EventHandler<ExceptionRoutedEventArgs>(VideoElement_MediaFailed);
 
                 // Set up a timer to do the presented start times
