@@ -124,7 +124,7 @@ namespace StandIn.Server
     }
 
     /// <summary>What the parts share: the data folder and the records.</summary>
-    public sealed class ServerState
+    public sealed partial class ServerState
     {
         readonly StandInServer server;
 

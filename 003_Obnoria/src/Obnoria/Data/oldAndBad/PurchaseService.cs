@@ -263,6 +263,7 @@ namespace Obnoria.Data.oldAndBad
                                                               result => result.Descendants("voucher"),
                                                               (result, voucher) => new VoucherResult
                                                               {
+                                                                  OrderId = (string) result.Element("orderId"),
                                                                   DiscountAmount = ParseUtility.ParseDouble(voucher.Element("discountamount")),
                                                                   IsDiscountVoucher = ParseUtility.ParseBool(voucher.Element("isdiscount")),
                                                                   ProductProviderId = ParseUtility.ParseLong(voucher.Element("productproviderId"))
