@@ -82,7 +82,7 @@ namespace Obnoria.Data.Tests
         }
 
         [Fact]
-        public void A4_items_become_in_stream_envelopes_that_InStreamItemsClient_turns_into_items()
+        public void A4_items_become_in_stream_envelopes_that_InStreamItemsClient_turns_into_item_markers()
         {
             var global = host.Ui(() => Settings.Global);
             ItemsClient items = null;
@@ -112,6 +112,18 @@ namespace Obnoria.Data.Tests
             Assert.Equal("http://media.example/images/items/1002-2.jpg", added[1].ImageUrl);
             Assert.Equal(TimeSpan.FromSeconds(35), added[1].TimeBegin);
             Assert.Equal(TimeSpan.FromSeconds(45.5), added[1].TimeEnd);
+
+            object clicked = null;
+            host.Ui(() =>
+            {
+                var marker = new ItemMarker { Item = added[1], Time = added[1].TimeBegin };
+                Assert.Equal("Item", marker.ItemType);
+                System.Windows.RoutedEventHandler click = (s, e) => clicked = s;
+                ItemMarker.MarkerClicked += click;
+                marker.OnMarkerClicked(marker);
+                ItemMarker.MarkerClicked -= click;
+            });
+            Assert.NotNull(clicked);
         }
 
         [Fact]

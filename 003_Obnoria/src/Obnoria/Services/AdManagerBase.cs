@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.SilverlightMediaFramework.Utilities.Logging;
 using Microsoft.Web.Media.SmoothStreaming;
 using Obnoria.Controls.Toolbox;
 using Obnoria.Model;
