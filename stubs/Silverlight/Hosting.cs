@@ -240,8 +240,9 @@ namespace Silverlight.Hosting
             {
                 var target = Page.GetRegistered(objectName);
                 if (target == null) throw new InvalidOperationException("No scriptable object " + objectName);
-                var candidates = target.GetType().GetMethods().Where(m => m.Name == method && m.GetParameters().Length == args.Length).ToList();
-                foreach (var m in candidates.OrderBy(m => m.GetParameters().Count(p => p.ParameterType == typeof(string))))
+                var candidates = target.GetType().GetMethods().Where(m => m.Name == method && m.GetParameters().Length == args.Length)
+                    .OrderByDescending(m => m.GetParameters().Select((p, i) => args[i] != null && p.ParameterType == args[i].GetType()).Count(exact => exact)).ToList();
+                foreach (var m in candidates)
                 {
                     object[] converted;
                     if (!TryConvert(args, m.GetParameters(), out converted)) continue;
@@ -267,9 +268,11 @@ namespace Silverlight.Hosting
                 var s = args[i] as string;
                 try
                 {
-                    if (s == null || t == typeof(string) || t == typeof(object)) converted[i] = args[i];
-                    else if (t == typeof(bool)) converted[i] = bool.Parse(s);
-                    else converted[i] = Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
+                    if (args[i] == null || t == typeof(object) || t.IsInstanceOfType(args[i])) converted[i] = args[i];
+                    else if (t == typeof(bool) && s != null) converted[i] = bool.Parse(s);
+                    else if (s == null && t == typeof(string)) return false;
+                    else if (t == typeof(int) && (s ?? Convert.ToString(args[i], CultureInfo.InvariantCulture)).Contains(".")) return false;
+                    else converted[i] = Convert.ChangeType(args[i], t, CultureInfo.InvariantCulture);
                 }
                 catch (FormatException)
                 {

@@ -230,7 +230,9 @@ namespace System.Windows.Markup
             if (name != null)
             {
                 names[name] = obj;
+                var namePi = fe != null ? null : type.GetProperty("Name");
                 if (fe != null) fe.Name = name;
+                else if (namePi != null && namePi.PropertyType == typeof(string) && namePi.CanWrite) namePi.SetValue(obj, name, null);
             }
 
             var template = obj as FrameworkTemplate;

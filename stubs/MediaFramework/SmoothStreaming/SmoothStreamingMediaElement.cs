@@ -319,6 +319,8 @@ namespace Microsoft.Web.Media.SmoothStreaming
         /// <summary>Fetches the manifest (or checks the plain file) and opens the media.</summary>
         void Open(Uri source, bool smooth)
         {
+            // clearing one source while the other one is set leaves the media alone
+            if (source == null && (smooth ? Source : SmoothStreamingSource) != null) return;
             StopClock();
             int mine = ++generation;
             ManifestInfo = null;
@@ -396,10 +398,11 @@ namespace Microsoft.Web.Media.SmoothStreaming
         void FinishOpening()
         {
             if (IsLive && LivePlaybackStartPosition == PlaybackStartPosition.Default) position = NaturalDuration;
-            SetState(SmoothStreamingMediaElementState.Stopped);
             var opened = MediaOpened;
             if (opened != null) opened(this, new RoutedEventArgs { OriginalSource = this });
-            if (AutoPlay && state == SmoothStreamingMediaElementState.Stopped) Play();
+            if (state != SmoothStreamingMediaElementState.Opening && state != SmoothStreamingMediaElementState.AcquiringLicense) return;
+            if (AutoPlay) Play();
+            else SetState(SmoothStreamingMediaElementState.Paused);
         }
 
         /// <summary>Protected content: the licence acquirer gets a challenge for the manifest's key; a refused licence fails the media.</summary>

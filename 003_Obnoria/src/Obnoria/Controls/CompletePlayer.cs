@@ -730,7 +730,7 @@ namespace Obnoria.Controls
                 viewModel.BandwidthTestEnded += (s, e) => { if (BandwidthTestEnded != null) BandwidthTestEnded(s, e); };
                 viewModel.BandwidthTestStarting += (s, e) => { if (BandwidthTestStarting != null) BandwidthTestStarting(s, e); };
                 viewModel.PositionUpdated += (s, e) => { if (PositionUpdated != null) PositionUpdated(s, e); };
-                viewModel.LoginRequested += (s, e) => { if (LoginRequested != null) LoginRequested(s, e); };
+                viewModel.LoginRequested += LoginRequested;
                 viewModel.PlaybackCompleted += (s, e) => { if (PlaybackCompleted != null) PlaybackCompleted(s, e); };
                 viewModel.PlaybackEnded += (s, e) => { if (PlaybackEnded != null) PlaybackEnded(s, e); };
                 viewModel.PlaybackFailed += (s, e) => { if (PlaybackFailed != null) PlaybackFailed(s, e); };
@@ -740,7 +740,7 @@ namespace Obnoria.Controls
                 viewModel.PlaybackStopped += (s, e) => { if (PlaybackStopped != null) PlaybackStopped(s, e); };
                 viewModel.PlaylistEntryChanged += (s, e) => { if (PlaylistEntryChanged != null) PlaylistEntryChanged(s, e); };
                 viewModel.PurchaseCompleted += (s, e) => { if (PurchaseCompleted != null) PurchaseCompleted(s, e); };
-                viewModel.PurchaseRequested += (s, e) => { if (PurchaseRequested != null) PurchaseRequested(s, e); };
+                viewModel.PurchaseRequested += PurchaseRequested;
                 viewModel.TransmissionNotStarted += (s, e) => { if (TransmissionNotStarted != null) TransmissionNotStarted(s, e); };
                 viewModel.UserAuthenticated += (s, e) => { if (UserAuthenticated != null) UserAuthenticated(s, e); };
 				// property defaults
