@@ -191,28 +191,27 @@ namespace Silverlight.Hosting
 
         internal ScriptObject GetScriptObject(string name)
         {
-            return ScriptObjectNames.Contains(name) ? new PageScriptObject(this, name) : null;
+            return ScriptObjectNames.Contains(name) ? new PageScriptObject(name) : null;
         }
 
+        /// <summary>A page script object: its functions record their calls on the page the plug-in is in.</summary>
         class PageScriptObject : ScriptObject
         {
-            readonly BrowserPage page;
             readonly string name;
 
-            public PageScriptObject(BrowserPage page, string name)
+            public PageScriptObject(string name)
             {
-                this.page = page;
                 this.name = name;
             }
 
             public override object GetProperty(string property)
             {
-                return new PageScriptObject(page, name + "." + property);
+                return new PageScriptObject(name + "." + property);
             }
 
             public override object Invoke(string method, params object[] args)
             {
-                page.Record(name + "." + method, args);
+                Current.Record(name + "." + method, args);
                 return null;
             }
         }

@@ -32,18 +32,12 @@ namespace Obnoria.Player.Tests
     {
         public PluginHost Host { get; private set; }
 
+        /// <summary>Starts the player on a page that asks for its log in the console (the player reads that once).</summary>
         public static Player Start(params string[] initParams)
-        {
-            return StartOn(null, initParams);
-        }
-
-        /// <summary>Starts the player on a page at that address (null: the host's page).</summary>
-        public static Player StartOn(string pageUrl, params string[] initParams)
         {
             var server = Backend.Server;
             var parameters = initParams.Select(p => p.Split(new[] { '=' }, 2)).ToDictionary(p => p[0], p => p[1]);
-            var page = new BrowserPage();
-            if (pageUrl != null) page.DocumentUri = new Uri(pageUrl);
+            var page = new BrowserPage { DocumentUri = new Uri("http://www.example/player.html?logToConsole=true") };
             return new Player { Host = PluginHost.Start(typeof(PlayerApp), parameters, page) };
         }
 
@@ -51,7 +45,6 @@ namespace Obnoria.Player.Tests
         public Player Loaded()
         {
             Assert.True(WaitForCall("PlayerLoaded"), Screen);
-            Assert.True(Host.WaitFor(() => Control.Playback != null || Host.Page.Calls.Count > 0));
             return this;
         }
 

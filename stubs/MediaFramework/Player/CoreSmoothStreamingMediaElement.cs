@@ -2,7 +2,9 @@
 // its media element over the Smooth Streaming stand-in, with the framework's playback states;
 // timeline markers and the controls that show them; the collection of in-stream data.
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Linq;
@@ -65,23 +67,59 @@ namespace Microsoft.SilverlightMediaFramework.Player
         public ObservableCollection<Marker> Markers { get; private set; }
     }
 
-    /// <summary>Shows one marker (its DataContext); a click on it is the marker's click.</summary>
+    /// <summary>Shows one marker (its DataContext); a click on it is the marker's click, sent by this control.</summary>
     public class MarkerControl : Control
     {
         internal override void OnMouseLeftButtonUpCore(System.Windows.Input.MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonUpCore(e);
             var marker = DataContext as Marker;
-            if (marker != null) marker.OnMarkerClicked(marker);
+            if (marker != null) marker.OnMarkerClicked(this);
         }
     }
 
-    /// <summary>In-stream data: XML elements, added as text.</summary>
+    /// <summary>
+    /// In-stream data: the elements that in-stream envelopes carry. An envelope (InStreamEnvelope,
+    /// with Action ADD, REPLACE or REMOVE, its Id and the TargetID of an earlier envelope) adds its
+    /// content, replaces the content of its target, or removes it; any other element is added as it is.
+    /// </summary>
     public class InStreamDataCollection : ObservableCollection<XElement>
     {
+        readonly Dictionary<XElement, string> envelopeIds = new Dictionary<XElement, string>();
+
         public void AddElement(string element)
         {
-            Add(XElement.Parse(element));
+            var envelope = XElement.Parse(element);
+            if (envelope.Name.LocalName != "InStreamEnvelope")
+            {
+                Add(envelope);
+                return;
+            }
+            var id = (string)envelope.Attribute("Id");
+            var targetId = (string)envelope.Attribute("TargetID");
+            var content = envelope.Elements().FirstOrDefault();
+            var target = this.FirstOrDefault(e => envelopeIds.ContainsKey(e) && envelopeIds[e] == targetId);
+            switch (((string)envelope.Attribute("Action") ?? "ADD").ToUpperInvariant())
+            {
+                case "REMOVE":
+                    if (target != null)
+                    {
+                        envelopeIds.Remove(target);
+                        Remove(target);
+                    }
+                    break;
+                case "REPLACE":
+                    if (target == null || content == null) break;
+                    envelopeIds.Remove(target);
+                    envelopeIds[content] = id;
+                    this[IndexOf(target)] = content;
+                    break;
+                default:
+                    if (content == null) break;
+                    envelopeIds[content] = id;
+                    Add(content);
+                    break;
+            }
         }
     }
 

@@ -503,9 +503,9 @@ namespace Microsoft.Web.Media.SmoothStreaming
                 position = NaturalDuration;
                 StopClock();
                 ended = true;
+                SetState(SmoothStreamingMediaElementState.Paused);
                 var handler = MediaEnded;
                 if (handler != null) handler(this, new RoutedEventArgs { OriginalSource = this });
-                SetState(SmoothStreamingMediaElementState.Paused);
             }
         }
 

@@ -349,7 +349,7 @@ namespace Obnoria.Controls
         {
             this.Playback = new Playback { AssetId = assetId };
 
-            if (!this.viewModel.AutoPlay)
+            if (this.viewModel != null && !this.viewModel.AutoPlay)
             {
                 this.Play();
             }
@@ -359,7 +359,7 @@ namespace Obnoria.Controls
         {
             this.Playback = new Playback { AssetId = assetId, ItemId = itemId };
 
-            if (!this.viewModel.AutoPlay)
+            if (this.viewModel != null && !this.viewModel.AutoPlay)
             {
                 this.Play();
             }
@@ -369,7 +369,7 @@ namespace Obnoria.Controls
         {
             this.Playback = new Playback { AssetId = assetId, StartPosition = TimeSpan.FromSeconds(startPosition) };
 
-            if (!this.viewModel.AutoPlay)
+            if (this.viewModel != null && !this.viewModel.AutoPlay)
             {
                 this.Play();
             }
@@ -379,7 +379,7 @@ namespace Obnoria.Controls
         {
             this.Playback = new SimplePlayback { SourceUri = new Uri(url) };
 
-            if (!this.viewModel.AutoPlay)
+            if (this.viewModel != null && !this.viewModel.AutoPlay)
             {
                 this.Play();
             }
@@ -389,7 +389,7 @@ namespace Obnoria.Controls
         {
             this.Playback = new SimplePlayback { SourceUri = new Uri(url), StartPosition = TimeSpan.FromSeconds(startPosition) };
 
-            if (!this.viewModel.AutoPlay)
+            if (this.viewModel != null && !this.viewModel.AutoPlay)
             {
                 this.Play();
             }
@@ -399,7 +399,7 @@ namespace Obnoria.Controls
         {
             this.Playback = new SimpleLicensedPlayback { SourceUri = new Uri(url), StartPosition = TimeSpan.FromSeconds(startPosition), LicensingUri = new Uri(licensingUrl), AssetId = assetId };
 
-            if (!this.viewModel.AutoPlay)
+            if (this.viewModel != null && !this.viewModel.AutoPlay)
             {
                 this.Play();
             }
