@@ -148,5 +148,8 @@ namespace StandIn.Server
 
         /// <summary>While true the statistics collectors answer 503.</summary>
         public bool CollectorDown { get; set; }
+
+        /// <summary>While true the TV site's settings answer 503.</summary>
+        public bool SettingsDown { get; set; }
     }
 }

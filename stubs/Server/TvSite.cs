@@ -1,5 +1,6 @@
 // Stand-in server part: the TV site, from data/tv:
 //   GET /webtv/obnoria/sl/settings.do      the player settings (settings.xml), for any host and referrer
+//                                          (503 while a run has taken the settings down)
 //   GET /webtv/obnoria/sl/playback.do      progId, itemId, bw, referrer: the playback details of that
 //                                          programme (assets.xml), its status following the programme and
 //                                          the signed-in user; streams only with OK
@@ -28,7 +29,7 @@ namespace StandIn.Server
 
         public static void Map(WebApplication app, ServerState state)
         {
-            app.MapGet("/webtv/obnoria/sl/settings.do", () => Results.Text(File.ReadAllText(state.Data("tv/settings.xml")), "text/xml; charset=utf-8"));
+            app.MapGet("/webtv/obnoria/sl/settings.do", () => state.SettingsDown ? Results.StatusCode(503) : Results.Text(File.ReadAllText(state.Data("tv/settings.xml")), "text/xml; charset=utf-8"));
 
             app.MapGet("/webtv/obnoria/sl/playback.do", (HttpContext context, int progId, string itemId) =>
                 Answer.Xml(Playback(state, context, progId, Number(itemId))));

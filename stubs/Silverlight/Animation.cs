@@ -163,7 +163,19 @@ namespace System.Windows.Media.Animation
                 Apply();
                 return;
             }
-            timer = new DispatcherTimer { Interval = NaturalLength };
+            elapsed = TimeSpan.Zero;
+            Run();
+        }
+
+        TimeSpan elapsed;
+        DateTime startedAt;
+
+        /// <summary>Runs the rest of the storyboard's time, then holds its final values.</summary>
+        void Run()
+        {
+            startedAt = DateTime.UtcNow;
+            var rest = NaturalLength - elapsed;
+            timer = new DispatcherTimer { Interval = rest > TimeSpan.Zero ? rest : TimeSpan.FromMilliseconds(1) };
             timer.Tick += (s, e) =>
             {
                 timer.Stop();
@@ -193,22 +205,42 @@ namespace System.Windows.Media.Animation
             foreach (var u in undo) u();
             undo.Clear();
             state = ClockState.Stopped;
+            paused = false;
         }
 
         public void Pause()
         {
+            if (timer == null) return;
+            timer.Stop();
+            timer = null;
+            elapsed += DateTime.UtcNow - startedAt;
+            paused = true;
         }
+
+        bool paused;
 
         public void Resume()
         {
+            if (!paused) return;
+            paused = false;
+            Run();
         }
 
         public void Seek(TimeSpan offset)
         {
+            if (state != ClockState.Active) return;
+            elapsed = offset;
+            if (timer != null)
+            {
+                timer.Stop();
+                timer = null;
+                Run();
+            }
         }
 
         public void SeekAlignedToLastTick(TimeSpan offset)
         {
+            Seek(offset);
         }
 
         public void SkipToFill()

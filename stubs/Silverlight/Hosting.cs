@@ -223,14 +223,23 @@ namespace Silverlight.Hosting
             });
         }
 
+        /// <summary>The mouse moves over the element: it enters the element and what the element shows.</summary>
         public void MouseEnter(string target)
         {
-            Ui(() => Require(target).RaiseMouseEnter(true));
+            Ui(() =>
+            {
+                var e = Require(target);
+                foreach (var x in new[] { e }.Concat(Hosting.Screen.Descendants(e)).ToList()) x.RaiseMouseEnter(true);
+            });
         }
 
         public void MouseLeave(string target)
         {
-            Ui(() => Require(target).RaiseMouseEnter(false));
+            Ui(() =>
+            {
+                var e = Require(target);
+                foreach (var x in new[] { e }.Concat(Hosting.Screen.Descendants(e)).ToList()) x.RaiseMouseEnter(false);
+            });
         }
 
         /// <summary>Page script calls a method of an object the plug-in registered (e.g. "Player").</summary>

@@ -13,7 +13,6 @@ using SELDENOR.Services.Access;
 using System.Windows.Browser;
 using Microsoft.SilverlightMediaFramework;
 using Obnoria.Model.Helpers;
-using SELDENOR.Player.Vizrt;
 using Obnoria.Data;
 using Obnoria.Data.oldAndBad;
 using Obnoria.Utilities.App;
@@ -80,6 +79,7 @@ namespace SELDENOR.Controls
             isAccessViewsEnabled = true; // Optional
 
             this.UserAuthenticated += new EventHandler<SimpleEventArgs<Obnoria.Data.User>>(CompletePlayer_UserAuthenticated);
+            this.PlaybackReadyToStart += new EventHandler<SimpleEventArgs<PlaybackDetails>>(CompletePlayer_PlaybackReadyToStart);
 
             this.SizeChanged += new SizeChangedEventHandler(CompletePlayer_SizeChanged);
         }
@@ -174,7 +174,7 @@ namespace SELDENOR.Controls
             if (channelMenu != null && EnableChannelMenu) {
                 channelMenu.MenuEvent += (s, e) =>
                 {
-                    if (e.Type == MenuEventType.CLICK)
+                    if (e.Type == MenuEventArgs.EVENT_TYPE.MENU_SELECTED)
                     {
                         this.Play(e.Asset.AssetId);
                     }
@@ -291,6 +291,7 @@ namespace SELDENOR.Controls
         {
             if (pSuccess)
             {
+                Obnoria.Data.User.Global = null;
                 OnUserAuthenticationUpdated(null, AuthenticationStatus.LOGGED_OUT);
             }
         }

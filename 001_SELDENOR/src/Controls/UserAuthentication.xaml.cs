@@ -9,7 +9,11 @@ namespace SELDENOR.Controls
     public class UserAuthentication : Obnoria.Controls.UserAuthentication
     {
         public UserAuthentication()
-            : base(Settings.GetDefault(), new AccessService())
+            : base(Settings.GetDefault(), new SELDENOR.Services.Access.AccessService())
+        { }
+
+        public UserAuthentication(Obnoria.Model.Settings settings, IAccessService accessService)
+            : base(settings, accessService)
         { }
     }
 }

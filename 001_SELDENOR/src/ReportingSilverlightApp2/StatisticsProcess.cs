@@ -46,7 +46,6 @@ namespace ReportingSilverlightApp2
             _myClient = new WebClient();
             _clientStartUpTime = DateTime.UtcNow;
             _analytics = new Analytics();
-            _smoothPlayer.IsMuted = true;
             SetDebugTextBlock("Debug text should appear here if you're behind the click test bed. If not, you have to check the logs for clientId: " + _guid);
 
             eventQ = new List<PostInformation>();

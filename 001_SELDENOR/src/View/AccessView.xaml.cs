@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -9,12 +10,7 @@ using Obnoria.Data;
 using Obnoria.Data.oldAndBad;
 using Obnoria.Model;
 using Obnoria.Services.Access;
-using SELDENOR.Player.Utilities;
-using SELDENOR.Utilities;
 using SELDENOR.ViewModels;
-using SELDENOR.Views;
-using Utility = Obnoria.Utilities.Utility;
-using Obnoria.Localization;
 
 namespace SELDENOR.View
 {
@@ -67,6 +63,33 @@ namespace SELDENOR.View
             ModelView.ResendPassword();
         }
         #endregion Events, setup & teardown
+
+        #region IAccessView
+
+        IAccessService IAccessView.AccessService { get; set; }
+
+        IAccessViewModel IAccessView.AccessViewModel
+        {
+            get { return this.DataContext as IAccessViewModel; }
+            set { this.DataContext = value; }
+        }
+
+        public void ShowLogin(PlaybackDetails playback)
+        {
+            ModelView.InitLogin(playback);
+        }
+
+        public void ShowPurchase(PlaybackDetails playback, List<ProductGroup> productGroups, Asset program, int? productGroupId, int? productId)
+        {
+            ModelView.InitPurchase(playback, productGroupId ?? -1, productId ?? -1);
+        }
+
+        public void ShowReceipt(string orderId, CompletedOrderDetails orderResult, Asset program, List<ProductGroup> productGroups, int? productGroupId, int? productId)
+        {
+            ModelView.ShowReceipt(orderId);
+        }
+
+        #endregion
 
         #region Public methods
 

@@ -4,7 +4,6 @@ using Obnoria.Data.oldAndBad;
 using SELDENOR.ViewModels;
 using Obnoria.Converters;
 using System.Windows.Data;
-using Obnoria.Player.Components.ProductsView.Logic;
 
 namespace SELDENOR.View
 {

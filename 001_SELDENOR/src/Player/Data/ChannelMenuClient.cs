@@ -3,7 +3,6 @@ using System.Xml.Linq;
 using Microsoft.SilverlightMediaFramework;
 using Microsoft.SilverlightMediaFramework.Data;
 using System.Collections.Generic;
-using Microsoft.SilverlightMediaFramework.Utilities.Extensions;
 using SELDENOR.Player.Model.Epg;
 
 namespace SELDENOR.Player.Data

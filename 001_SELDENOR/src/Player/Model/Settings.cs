@@ -1,5 +1,4 @@
 using Obnoria.Model;
-using Obnoria.Utils;
 
 namespace SELDENOR.Player.Model
 {

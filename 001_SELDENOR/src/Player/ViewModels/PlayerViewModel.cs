@@ -2,7 +2,6 @@ using Microsoft.SilverlightMediaFramework.Player;
 using Microsoft.SilverlightMediaFramework;
 using System.Windows.Browser;
 using Obnoria.Data.oldAndBad;
-using Obnoria.Model.Office;
 using Obnoria.Utilities.App;
 
 

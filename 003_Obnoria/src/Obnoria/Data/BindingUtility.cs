@@ -4,7 +4,7 @@ using Obnoria.Converters;
 
 namespace Obnoria.Data
 {
-    public class BindingUtility
+    public static class BindingUtility
     {
         public static void AddBinding(FrameworkElement targetElement, DependencyProperty targetProperty, string propertyName, BindingMode mode)
         {
@@ -24,7 +24,7 @@ namespace Obnoria.Data
             targetElement.SetBinding(targetProperty, b);
         }
 
-        public static void AddBinding(FrameworkElement targetElement, DependencyProperty targetProperty, string propertyName, BindingMode mode, IValueConverter converter)
+        public static void AddBinding(this FrameworkElement targetElement, DependencyProperty targetProperty, string propertyName, BindingMode mode, IValueConverter converter)
         {
             Binding b = new Binding(propertyName);
             b.Mode = mode;

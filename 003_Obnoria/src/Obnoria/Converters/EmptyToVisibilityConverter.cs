@@ -1,7 +1,7 @@
 /*
  * Maps a bound value to one of two configurable Visibility values depending only on whether it is
- * null. Both properties default to Visible, the enum's zero value, until set in XAML, and the
- * converter only converts one way.
+ * empty (null, or an empty string). Both properties default to Visible, the enum's zero value, until
+ * set in XAML, and the converter only converts one way.
  */
 using System;
 using System.Windows;
@@ -9,20 +9,20 @@ using System.Windows.Data;
 
 namespace Obnoria.Converters
 {
-	public class NullToVisibilityConverter : IValueConverter
+	public class EmptyToVisibilityConverter : IValueConverter
 	{
-		public Visibility NullVisibility { get; set; }
-		public Visibility NotNullVisibility { get; set; }
+		public Visibility EmptyVisibility { get; set; }
+		public Visibility NotEmptyVisibility { get; set; }
 
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-			if (value == null)
+			if (value == null || value as string == string.Empty)
 			{
-				return this.NullVisibility;
+				return this.EmptyVisibility;
 			}
 			else
 			{
-				return this.NotNullVisibility;
+				return this.NotEmptyVisibility;
 			}
 		}
 

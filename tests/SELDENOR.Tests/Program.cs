@@ -1,0 +1,72 @@
+using System;
+using System.Linq;
+using System.Windows.Controls;
+using Silverlight.Hosting;
+using TestSupport;
+using Xunit;
+using Screen = Silverlight.Hosting.Screen;
+using PlaybackState = Microsoft.SilverlightMediaFramework.Player.PlaybackState;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SELDENOR.Tests
+{
+    /// <summary>The SELDENOR program started by the host through its App, with init params, on a page.</summary>
+    sealed class Program
+    {
+        public PluginHost Host { get; private set; }
+
+        public static Program Start(params string[] initParams)
+        {
+            var server = Backend.Server;
+            var parameters = initParams.Select(p => p.Split(new[] { '=' }, 2)).ToDictionary(p => p[0], p => p[1]);
+            var page = new BrowserPage { DocumentUri = new Uri("http://www.example/tv.html?logToConsole=true") };
+            return new Program { Host = PluginHost.Start(typeof(SELDENOR.App), parameters, page) };
+        }
+
+        public SELDENOR.Controls.CompletePlayer Player
+        {
+            get { return Host.Ui(() => Host.Application.RootVisual as SELDENOR.Controls.CompletePlayer); }
+        }
+
+        public Obnoria.Controls.Toolbox.CoreSmoothStreamingMediaElement Media
+        {
+            get { return Host.Find<Obnoria.Controls.Toolbox.CoreSmoothStreamingMediaElement>("MediaElement"); }
+        }
+
+        /// <summary>The media element's source ("" when it has none).</summary>
+        public string Source
+        {
+            get { return Host.Ui(() => (Media.SmoothStreamingSource ?? Media.Source ?? new Uri("", UriKind.Relative)).OriginalString); }
+        }
+
+        public PlaybackState State
+        {
+            get { return Host.Ui(() => Media.CurrentPlaybackState); }
+        }
+
+        public bool WaitForCall(string call, int timeoutMs = 15000)
+        {
+            return Host.WaitFor(() => Host.Page.Calls.Any(c => c.StartsWith("callbackObj." + call)), timeoutMs);
+        }
+
+        public string Text(string name)
+        {
+            return Host.Ui(() =>
+            {
+                var block = Host.Find<TextBlock>(name);
+                return block == null || !Screen.IsShown(block) ? null : block.Text;
+            });
+        }
+
+        public object Script(string method, params object[] args)
+        {
+            return Host.Call("Player", method, args);
+        }
+
+        public string Calls
+        {
+            get { return string.Join("\n", Host.Page.Calls); }
+        }
+    }
+}

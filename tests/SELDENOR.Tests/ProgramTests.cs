@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Obnoria.Data;
+using Obnoria.Model;
+using TestSupport;
+using Xunit;
+using PlaybackState = Microsoft.SilverlightMediaFramework.Player.PlaybackState;
+
+namespace SELDENOR.Tests
+{
+    /// <summary>A1–A4, A12, A19–A22: the program's start, playing, its logs, sign-in calls, channel menu, statistics and monitoring.</summary>
+    public class ProgramTests
+    {
+        [Fact]
+        public void StartsWithItsSettingsAndShowsItsVersion()
+        {
+            var program = Program.Start("assetId=1001", "autoPlay=true");
+
+            Assert.True(program.Host.WaitFor(() => (program.Text("VersionText") ?? "").StartsWith("SELDENOR build ")), program.Host.Screen());
+            Assert.EndsWith("Server: player-settings.example", program.Text("VersionText"));
+            Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing), program.Host.Screen());
+        }
+
+        [Fact]
+        public void ASettingsServerThatFailsShowsItsMessageAndCallsPlayerFailed()
+        {
+            Settings.Global = null;
+            Backend.Server.State.SettingsDown = true;
+            try
+            {
+                var program = Program.Start("assetId=1001", "autoPlay=true");
+
+                Assert.True(program.WaitForCall("PlayerFailed(\"The remote server returned an error: (503)"), program.Calls);
+                Assert.StartsWith("Unable to read settings from server", program.Text("MessageTextBlock"));
+            }
+            finally
+            {
+                Backend.Server.State.SettingsDown = false;
+            }
+        }
+
+        [Fact]
+        public void PlaysTheAssetOfTheInitParamsAndTellsThePageOfItsStartAndEnd()
+        {
+            var program = Program.Start("assetId=1008", "autoPlay=true");
+
+            Assert.True(program.WaitForCall("PlayerLoaded(\"Player\""), program.Calls);
+            Assert.True(program.WaitForCall("PlaybackStarted"), program.Calls);
+            Assert.True(program.WaitForCall("PlaybackCompleted", 20000), program.Calls);
+        }
+
+        [Fact]
+        public void PageScriptPlaysAnAssetAnItemAStartPositionAndAUrl()
+        {
+            var program = Program.Start();
+            Assert.True(program.WaitForCall("PlayerLoaded"), program.Calls);
+            Assert.True(program.Host.WaitFor(() => Settings.Global != null));
+
+            program.Script("Play", 1001);
+            Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing), program.Host.Screen());
+            program.Script("Play", 1008, 2);
+            Assert.True(program.Host.WaitFor(() => Backend.Server.Records.Any(r => r.Path == "/webtv/obnoria/sl/playback.do" && r.Query.StartsWith("?progId=1008&itemId=2&"))));
+            Assert.True(program.WaitForCall("PlaybackCompleted"), program.Calls);
+            program.Script("Play", 1001, 30.0);
+            Assert.True(program.Host.WaitFor(() => program.Source.Contains("testcard.ism") && program.Media.RelativePosition >= TimeSpan.FromSeconds(30)), program.Host.Screen());
+            program.Script("Play", "http://media.example/media/testcard-300.wmv");
+            Assert.True(program.Host.WaitFor(() => program.Source.EndsWith("testcard-300.wmv") && program.State == PlaybackState.Playing), program.Host.Screen());
+        }
+
+        [Fact]
+        public void AnEntryStartGoesToTheSiteLogThePageConsoleAndPlaylistEntryChanged()
+        {
+            var program = Program.Start("assetId=1008", "autoPlay=true");
+
+            Assert.True(program.WaitForCall("PlaylistEntryChanged(SimpleEntryInfo, CompletePlayer)"), program.Calls);
+            Assert.True(program.WaitForCall("Debug(\"PlaybackEntryStarted\")"), program.Calls);
+            Assert.True(program.Host.WaitFor(() => Backend.Server.Records.Any(r => r.Path == "/webtv/obnoria/sl/log.do" && r.Query == "?progId=1008")));
+        }
+
+        [Fact]
+        public void TheChannelMenuListsTheChannelsAndAClickPlaysOne()
+        {
+            var program = Program.Start("assetId=1008", "autoPlay=true");
+            Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing), program.Host.Screen());
+
+            program.Host.MouseEnter("ChannelMenu");
+            Assert.True(program.Host.WaitFor(() => program.Host.Find("1") != null && program.Host.Find("2") != null && program.Host.Find("3") != null), program.Host.Screen());
+            program.Host.Click("1");
+            Assert.True(program.Host.WaitFor(() => program.Player.PlaybackDetails != null && program.Player.PlaybackDetails.AssetId == 1001 && program.State == PlaybackState.Playing), program.Host.Screen());
+        }
+
+        [Fact]
+        public void StatisticsStartWithTheMediaAndTheCollectorsReplyShows()
+        {
+            var program = Program.Start("assetId=1001", "autoPlay=true");
+
+            Assert.True(program.Host.WaitFor(() => (program.Text("DebugText") ?? "").StartsWith("Received ")), program.Host.Screen());
+            Assert.Contains(Backend.Server.Records, r => r.Host == "collector.stats.example:23500" && r.Body.Contains("event=InitialInformation"));
+            Assert.Contains(Backend.Server.Records, r => r.Host == "logging.stats.example" && r.Path == "/logger/logScript.php");
+            Assert.False(program.Host.Ui(() => program.Media.IsMuted));
+        }
+
+        [Fact]
+        public void EachStreamThePlayerStartsIsMonitored()
+        {
+            var program = Program.Start("assetId=1008", "autoPlay=true");
+
+            Assert.True(program.Host.WaitFor(() => Backend.Server.RecordsFor("/fennonia/livepass.report").Any(r => r.Body.Contains("\"type\":\"start\"") && r.Body.Contains("Kortfilm"))),
+                string.Join("\n", Backend.Server.Records));
+            Assert.Contains(Backend.Server.Records, r => r.Path == "/fennonia/livepass.xml" && r.Query.Contains("cust=obnoria-webtv"));
+        }
+
+        [Fact]
+        public void PageScriptSignsInAndOutAndAsksForTheUser()
+        {
+            Backend.Server.State.Logout();
+            User.Global = null;
+            var program = Program.Start();
+            Assert.True(program.WaitForCall("PlayerLoaded"), program.Calls);
+            Assert.True(program.Host.WaitFor(() => Settings.Global != null));
+            var updates = new List<string>();
+            program.Host.Ui(() => program.Player.UserAuthenticationUpdated += (s, e) => updates.Add(e.Message));
+
+            program.Script("Login", "ola", "feil", false);
+            Assert.True(program.Host.WaitFor(() => updates.Contains("INVALID_CREDENTIALS")), string.Join(",", updates));
+            program.Script("Login", "ola", "nordmann1", true);
+            Assert.True(program.Host.WaitFor(() => updates.Contains("LOGGED_IN")), string.Join(",", updates));
+            program.Script("AuthenticateUser");
+            Assert.True(program.Host.WaitFor(() => updates.Count(u => u == "LOGGED_IN") == 2), string.Join(",", updates));
+            program.Script("FetchCurrentUser");
+            Assert.Equal("USER_AVAILABLE", updates.Last());
+            program.Script("Logout");
+            Assert.True(program.Host.WaitFor(() => updates.Contains("LOGGED_OUT")), string.Join(",", updates));
+            program.Script("FetchCurrentUser");
+            Assert.True(program.Host.WaitFor(() => updates.Last() == "USER_NOT_AVAILABLE"), string.Join(",", updates));
+        }
+    }
+}
