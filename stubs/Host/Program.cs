@@ -17,6 +17,18 @@ namespace Silverlight.Hosting
 {
     public static class Program
     {
+        /// <summary>An argument as page script passes it: a number, a boolean or a string.</summary>
+        static object ScriptValue(string text)
+        {
+            int integer;
+            double number;
+            bool flag;
+            if (int.TryParse(text, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out integer)) return integer;
+            if (double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number)) return number;
+            if (bool.TryParse(text, out flag)) return flag;
+            return text;
+        }
+
         public static int Main(string[] args)
         {
             if (args.Length == 0)
@@ -101,7 +113,7 @@ namespace Silverlight.Hosting
                             {
                                 var rest = line.Substring(5).Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                                 var target = rest[0].Split('.');
-                                var result = host.Call(target[0], target[1], rest.Skip(1).Cast<object>().ToArray());
+                                var result = host.Call(target[0], target[1], rest.Skip(1).Select(ScriptValue).ToArray());
                                 if (result != null) Console.WriteLine("returned " + result);
                                 break;
                             }
