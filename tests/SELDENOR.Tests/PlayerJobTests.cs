@@ -1,0 +1,91 @@
+using System;
+using System.Linq;
+using Obnoria.Data.oldAndBad;
+using TestSupport;
+using Xunit;
+using PlaybackState = Microsoft.SilverlightMediaFramework.Player.PlaybackState;
+
+namespace SELDENOR.Tests
+{
+    /// <summary>A5–A11 through the program: the player's jobs as the SELDENOR player joins them.</summary>
+    public class PlayerJobTests
+    {
+        static Program Playing(string assetId)
+        {
+            var program = Program.Start("assetId=" + assetId, "autoPlay=true");
+            Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing), program.Host.Screen());
+            return program;
+        }
+
+        [Fact]
+        public void ADrmStreamIsRefusedAndTheFailureShows()
+        {
+            var program = Program.Start("assetId=1007", "autoPlay=true");
+
+            Assert.True(program.WaitForCall("PlaybackFailed"), program.Calls);
+            Assert.NotNull(program.Text("MessageTextBlock"));
+            Assert.Contains(Backend.Server.Records, r => r.Path == "/PlayReady/rightsmanager.asmx" && r.Headers["progId"] == "1007");
+        }
+
+        [Fact]
+        public void TransportAndFullScreen()
+        {
+            var program = Playing("1001");
+
+            program.Host.Click("PlayPauseButton");
+            Assert.Equal(PlaybackState.Paused, program.State);
+            program.Host.Click("PlayPauseButton");
+            Assert.Equal(PlaybackState.Playing, program.State);
+            program.Host.Click("FullscreenButton");
+            Assert.True(program.WaitForCall("FullscreenChanged(true)"), program.Calls);
+            program.Host.Click("FullscreenButton");
+            Assert.True(program.WaitForCall("FullscreenChanged(false)"), program.Calls);
+        }
+
+        [Fact]
+        public void AFailingStreamFallsBackAndMarkersSeek()
+        {
+            var program = Playing("1010");
+            Assert.EndsWith("testcard.ism/Manifest", program.Source);
+
+            program.Script("Play", 1008);
+            Assert.True(program.Host.WaitFor(() => program.Host.Find("Slutt") != null), program.Host.Screen());
+            program.Host.Click("Slutt");
+            Assert.True(program.Host.Ui(() => program.Media.RelativePosition) >= TimeSpan.FromSeconds(4), program.Host.Screen());
+        }
+
+        [Fact]
+        public void ThePosterStartScreenStartsThePlayback()
+        {
+            var program = Program.Start("assetId=1001", "autoPlay=false");
+
+            Assert.True(program.Host.WaitFor(() => program.Text("AssetTitleTextBlock") == "Dagsnytt"), program.Host.Screen());
+            program.Host.Click("StartButton");
+            Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing), program.Host.Screen());
+        }
+
+        [Fact]
+        public void TheHiddenKeysOpenTheBackstageForm()
+        {
+            var program = Playing("1001");
+
+            program.Host.Key("ctrl+alt+I");
+            program.Host.Type("AssetIdTextBox", "1008");
+            program.Host.Click("SubmitButton");
+            Assert.True(program.Host.WaitFor(() => program.Source.Contains("short.ism")), program.Host.Screen());
+        }
+
+        [Fact]
+        public void ASessionEndedElsewhereStopsThePlaybackWithItsMessage()
+        {
+            var program = Playing("1001");
+            program.Script("Login", "kari", "nordmann2", false);
+            Assert.True(program.Host.WaitFor(() => Backend.Server.State.SignedIn != null));
+
+            Backend.Server.State.EndSessionElsewhere();
+            Assert.True(program.Host.WaitFor(() => program.Text("MessageTextBlock") == "Du er nå logget ut."), program.Host.Screen());
+            Assert.Equal("", program.Source);
+            Backend.Server.State.Logout();
+        }
+    }
+}
