@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Controls;
 using Silverlight.Hosting;
 using TestSupport;
@@ -16,12 +17,30 @@ namespace SELDENOR.Tests
     {
         public PluginHost Host { get; private set; }
 
+        static Program last;
+
         public static Program Start(params string[] initParams)
         {
             var server = Backend.Server;
+            if (last != null) last.Quiet();
             var parameters = initParams.Select(p => p.Split(new[] { '=' }, 2)).ToDictionary(p => p[0], p => p[1]);
             var page = new BrowserPage { DocumentUri = new Uri("http://www.example/tv.html?logToConsole=true") };
-            return new Program { Host = PluginHost.Start(typeof(SELDENOR.App), parameters, page) };
+            return last = new Program { Host = PluginHost.Start(typeof(SELDENOR.App), parameters, page) };
+        }
+
+        /// <summary>
+        /// The players' statistics share one web client per process (the plug-in runs one player): the
+        /// last player's media is stopped, and its reporting has sent that, before the next player starts.
+        /// </summary>
+        void Quiet()
+        {
+            var statistics = Host.Ui(() => typeof(SELDENOR.Controls.CompletePlayer).GetField("statisticsProcess", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Player));
+            if (statistics == null) return;
+            var clientId = "clientId=" + statistics.GetType().GetField("_guid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(statistics);
+            Func<string, bool> sent = text => Backend.Server.Records.Any(r => r.Path == "/logger/logScript.php" && r.Body.Contains(clientId) && r.Body.Contains(text));
+            if (!Host.WaitFor(() => sent("event=InitialInformation"), 5000)) return;
+            Host.Ui(() => Media.Stop());
+            Host.WaitFor(() => sent("playState=Stopped") || sent("playState=Closed"), 5000);
         }
 
         public SELDENOR.Controls.CompletePlayer Player

@@ -16,14 +16,28 @@ namespace Statistics.Tests
         public PluginHost Host { get; private set; }
         public string ClientId { get; private set; }
 
+        static Player last;
+
         public static Player Start(Type app)
         {
             var server = Backend.Server;
-            var player = new Player { Host = PluginHost.Start(app, null) };
+            if (last != null) last.Quiet();
+            var player = last = new Player { Host = PluginHost.Start(app, null) };
             string greeting = null;
             Assert.True(player.Host.WaitFor(() => (greeting = player.Info) != null && greeting.Contains("clientId: ")), "no greeting");
             player.ClientId = greeting.Substring(greeting.IndexOf("clientId: ") + 10).Trim();
             return player;
+        }
+
+        /// <summary>
+        /// The players' statistics share one web client per process (the plug-in runs one player): the
+        /// last player is stopped, and its reporting has sent that, before the next player starts.
+        /// </summary>
+        void Quiet()
+        {
+            if (!Host.WaitFor(() => Posts("", "/receiveParams2.php").Any(f => f["event"] == "InitialInformation"), 5000)) return;
+            Host.Click("Stop");
+            Host.WaitFor(() => Posts("", "/logger/logScript.php").Any(f => f["playState"] == "Stopped"), 5000);
         }
 
         public string Info
