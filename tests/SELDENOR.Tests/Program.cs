@@ -29,18 +29,19 @@ namespace SELDENOR.Tests
         }
 
         /// <summary>
-        /// The players' statistics share one web client per process (the plug-in runs one player): the
-        /// last player's media is stopped, and its reporting has sent that, before the next player starts.
+        /// The players' statistics share one web client and one signal per process (the plug-in runs one
+        /// player, and its threads end with its page): the last player's reporting is ended, and what it
+        /// had queued sent, before the next player starts.
         /// </summary>
         void Quiet()
         {
             var statistics = Host.Ui(() => typeof(SELDENOR.Controls.CompletePlayer).GetField("statisticsProcess", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Player));
             if (statistics == null) return;
-            var clientId = "clientId=" + statistics.GetType().GetField("_guid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(statistics);
-            Func<string, bool> sent = text => Backend.Server.Records.Any(r => r.Path == "/logger/logScript.php" && r.Body.Contains(clientId) && r.Body.Contains(text));
-            if (!Host.WaitFor(() => sent("event=InitialInformation"), 5000)) return;
-            Host.Ui(() => Media.Stop());
-            Host.WaitFor(() => sent("playState=Stopped") || sent("playState=Closed"), 5000);
+            var type = statistics.GetType();
+            type.GetField("alive", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(statistics, false);
+            ((System.Threading.AutoResetEvent)type.GetField("autoEvent", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Set();
+            var queue = (System.Collections.ICollection)type.GetField("eventQ", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(statistics);
+            Host.WaitFor(() => queue.Count == 0, 5000);
         }
 
         public SELDENOR.Controls.CompletePlayer Player
