@@ -30,18 +30,27 @@ namespace SELDENOR.Tests
 
         /// <summary>
         /// The players' statistics share one web client and one signal per process (the plug-in runs one
-        /// player, and its threads end with its page): the last player's reporting is ended, and what it
-        /// had queued sent, before the next player starts.
+        /// player, and its statistics end with its page): the last player's statistics stop following its
+        /// media, and their threads end once what they had queued is sent, before the next player starts.
         /// </summary>
         void Quiet()
         {
-            var statistics = Host.Ui(() => typeof(SELDENOR.Controls.CompletePlayer).GetField("statisticsProcess", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Player));
-            if (statistics == null) return;
-            var type = statistics.GetType();
-            type.GetField("alive", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(statistics, false);
-            ((System.Threading.AutoResetEvent)type.GetField("autoEvent", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Set();
-            var queue = (System.Collections.ICollection)type.GetField("eventQ", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(statistics);
-            Host.WaitFor(() => queue.Count == 0, 5000);
+            var queue = Host.Ui(() =>
+            {
+                var statistics = typeof(SELDENOR.Controls.CompletePlayer).GetField("statisticsProcess", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Player);
+                if (statistics == null) return null;
+                var type = statistics.GetType();
+                var media = type.GetField("_smoothPlayer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(statistics);
+                foreach (var name in new[] { "DownloadTrackChanged", "CurrentStateChanged" })
+                {
+                    var ev = media.GetType().GetEvent(name);
+                    ev.RemoveEventHandler(media, Delegate.CreateDelegate(ev.EventHandlerType, statistics, "_smoothPlayer_" + name));
+                }
+                type.GetField("alive", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(statistics, false);
+                ((System.Threading.AutoResetEvent)type.GetField("autoEvent", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Set();
+                return (System.Collections.ICollection)type.GetField("eventQ", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(statistics);
+            });
+            if (queue != null) Host.WaitFor(() => queue.Count == 0, 5000);
         }
 
         public SELDENOR.Controls.CompletePlayer Player
