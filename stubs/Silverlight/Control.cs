@@ -165,8 +165,10 @@ namespace System.Windows.Controls
             if (templateRoot != null || Template == null) return false;
             templateRoot = Template.Build(this);
             if (templateRoot == null) return false;
-            AddChild(templateRoot);
+            // as in the plug-in, the template's own controls get their templates after OnApplyTemplate
+            AddChild(templateRoot, false);
             OnApplyTemplate();
+            if (IsLoaded) templateRoot.Attach();
             return true;
         }
 

@@ -505,6 +505,11 @@ namespace System.Windows
         /// <summary>Links a child under this element; its inherited values and Loaded follow.</summary>
         internal void AddChild(DependencyObject child)
         {
+            AddChild(child, true);
+        }
+
+        internal void AddChild(DependencyObject child, bool attach)
+        {
             var fe = child as FrameworkElement;
             if (fe == null)
             {
@@ -515,7 +520,7 @@ namespace System.Windows
             var old = fe.DataContext;
             fe.parent = this;
             fe.InvalidateInherited(DataContextProperty, old);
-            if (loaded) fe.Attach();
+            if (loaded && attach) fe.Attach();
         }
 
         internal void RemoveChild(DependencyObject child)

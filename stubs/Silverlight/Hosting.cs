@@ -92,7 +92,8 @@ namespace Silverlight.Hosting
             }
             catch (TargetInvocationException e)
             {
-                throw e.InnerException;
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                throw;
             }
         }
 

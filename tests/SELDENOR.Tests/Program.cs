@@ -35,6 +35,8 @@ namespace SELDENOR.Tests
         /// </summary>
         void Quiet()
         {
+            FieldInfo myIp = null;
+            object last = null;
             var queue = Host.Ui(() =>
             {
                 var statistics = typeof(SELDENOR.Controls.CompletePlayer).GetField("statisticsProcess", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Player);
@@ -47,10 +49,13 @@ namespace SELDENOR.Tests
                     ev.RemoveEventHandler(media, Delegate.CreateDelegate(ev.EventHandlerType, statistics, "_smoothPlayer_" + name));
                 }
                 type.GetField("alive", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(statistics, false);
+                myIp = type.GetField("_myIp", BindingFlags.NonPublic | BindingFlags.Instance);
+                last = statistics;
                 ((System.Threading.AutoResetEvent)type.GetField("autoEvent", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Set();
                 return (System.Collections.ICollection)type.GetField("eventQ", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(statistics);
             });
-            if (queue != null) Host.WaitFor(() => queue.Count == 0, 5000);
+            // its start asks for the address once, on the same web client
+            if (queue != null) Host.WaitFor(() => queue.Count == 0 && (string)myIp.GetValue(last) != "", 5000);
         }
 
         public SELDENOR.Controls.CompletePlayer Player

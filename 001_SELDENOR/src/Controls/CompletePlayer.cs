@@ -147,8 +147,6 @@ namespace SELDENOR.Controls
                 System.Reflection.AssemblyName name = new System.Reflection.AssemblyName(assembly.FullName);
                 versionText.Text = string.Format("{0} build {2}. Obnoria.Player build: {1}. Server: {3}", name.Name, Version, name.Version.ToString(), new Uri(SettingsUrl).Host);
             }
-
-            mediaElement.MediaOpened += new RoutedEventHandler(mediaElement_MediaOpened);
         }
 
         private void mediaElement_MediaOpened(object sender, RoutedEventArgs e)
@@ -170,6 +168,8 @@ namespace SELDENOR.Controls
             RetrieveUserObject();
             
             base.SetupBindingsAndEvents();
+
+            mediaElement.MediaOpened += new RoutedEventHandler(mediaElement_MediaOpened);
 
             if (channelMenu != null && EnableChannelMenu) {
                 channelMenu.MenuEvent += (s, e) =>
