@@ -19,6 +19,7 @@ namespace SELDENOR.Tests
         public static Program Start(params string[] initParams)
         {
             var server = Backend.Server;
+            Obnoria.Model.Settings.Global = null; // a page's plug-in starts without settings
             var parameters = initParams.Select(p => p.Split(new[] { '=' }, 2)).ToDictionary(p => p[0], p => p[1]);
             var page = new BrowserPage { DocumentUri = new Uri("http://www.example/tv.html?logToConsole=true") };
             return new Program { Host = PluginHost.Start(typeof(SELDENOR.App), parameters, page) };
@@ -57,6 +58,29 @@ namespace SELDENOR.Tests
                 var block = Host.Find<TextBlock>(name);
                 return block == null || !Screen.IsShown(block) ? null : block.Text;
             });
+        }
+
+        /// <summary>The text of the shown element of that name (null when none is shown).</summary>
+        public string Shown(string name)
+        {
+            return Host.Ui(() => Screen.Descendants((System.Windows.FrameworkElement)Host.Root).Where(e => e.Name == name && Screen.IsShown(e)).Select(Screen.TextOf).FirstOrDefault());
+        }
+
+        /// <summary>True when an element of that name or text is shown.</summary>
+        public bool Shows(string nameOrText)
+        {
+            return Host.Ui(() =>
+            {
+                var e = Host.Find(nameOrText);
+                return e != null && Screen.IsShown(e);
+            });
+        }
+
+        /// <summary>Types a password into the shown labelled password box of that name.</summary>
+        public void TypePassword(string box, string password)
+        {
+            Host.Ui(() => Screen.Descendants(Screen.Descendants((System.Windows.FrameworkElement)Host.Root).First(e => e.Name == box && Screen.IsShown(e)))
+                .OfType<PasswordBox>().First().Password = password);
         }
 
         public object Script(string method, params object[] args)

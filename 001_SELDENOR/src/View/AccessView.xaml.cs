@@ -123,7 +123,7 @@ namespace SELDENOR.View
             }
         }
 
-        private void ModelView_OnSSOMerge(LoginResult loginResult)
+        internal void ModelView_OnSSOMerge(LoginResult loginResult)
         {
             this.LoginStep.ModelView_OnSSOMerge(loginResult);
         }

@@ -1325,14 +1325,13 @@ namespace SELDENOR.ViewModels
                 return;
             }
 
-            if (this.FilterProductGroupId > 0)
+            if (this.FilterProductGroupId > 0 && this.ProductSetup.ProductGroups.Count > 0)
             {
                 if (this.ProductSetup.ProductGroups[0].Products.Count > 0)
                 {
                     this.ProductsStep_OnSelectProductGroup(this.ProductSetup.ProductGroups[0], this.ProductSetup.ProductGroups[0].Products[0]);
                     return;
                 }
-                this.ProductsStep_OnSelectProductGroup(this.ProductSetup.ProductGroups[0], null);
             }
         }
 
@@ -1447,25 +1446,26 @@ namespace SELDENOR.ViewModels
                 return;
             }
 
+            this.ErrorMessage = this.UserInfoErrorMessage = string.Empty;
             if (string.IsNullOrEmpty(this.FirstName))
             {
-                this.ErrorMessage = "Du må fylle ut fornavn";
+                this.UserInfoErrorMessage = "Du må fylle ut fornavn";
             }
             else if (string.IsNullOrEmpty(this.LastName))
             {
-                this.ErrorMessage = "Du må fylle ut etternavn";
+                this.UserInfoErrorMessage = "Du må fylle ut etternavn";
             }
             else if (string.IsNullOrEmpty(this.EmailAddress))
             {
-                this.ErrorMessage = "Du må fylle ut e-postadresse";
+                this.UserInfoErrorMessage = "Du må fylle ut e-postadresse";
             }
             else if (string.IsNullOrEmpty(this.MobileNumber))
             {
-                this.ErrorMessage = "Du må fylle ut mobilnummer";
+                this.UserInfoErrorMessage = "Du må fylle ut mobilnummer";
             }
             else if (string.IsNullOrEmpty(this.MobilePrefix))
             {
-                this.ErrorMessage = "Du må fylle ut landskode for mobil (+47 for Norge)";
+                this.UserInfoErrorMessage = "Du må fylle ut landskode for mobil (+47 for Norge)";
             }
             else if (string.IsNullOrEmpty(this.RegisterLoginName))
             {
@@ -1485,30 +1485,26 @@ namespace SELDENOR.ViewModels
             }
             else if (!emailRegex.Match(this.EmailAddress).Success)
             {
-                this.ErrorMessage = "Ugyldig e-postadresse";
+                this.UserInfoErrorMessage = "Ugyldig e-postadresse";
             }
             else if (this.Gender.IndexOf("...") > -1)
             {
-                this.ErrorMessage = "Du må oppgi kjønn";
+                this.UserInfoErrorMessage = "Du må oppgi kjønn";
             }
             else if (string.IsNullOrEmpty(this.Birthdate))
             {
-                this.ErrorMessage = "Du må oppgi fødselsdato";
+                this.UserInfoErrorMessage = "Du må oppgi fødselsdato";
             }
             else if (string.IsNullOrEmpty(this.Zip))
             {
-                this.ErrorMessage = "Du må oppgi postnummer";
+                this.UserInfoErrorMessage = "Du må oppgi postnummer";
             }
             else if (!this.AcceptEula)
             {
                 this.ErrorMessage = "Brukervilkårene må leses og aksepteres før registrering";
             }
-            else
-            {
-                this.ErrorMessage = string.Empty;
-            }
 
-            if (string.IsNullOrEmpty(this.ErrorMessage))
+            if (string.IsNullOrEmpty(this.ErrorMessage) && string.IsNullOrEmpty(this.UserInfoErrorMessage))
             {
                 this.UiEnabled = false;
                 this.MobilePrefix = this.MobilePrefix.Trim();

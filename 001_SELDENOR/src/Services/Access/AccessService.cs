@@ -14,6 +14,9 @@ namespace SELDENOR.Services.Access
             view.DataContext = viewModel;
             view.ProductsStep.OnSelectProductGroup += viewModel.ProductsStep_OnSelectProductGroup;
             viewModel.OnProductSelected += view.SelectProduct;
+            viewModel.OnSSOMerge += () => view.ModelView_OnSSOMerge(null);
+            viewModel.OnAccessViewClose += () => viewModel.ViewVisible = false;
+            viewModel.Referrer = Obnoria.Model.Settings.Global.Referrer;
             return view; 
 
         }

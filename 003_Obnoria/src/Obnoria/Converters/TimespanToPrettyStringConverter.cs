@@ -57,7 +57,7 @@ namespace Obnoria.Converters
                 }
                 else
                 {
-                    parts.Add(_rm.GetString("One_minute"));
+                    parts.Add(_rm.GetString("One_Minute"));
                 }
                
             }

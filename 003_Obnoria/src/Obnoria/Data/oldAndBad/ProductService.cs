@@ -166,9 +166,9 @@ namespace Obnoria.Data.oldAndBad {
 				currency = xml.Descendants("currency").First().Value;
 			}
 
+			productSetup.ProductGroups = new ObservableCollection<ProductGroup>();
 			if (productGroups.Count > 0) {
 				productSetup.ProductGroupContentItems = new ObservableCollection<ProductGroupContentItem>();
-				productSetup.ProductGroups = new ObservableCollection<ProductGroup>();
 				foreach (var productGroup in productGroups) {
 					List<Product> products = HydrateProducts(xml, productGroup.Id).ToList();
 					foreach (var product in products) {

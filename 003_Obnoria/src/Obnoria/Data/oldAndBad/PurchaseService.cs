@@ -102,6 +102,8 @@ namespace Obnoria.Data.oldAndBad
 
         public void MakeKlarnaTransaction(KlarnaMobilTransaction transaction)
         {
+            lastProgId = transaction.ProgId;
+
             string orderId = transaction.OrderId;
             string pincode = transaction.Pincode;
 
@@ -373,9 +375,9 @@ namespace Obnoria.Data.oldAndBad
 
                 catch (Exception ex)
                 {
-                    if (OnPaymentComplete != null)
+                    if (OnKlarnaPinStatus != null)
                     {
-                        OnPaymentComplete(this, new PaymentCompleteEventArgs(ex, false, "Det er oppstått en feil."));
+                        OnKlarnaPinStatus(this, new PaymentCompleteEventArgs(ex, false, "Det er oppstått en feil."));
                     }
                     return;
                 }
