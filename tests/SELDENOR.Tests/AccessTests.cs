@@ -260,11 +260,13 @@ namespace SELDENOR.Tests
         }
 
         [Fact]
-        public void ANewUserWithoutAProgrammeRegistersForFreeAndTheViewCloses()
+        public void ANewUserWithoutAProgrammeRegistersForFreeAndIsLoggedIn()
         {
             var program = SignedOut();
             Assert.True(program.WaitForCall("PlayerLoaded"), program.Calls);
             Assert.True(program.Host.WaitFor(() => Settings.Global != null));
+            var updates = new List<string>();
+            program.Host.Ui(() => program.Player.UserAuthenticationUpdated += (s, e) => updates.Add(e.Message));
             program.Script("AuthenticateUser");
             Assert.True(program.Host.WaitFor(() => program.Shows("LoginButton")), program.Host.Screen());
 
@@ -284,8 +286,9 @@ namespace SELDENOR.Tests
             program.Host.Click("AcceptEULACheck");
             program.Host.Click("Next");
 
-            Assert.True(program.Host.WaitFor(() => !program.Shows("Roadmap")), program.Host.Screen());
-            Assert.Equal("liv", Backend.Server.State.SignedIn.Username);
+            Assert.True(program.Host.WaitFor(() => updates.Contains("LOGGED_IN")), string.Join(",", updates));
+            Assert.False(program.Shows("Roadmap"));
+            Assert.Equal("liv", User.Global.Username);
             Assert.Contains("&gender=1&", Backend.Server.RecordsFor("/webtv/obnoria/sl/register.do").Last().Body);
         }
 

@@ -1552,6 +1552,7 @@ namespace SELDENOR.ViewModels
                 ViewVisibility = Visibility.Collapsed;
                 if (OnPaymentComplete != null)
                     OnPaymentComplete();
+                LoginCompleted = true;
                 PaymentCompleted = true;
             }
             this.UiEnabled = true;
@@ -1704,6 +1705,7 @@ namespace SELDENOR.ViewModels
                 OnPaymentComplete();
                 this.ViewVisibility = System.Windows.Visibility.Collapsed;
             }
+            LoginCompleted = true;
             PaymentCompleted = true;
         }
 
