@@ -576,7 +576,6 @@ namespace System.Windows
             if (dp.Inherits)
             {
                 foreach (var child in VisualChildren.ToList()) child.InvalidateInherited(dp, oldValue);
-                foreach (var other in InheritingObjects) other.InvalidateInherited(dp, oldValue);
             }
             if (dp == WidthProperty || dp == HeightProperty)
             {
@@ -589,14 +588,6 @@ namespace System.Windows
                     if (handler != null) handler(this, new SizeChangedEventArgs(previous, size));
                 }
             }
-        }
-
-        readonly List<DependencyObject> inheritingObjects = new List<DependencyObject>();
-
-        /// <summary>Objects outside the element tree (brushes, transforms, storyboards) that take inherited values from here.</summary>
-        internal List<DependencyObject> InheritingObjects
-        {
-            get { return inheritingObjects; }
         }
 
         /// <summary>The plain layout there is: an element takes its set size, else the size it is given, and passes it on.</summary>
