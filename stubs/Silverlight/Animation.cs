@@ -238,11 +238,6 @@ namespace System.Windows.Media.Animation
             }
         }
 
-        public void SeekAlignedToLastTick(TimeSpan offset)
-        {
-            Seek(offset);
-        }
-
         public void SkipToFill()
         {
             if (timer == null) return;

@@ -189,12 +189,7 @@ namespace System.Windows.Controls
             var key = DefaultStyleKey as Type;
             if (key == null) return;
             var style = Themes.StyleFor(key);
-            if (style == null) return;
-            foreach (var setter in style.AllSetters().Reverse())
-            {
-                var dp = setter.ResolveProperty(GetType());
-                if (dp != null && !HasLocalOrStyleValue(dp)) SetStyleValue(dp, setter.ValueFor(dp, this));
-            }
+            if (style != null) SetStyleValues(style, true);
         }
 
         internal override void OnAttaching()

@@ -254,11 +254,6 @@ namespace System.Windows
             }
         }
 
-        internal void RaiseMouseMove()
-        {
-            if (MouseMove != null) MouseMove(this, new MouseEventArgs { OriginalSource = this });
-        }
-
         internal void RaiseFocus(bool got)
         {
             var e = new RoutedEventArgs { OriginalSource = this };
@@ -275,13 +270,6 @@ namespace System.Windows
                     if (el.LostFocus != null) el.LostFocus(el, e);
                 }
             }
-        }
-
-        internal bool RaiseMouseWheel(int delta)
-        {
-            var e = new MouseWheelEventArgs(delta) { OriginalSource = this };
-            if (MouseWheel != null) MouseWheel(this, e);
-            return e.Handled;
         }
     }
 
@@ -605,12 +593,6 @@ namespace System.Windows
             foreach (var child in VisualChildren.OfType<FrameworkElement>().ToList()) child.ArrangeTree(size);
         }
 
-        internal void RaiseLayoutUpdated()
-        {
-            var handler = LayoutUpdated;
-            if (handler != null) handler(this, EventArgs.Empty);
-        }
-
         // styles ------------------------------------------------------------------------------
 
         void ApplyStyle(Style old, Style style)
@@ -621,13 +603,16 @@ namespace System.Windows
                     var dp = setter.ResolveProperty(GetType());
                     if (dp != null) SetStyleValue(dp, DependencyProperty.UnsetValue);
                 }
-            if (style == null) return;
+            if (style != null) SetStyleValues(style, false);
+        }
+
+        /// <summary>Gives the style's setters as style values (a default style only to properties that have none yet).</summary>
+        internal void SetStyleValues(Style style, bool onlyUnset)
+        {
             foreach (var setter in style.AllSetters().Reverse())
             {
                 var dp = setter.ResolveProperty(GetType());
-                if (dp == null) continue;
-                if (dp == Controls.Control.TemplateProperty && HasLocalOrStyleValue(dp) && ReadLocalValue(dp) != DependencyProperty.UnsetValue) continue;
-                SetStyleValue(dp, setter.ValueFor(dp, this));
+                if (dp != null && !(onlyUnset && HasLocalOrStyleValue(dp))) SetStyleValue(dp, setter.ValueFor(dp));
             }
         }
 

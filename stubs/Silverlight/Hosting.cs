@@ -227,19 +227,20 @@ namespace Silverlight.Hosting
         /// <summary>The mouse moves over the element: it enters the element and what the element shows.</summary>
         public void MouseEnter(string target)
         {
-            Ui(() =>
-            {
-                var e = Require(target);
-                foreach (var x in new[] { e }.Concat(Hosting.Screen.Descendants(e)).ToList()) x.RaiseMouseEnter(true);
-            });
+            MouseOver(target, true);
         }
 
         public void MouseLeave(string target)
         {
+            MouseOver(target, false);
+        }
+
+        void MouseOver(string target, bool enter)
+        {
             Ui(() =>
             {
                 var e = Require(target);
-                foreach (var x in new[] { e }.Concat(Hosting.Screen.Descendants(e)).ToList()) x.RaiseMouseEnter(false);
+                foreach (var x in new[] { e }.Concat(Hosting.Screen.Descendants(e)).ToList()) x.RaiseMouseEnter(enter);
             });
         }
 

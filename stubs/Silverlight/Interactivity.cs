@@ -14,7 +14,8 @@ namespace System.Windows.Interactivity
         void Detach();
     }
 
-    public abstract class Behavior : DependencyObject, IAttachedObject
+    /// <summary>What behaviors and triggers share: the element they are attached to.</summary>
+    public abstract class AttachableObject : DependencyObject, IAttachedObject
     {
         public DependencyObject AssociatedObject { get; private set; }
 
@@ -32,6 +33,10 @@ namespace System.Windows.Interactivity
 
         internal abstract void OnAttachedCore();
         internal abstract void OnDetachingCore();
+    }
+
+    public abstract class Behavior : AttachableObject
+    {
     }
 
     public abstract class Behavior<T> : Behavior where T : DependencyObject
@@ -87,7 +92,7 @@ namespace System.Windows.Interactivity
     }
 
     [Markup.ContentProperty("Actions")]
-    public abstract class TriggerBase : DependencyObject, IAttachedObject
+    public abstract class TriggerBase : AttachableObject
     {
         protected TriggerBase()
         {
@@ -95,19 +100,6 @@ namespace System.Windows.Interactivity
         }
 
         public TriggerActionCollection Actions { get; private set; }
-        public DependencyObject AssociatedObject { get; private set; }
-
-        public void Attach(DependencyObject dependencyObject)
-        {
-            AssociatedObject = dependencyObject;
-            OnAttachedCore();
-        }
-
-        public void Detach()
-        {
-            OnDetachingCore();
-            AssociatedObject = null;
-        }
 
         protected void InvokeActions(object parameter)
         {
@@ -117,9 +109,6 @@ namespace System.Windows.Interactivity
                 action.InvokeCore(parameter);
             }
         }
-
-        internal abstract void OnAttachedCore();
-        internal abstract void OnDetachingCore();
     }
 
     public abstract class TriggerBase<T> : TriggerBase where T : DependencyObject

@@ -97,24 +97,15 @@ namespace System.Windows
         /// <summary>Where the setter was read (for names of types and resources in its value).</summary>
         internal XamlReaderContext Scope { get; set; }
 
-        internal object ValueFor(DependencyProperty dp, DependencyObject target)
+        internal object ValueFor(DependencyProperty dp)
         {
-            var value = Value;
-            var lazy = value as DeferredValue;
-            if (lazy != null) return lazy.Build(target);
             if (convertedFor != dp)
             {
-                converted = XamlValues.ConvertTo(value, dp.PropertyType);
+                converted = XamlValues.ConvertTo(Value, dp.PropertyType);
                 convertedFor = dp;
             }
             return converted;
         }
-    }
-
-    /// <summary>A value written as an element (a template, a brush) that is built again for each use.</summary>
-    internal sealed class DeferredValue
-    {
-        public Func<DependencyObject, object> Build;
     }
 
     public class ResourceDictionary : DependencyObject, IDictionary, IEnumerable

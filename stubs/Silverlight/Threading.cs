@@ -14,7 +14,6 @@ namespace System.Windows.Threading
 
         readonly Queue<Action> queue = new Queue<Action>();
         Thread thread;
-        int busy;
 
         /// <summary>The plug-in's UI thread, started on first use.</summary>
         internal static Dispatcher UI
@@ -83,12 +82,6 @@ namespace System.Windows.Threading
             return result;
         }
 
-        /// <summary>True when nothing is queued or running on the UI thread.</summary>
-        internal bool IsIdle
-        {
-            get { lock (queue) return queue.Count == 0 && busy == 0; }
-        }
-
         void Loop()
         {
             SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(this));
@@ -99,7 +92,6 @@ namespace System.Windows.Threading
                 {
                     while (queue.Count == 0) Monitor.Wait(queue);
                     next = queue.Dequeue();
-                    busy = 1;
                 }
                 try
                 {
@@ -111,10 +103,6 @@ namespace System.Windows.Threading
                     var handler = UnhandledException;
                     if (handler != null) handler(e);
                     else Console.Error.WriteLine("Unhandled exception on the UI thread: " + e);
-                }
-                finally
-                {
-                    lock (queue) busy = 0;
                 }
             }
         }
