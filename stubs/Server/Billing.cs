@@ -7,14 +7,14 @@
 //   GET  /webtv/obnoria/sl/payment.do        mobilenumber: a Klarna PIN for a pending order (its orderId)
 //   POST /webtv/obnoria/sl/klarnaPayment.do  memberAccessId (the pending order) and pin
 //   GET  /webtv/obnoria/sl/orderStatus.do    orderId: the order of the signed-in user
-//   POST /webtv/obnoria/sl/showPaymentDetails.do  the partner's payment page, which the player cannot
-//                                            read: 404 with the reason "NotFound" (the plug-in's text for
-//                                            every HTTP error), after which the player asks playback.do
+//   POST /webtv/obnoria/sl/showPaymentDetails.do  the partner's payment page: the refusal; for a paid user
+//                                            a page the player cannot read: 404 with the reason "NotFound"
+//                                            (the plug-in's text for every HTTP error), after which the
+//                                            player asks playback.do
 //   POST /PlayReady/rightsmanager.asmx       the DRM licence server: a refusal, never a licence
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using System.Xml.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -77,9 +77,11 @@ namespace StandIn.Server
 
             app.MapPost("/webtv/obnoria/sl/showPaymentDetails.do", (HttpContext context) =>
             {
+                var refusal = state.Refusal(state.SignedIn);
+                if (refusal != null) return Answer.Failure("payment", refusal);
                 context.Response.StatusCode = 404;
                 context.Features.Get<IHttpResponseFeature>().ReasonPhrase = "NotFound";
-                return Task.CompletedTask;
+                return Results.Empty;
             });
 
             app.MapPost("/PlayReady/rightsmanager.asmx", () =>
@@ -134,11 +136,17 @@ namespace StandIn.Server
             get { lock (paid) return orders.ToList(); }
         }
 
+        /// <summary>Why billing refuses that user's payment; null for a user a test set to paid.</summary>
+        internal string Refusal(Account user)
+        {
+            return user == null ? "Log in before you pay." : !IsPaid(user.Username) ? "The payment was not accepted." : null;
+        }
+
         /// <summary>A new (not yet paid) order for the signed-in user if that user has paid; else null and why.</summary>
         internal Order NewOrder(string productProviderId, out string refusal)
         {
             var user = SignedIn;
-            refusal = user == null ? "Log in before you pay." : !IsPaid(user.Username) ? "The payment was not accepted." : null;
+            refusal = Refusal(user);
             if (refusal != null) return null;
             long providerId;
             long.TryParse(productProviderId, out providerId);

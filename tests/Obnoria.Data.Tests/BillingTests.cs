@@ -84,12 +84,10 @@ namespace Obnoria.Data.Tests
             Assert.StartsWith("cardNumber=4925000000000004&cardExpireMonth=12&cardExpireYear=29&cardCVC=123&productGroupId=2&productId=21&productProviderId=211&progId=1003",
                 server.RecordsFor("/webtv/obnoria/sl/payment.do").Last().Body);
 
-            int checks = server.RecordsFor("/webtv/obnoria/sl/playback.do").Count;
             var partner = Pay(p => p.MakePartnerTransaction(For(new PartnerTransaction { Username = "ngt-user", Password = "1234" })));
             Assert.False(partner.Success);
-            Assert.StartsWith("Vi kan ikke", partner.Message);
+            Assert.Equal("The payment was not accepted.", partner.Message);
             Assert.Contains("externalUserId=ngt-user&pin=1234", server.RecordsFor("/webtv/obnoria/sl/showPaymentDetails.do").Last().Body);
-            Assert.Equal("?progId=1003&player=sl&bw=30000", server.RecordsFor("/webtv/obnoria/sl/playback.do").Skip(checks).Single().Query);
 
             var voucher = Pay(p => p.MakeVoucherTransaction(new VoucherTransaction { VoucherCode = "GAVE-1", ProgId = 1003, Referrer = PageUrl }));
             Assert.False(voucher.Success);

@@ -103,6 +103,7 @@ namespace SELDENOR.Tests
             var program = PlayingTheSubscriptionAsset();
 
             Assert.True(program.Shows("Obnoria Sport"));
+            Assert.Equal("Sport i kveld", program.Host.Ui(() => ((TextBlock)((Panel)program.Host.Find("ProductSetupGrid")).Children[0]).Text));
             Assert.True(StepIs(program, "SubscriptionButton"));
             program.Host.Click("SelectButton");
             Assert.Equal("Obnoria Gull", program.Shown("SelectedProductName"));
@@ -174,7 +175,7 @@ namespace SELDENOR.Tests
             program.Host.Type("PartnerLoginNameBox", "ola");
             program.Host.Type("PasswordElement", "1234");
             program.Host.Click("Betal");
-            Assert.True(program.Host.WaitFor(() => program.Shows("Vi kan ikke gjennomføre kjøpet ditt. Sjekk at opplysningene du har oppgitt stemmer.")), program.Host.Screen());
+            Assert.True(program.Host.WaitFor(() => program.Shows("The payment was not accepted.")), program.Host.Screen());
             Assert.Contains("&productProviderId=312&progId=1003&referrer=kampanje&externalUserId=ola&pin=1234&", Backend.Server.RecordsFor("/webtv/obnoria/sl/showPaymentDetails.do").Last().Body);
 
             program.Host.Click("Klarna faktura");

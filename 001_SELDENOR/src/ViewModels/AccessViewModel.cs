@@ -1376,6 +1376,15 @@ namespace SELDENOR.ViewModels
                 return;
             }
 
+            if (this.CurrentPlayback != null && this.CurrentPlayback.Asset != null && this.CurrentPlayback.Asset.Title != null)
+            {
+                args.Result.ProgramName = this.CurrentPlayback.Asset.Title;
+                foreach (var productGroup4 in args.Result.ProductGroups)
+                {
+                    productGroup4.ProgramName = this.CurrentPlayback.Asset.Title;
+                }
+            }
+
             this.ProductSetup = args.Result;
             if (this.FilterProductId > 0)
             {
@@ -1410,15 +1419,6 @@ namespace SELDENOR.ViewModels
                 foreach (var productGroup3 in list2)
                 {
                     this.ProductSetup.ProductGroups.Remove(productGroup3);
-                }
-            }
-
-            if (this.CurrentPlayback != null && this.CurrentPlayback.Asset != null && this.CurrentPlayback.Asset.Title != null)
-            {
-                this.ProductSetup.ProgramName = this.CurrentPlayback.Asset.Title;
-                foreach (var productGroup4 in this.ProductSetup.ProductGroups)
-                {
-                    productGroup4.ProgramName = this.CurrentPlayback.Asset.Title;
                 }
             }
 
