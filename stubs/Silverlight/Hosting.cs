@@ -168,13 +168,13 @@ namespace Silverlight.Hosting
             });
         }
 
-        /// <summary>Types text into a text or password box (replacing what it held).</summary>
+        /// <summary>Types text into a text or password box (replacing what it held), or into the box the element passes its focus to.</summary>
         public void Type(string target, string text)
         {
             Ui(() =>
             {
-                var e = Require(target);
-                Input.SetFocus(e);
+                Input.SetFocus(Require(target));
+                var e = Input.Focused;
                 if (e is TextBox) ((TextBox)e).Text = text;
                 else if (e is PasswordBox) ((PasswordBox)e).Password = text;
                 else throw new InvalidOperationException(target + " takes no text");

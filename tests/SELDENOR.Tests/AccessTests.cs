@@ -132,9 +132,9 @@ namespace SELDENOR.Tests
                 Tuple.Create("UserInfoErrorMessage", "Du må fylle ut e-postadresse", (Action)(() => program.Host.Type("EmailAddressBox", "per@example"))),
                 Tuple.Create("UserInfoErrorMessage", "Du må fylle ut mobilnummer", (Action)(() => program.Host.Type("MobileNumberBox", "90000003"))),
                 Tuple.Create("ErrorMessage", "Du må fylle ut brukernavn", (Action)(() => program.Host.Type("LoginNameBox", "per"))),
-                Tuple.Create("ErrorMessage", "Du må fylle ut passord", (Action)(() => program.TypePassword("PasswordBox", "hemmelig"))),
-                Tuple.Create("ErrorMessage", "Du må gjenta passord", (Action)(() => program.TypePassword("ConfirmPasswordBox", "hemmelig!"))),
-                Tuple.Create("ErrorMessage", "Passordene er ikke like", (Action)(() => program.TypePassword("ConfirmPasswordBox", "hemmelig"))),
+                Tuple.Create("ErrorMessage", "Du må fylle ut passord", (Action)(() => program.Host.Type("PasswordBox", "hemmelig"))),
+                Tuple.Create("ErrorMessage", "Du må gjenta passord", (Action)(() => program.Host.Type("ConfirmPasswordBox", "hemmelig!"))),
+                Tuple.Create("ErrorMessage", "Passordene er ikke like", (Action)(() => program.Host.Type("ConfirmPasswordBox", "hemmelig"))),
                 Tuple.Create("UserInfoErrorMessage", "Ugyldig e-postadresse", (Action)(() => program.Host.Type("EmailAddressBox", "per@example.com"))),
                 Tuple.Create("UserInfoErrorMessage", "Du må oppgi kjønn", (Action)(() => program.Host.Select("Gender", "Mann"))),
                 Tuple.Create("UserInfoErrorMessage", "Du må oppgi fødselsdato", (Action)(() => program.Host.Type("BirthdateBox", "010190"))),
@@ -172,7 +172,7 @@ namespace SELDENOR.Tests
 
             program.Host.Click("NextGenTel");
             program.Host.Type("PartnerLoginNameBox", "ola");
-            program.Host.Type("PasswordElement", "1234");
+            program.Host.Type("PartnerPasswordBox", "1234");
             program.Host.Click("Betal");
             Assert.True(program.Host.WaitFor(() => program.Shows("Vi kan ikke gjennomføre kjøpet ditt. Sjekk at opplysningene du har oppgitt stemmer.")), program.Host.Screen());
             Assert.Contains("&productProviderId=312&progId=1003&referrer=kampanje&externalUserId=ola&pin=1234&", Backend.Server.RecordsFor("/webtv/obnoria/sl/showPaymentDetails.do").Last().Body);
@@ -278,8 +278,8 @@ namespace SELDENOR.Tests
             program.Host.Type("EmailAddressBox", "liv@example.com");
             program.Host.Type("MobileNumberBox", "90000004");
             program.Host.Type("LoginNameBox", "liv");
-            program.TypePassword("PasswordBox", "hemmelig");
-            program.TypePassword("ConfirmPasswordBox", "hemmelig");
+            program.Host.Type("PasswordBox", "hemmelig");
+            program.Host.Type("ConfirmPasswordBox", "hemmelig");
             program.Host.Select("Gender", "Kvinne");
             program.Host.Type("BirthdateBox", "020292");
             program.Host.Type("ZipBox", "5003");

@@ -110,13 +110,6 @@ namespace SELDENOR.Tests
             });
         }
 
-        /// <summary>Types a password into the shown labelled password box of that name.</summary>
-        public void TypePassword(string box, string password)
-        {
-            Host.Ui(() => Screen.Descendants(Screen.Descendants((System.Windows.FrameworkElement)Host.Root).First(e => e.Name == box && Screen.IsShown(e)))
-                .OfType<PasswordBox>().First().Password = password);
-        }
-
         public object Script(string method, params object[] args)
         {
             return Host.Call("Player", method, args);
