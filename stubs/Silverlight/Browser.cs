@@ -171,12 +171,43 @@ namespace Silverlight.Hosting
             if (a is string) return "\"" + a + "\"";
             if (a is bool) return (bool)a ? "true" : "false";
             if (a.GetType().IsPrimitive || a is decimal) return Convert.ToString(a, System.Globalization.CultureInfo.InvariantCulture);
-            return a.GetType().Name;
+            var members = new List<string>();
+            if (a is EventArgs)
+                foreach (var p in a.GetType().GetProperties())
+                    if (IsScriptable(p)) members.Add(p.Name + ": " + Format(p.GetValue(a)));
+            return members.Count > 0 ? "{" + string.Join(", ", members) + "}" : a.GetType().Name;
         }
 
+        /// <summary>Script sees a public member of a [ScriptableType] type and one marked [ScriptableMember].</summary>
+        static bool IsScriptable(MemberInfo member)
+        {
+            return member.IsDefined(typeof(ScriptableMemberAttribute), true) || member.DeclaringType.IsDefined(typeof(ScriptableTypeAttribute), false);
+        }
+
+        /// <summary>The plug-in registers an object; the page attaches a handler to each of its scriptable events, which records the event with its sender and arguments.</summary>
         internal void Register(string key, object instance)
         {
             lock (registered) registered[key] = instance;
+            foreach (var e in instance.GetType().GetEvents())
+                if (IsScriptable(e))
+                    e.AddEventHandler(instance, Delegate.CreateDelegate(e.EventHandlerType, new ScriptEventHandler(this, key + "." + e.Name), typeof(ScriptEventHandler).GetMethod("Raised")));
+        }
+
+        class ScriptEventHandler
+        {
+            readonly BrowserPage page;
+            readonly string name;
+
+            public ScriptEventHandler(BrowserPage page, string name)
+            {
+                this.page = page;
+                this.name = name;
+            }
+
+            public void Raised(object sender, EventArgs e)
+            {
+                page.Record(name, sender, e);
+            }
         }
 
         /// <summary>An object the plug-in registered with RegisterScriptableObject.</summary>

@@ -119,21 +119,21 @@ namespace SELDENOR.Tests
             var program = Program.Start();
             Assert.True(program.WaitForCall("PlayerLoaded"), program.Calls);
             Assert.True(program.Host.WaitFor(() => Settings.Global != null));
-            var updates = new List<string>();
-            program.Host.Ui(() => program.Player.UserAuthenticationUpdated += (s, e) => updates.Add(e.Message));
+            Func<string, string, string> updated = (data, message) => "Player.UserAuthenticationUpdated(CompletePlayer, {Data: " + data + ", Message: \"" + message + "\"})";
+            Func<IEnumerable<string>> updates = () => program.Host.Page.Calls.Where(c => c.StartsWith("Player.UserAuthenticationUpdated("));
 
             program.Script("Login", "ola", "feil", false);
-            Assert.True(program.Host.WaitFor(() => updates.Contains("INVALID_CREDENTIALS")), string.Join(",", updates));
+            Assert.True(program.Host.WaitFor(() => updates().Contains(updated("null", "INVALID_CREDENTIALS"))), program.Calls);
             program.Script("Login", "ola", "nordmann1", true);
-            Assert.True(program.Host.WaitFor(() => updates.Contains("LOGGED_IN")), string.Join(",", updates));
+            Assert.True(program.Host.WaitFor(() => updates().Contains(updated("User", "LOGGED_IN"))), program.Calls);
             program.Script("AuthenticateUser");
-            Assert.True(program.Host.WaitFor(() => updates.Count(u => u == "LOGGED_IN") == 2), string.Join(",", updates));
+            Assert.True(program.Host.WaitFor(() => updates().Count(u => u == updated("User", "LOGGED_IN")) == 2), program.Calls);
             program.Script("FetchCurrentUser");
-            Assert.Equal("USER_AVAILABLE", updates.Last());
+            Assert.Equal(updated("User", "USER_AVAILABLE"), updates().Last());
             program.Script("Logout");
-            Assert.True(program.Host.WaitFor(() => updates.Contains("LOGGED_OUT")), string.Join(",", updates));
+            Assert.True(program.Host.WaitFor(() => updates().Contains(updated("null", "LOGGED_OUT"))), program.Calls);
             program.Script("FetchCurrentUser");
-            Assert.True(program.Host.WaitFor(() => updates.Last() == "USER_NOT_AVAILABLE"), string.Join(",", updates));
+            Assert.True(program.Host.WaitFor(() => updates().Last() == updated("null", "USER_NOT_AVAILABLE")), program.Calls);
         }
     }
 }
