@@ -1,7 +1,8 @@
 // Stand-in for Silverlight's System.Windows.Media.Animation and System.Windows.Documents:
 // a storyboard started with Begin waits out its duration on the UI thread, then holds each
 // animation's final value on its target property and raises Completed (no frames in between);
-// Stop drops the held values. Text runs make up a TextBlock's text.
+// Stop drops the held values that a storyboard begun later on the same property has not taken
+// over. Text runs make up a TextBlock's text.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -270,9 +271,10 @@ namespace System.Windows.Media.Animation
                 if (!Resolve(child, out target, out dp)) continue;
                 var value = child.FinalValue(target.GetValue(dp));
                 if (value == DependencyProperty.UnsetValue) continue;
-                target.SetAnimatedValue(dp, XamlValues.ConvertTo(value, dp.PropertyType));
+                var held = XamlValues.ConvertTo(value, dp.PropertyType);
+                target.SetAnimatedValue(dp, held);
                 var t = target;
-                undo.Add(() => t.SetAnimatedValue(dp, DependencyProperty.UnsetValue));
+                undo.Add(() => t.ReleaseAnimatedValue(dp, held));
             }
         }
 

@@ -228,6 +228,12 @@ namespace System.Windows
             Change(dp, () => e.Animated = value);
         }
 
+        /// <summary>Drops the animated value while it is still that one (a later animation of the property holds its own).</summary>
+        internal void ReleaseAnimatedValue(DependencyProperty dp, object held)
+        {
+            if (ReferenceEquals(GetEntry(dp).Animated, held)) SetAnimatedValue(dp, DependencyProperty.UnsetValue);
+        }
+
         internal void SetBindingExpression(DependencyProperty dp, BindingExpression expression)
         {
             var e = GetEntry(dp);

@@ -79,7 +79,7 @@ namespace SELDENOR.Tests
         }
 
         [Fact]
-        public void TheChannelMenuListsTheChannelsAndAClickPlaysOne()
+        public void TheChannelMenuListsTheChannelsAndEachClickPlaysOne()
         {
             var program = Program.Start("assetId=1008", "autoPlay=true");
             Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing), program.Host.Screen());
@@ -88,6 +88,14 @@ namespace SELDENOR.Tests
             Assert.True(program.Host.WaitFor(() => program.Host.Find("1") != null && program.Host.Find("2") != null && program.Host.Find("3") != null), program.Host.Screen());
             program.Host.Click("1");
             Assert.True(program.Host.WaitFor(() => program.Player.PlaybackDetails != null && program.Player.PlaybackDetails.AssetId == 1001 && program.State == PlaybackState.Playing), program.Host.Screen());
+            Assert.True(program.Host.WaitFor(() => program.Host.Find("2") == null), program.Host.Screen());
+
+            Func<int> asked = () => Backend.Server.Records.Count(r => r.Path == "/webtv/obnoria/sl/playback.do" && r.Query.StartsWith("?progId=1003&"));
+            var before = asked();
+            program.Host.MouseEnter("ChannelMenu");
+            Assert.True(program.Host.WaitFor(() => program.Host.Find("2") != null), program.Host.Screen());
+            program.Host.Click("2");
+            Assert.True(program.Host.WaitFor(() => asked() > before), program.Host.Screen());
         }
 
         [Fact]
