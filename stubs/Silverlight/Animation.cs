@@ -48,38 +48,6 @@ namespace System.Windows.Media.Animation
         }
     }
 
-    public enum EasingMode
-    {
-        EaseOut = 0,
-        EaseIn = 1,
-        EaseInOut = 2
-    }
-
-    public abstract class EasingFunctionBase : DependencyObject, IEasingFunction
-    {
-        public EasingMode EasingMode { get; set; }
-
-        public double Ease(double normalizedTime)
-        {
-            return normalizedTime;
-        }
-    }
-
-    public interface IEasingFunction
-    {
-        double Ease(double normalizedTime);
-    }
-
-    public sealed class CubicEase : EasingFunctionBase { }
-    public sealed class QuadraticEase : EasingFunctionBase { }
-    public sealed class SineEase : EasingFunctionBase { }
-    public sealed class ExponentialEase : EasingFunctionBase { public double Exponent { get; set; } }
-    public sealed class BackEase : EasingFunctionBase { public double Amplitude { get; set; } }
-    public sealed class ElasticEase : EasingFunctionBase { public int Oscillations { get; set; } public double Springiness { get; set; } }
-    public sealed class BounceEase : EasingFunctionBase { public int Bounces { get; set; } public double Bounciness { get; set; } }
-    public sealed class PowerEase : EasingFunctionBase { public double Power { get; set; } }
-    public sealed class CircleEase : EasingFunctionBase { }
-
     public abstract class Timeline : DependencyObject
     {
         protected Timeline()
@@ -89,10 +57,8 @@ namespace System.Windows.Media.Animation
 
         public TimeSpan? BeginTime { get; set; }
         public Duration Duration { get; set; }
-        public bool AutoReverse { get; set; }
         public RepeatBehavior RepeatBehavior { get; set; }
         public FillBehavior FillBehavior { get; set; }
-        public double SpeedRatio { get; set; }
         public event EventHandler Completed;
 
         internal void RaiseCompleted()
@@ -238,16 +204,6 @@ namespace System.Windows.Media.Animation
             }
         }
 
-        public void SkipToFill()
-        {
-            if (timer == null) return;
-            timer.Stop();
-            timer = null;
-            Apply();
-            state = ClockState.Filling;
-            RaiseCompleted();
-        }
-
         public ClockState GetCurrentState()
         {
             return state;
@@ -298,11 +254,6 @@ namespace System.Windows.Media.Animation
             for (int i = 0; i < names.Count; i++)
             {
                 var found = DependencyProperty.Find(target.GetType(), names[i]);
-                if (found == null)
-                {
-                    foreach (var attachedOwner in new[] { typeof(Canvas), typeof(Grid) })
-                        found = found ?? DependencyProperty.Find(attachedOwner, names[i]);
-                }
                 if (found == null) return false;
                 if (i == names.Count - 1)
                 {
@@ -310,7 +261,6 @@ namespace System.Windows.Media.Animation
                     return true;
                 }
                 var next = target.GetValue(found);
-                if (next is TransformGroup) next = ((TransformGroup)next).Children.FirstOrDefault(t => DependencyProperty.Find(t.GetType(), names[i + 1]) != null);
                 target = next as DependencyObject;
                 if (target == null) return false;
             }
@@ -334,36 +284,12 @@ namespace System.Windows.Media.Animation
         public double? From { get; set; }
         public double? To { get; set; }
         public double? By { get; set; }
-        public IEasingFunction EasingFunction { get; set; }
 
         internal override object FinalValue(object current)
         {
             if (To.HasValue) return To.Value;
             if (By.HasValue) return (From ?? Convert.ToDouble(current)) + By.Value;
             return From.HasValue ? (object)From.Value : DependencyProperty.UnsetValue;
-        }
-    }
-
-    public sealed class ColorAnimation : Timeline
-    {
-        public Color? From { get; set; }
-        public Color? To { get; set; }
-        public IEasingFunction EasingFunction { get; set; }
-
-        internal override object FinalValue(object current)
-        {
-            return To.HasValue ? (object)To.Value : From.HasValue ? (object)From.Value : DependencyProperty.UnsetValue;
-        }
-    }
-
-    public sealed class PointAnimation : Timeline
-    {
-        public Point? From { get; set; }
-        public Point? To { get; set; }
-
-        internal override object FinalValue(object current)
-        {
-            return To.HasValue ? (object)To.Value : DependencyProperty.UnsetValue;
         }
     }
 
@@ -406,48 +332,8 @@ namespace System.Windows.Media.Animation
 
     public sealed class DiscreteObjectKeyFrame : ObjectKeyFrame { }
 
-    public abstract class DoubleKeyFrame : KeyFrameBase
-    {
-        public double Value { get; set; }
-        internal override object BoxedValue { get { return Value; } }
-    }
-
-    public sealed class DiscreteDoubleKeyFrame : DoubleKeyFrame { }
-    public sealed class LinearDoubleKeyFrame : DoubleKeyFrame { }
-    public sealed class SplineDoubleKeyFrame : DoubleKeyFrame { public KeySpline KeySpline { get; set; } }
-    public sealed class EasingDoubleKeyFrame : DoubleKeyFrame { public IEasingFunction EasingFunction { get; set; } }
-
-    public abstract class ColorKeyFrame : KeyFrameBase
-    {
-        public Color Value { get; set; }
-        internal override object BoxedValue { get { return Value; } }
-    }
-
-    public sealed class DiscreteColorKeyFrame : ColorKeyFrame { }
-    public sealed class LinearColorKeyFrame : ColorKeyFrame { }
-    public sealed class SplineColorKeyFrame : ColorKeyFrame { public KeySpline KeySpline { get; set; } }
-    public sealed class EasingColorKeyFrame : ColorKeyFrame { public IEasingFunction EasingFunction { get; set; } }
-
-    public sealed class KeySpline
-    {
-        public Point ControlPoint1 { get; set; }
-        public Point ControlPoint2 { get; set; }
-    }
-
     [ContentProperty("KeyFrames")]
     public sealed class ObjectAnimationUsingKeyFrames : KeyFrameAnimation<ObjectKeyFrame> { }
-
-    [ContentProperty("KeyFrames")]
-    public sealed class DoubleAnimationUsingKeyFrames : KeyFrameAnimation<DoubleKeyFrame> { }
-
-    [ContentProperty("KeyFrames")]
-    public sealed class ColorAnimationUsingKeyFrames : KeyFrameAnimation<ColorKeyFrame> { }
-
-    [ContentProperty("Storyboard")]
-    public sealed class BeginStoryboard : DependencyObject
-    {
-        public Storyboard Storyboard { get; set; }
-    }
 }
 
 namespace System.Windows.Documents
@@ -491,34 +377,6 @@ namespace System.Windows.Documents
             get { return text; }
         }
     }
-
-    public sealed class LineBreak : Inline
-    {
-        internal override string PlainText
-        {
-            get { return "\n"; }
-        }
-    }
-
-    [ContentProperty("Inlines")]
-    public class Span : Inline
-    {
-        public Span()
-        {
-            Inlines = new List<Inline>();
-        }
-
-        public List<Inline> Inlines { get; private set; }
-
-        internal override string PlainText
-        {
-            get { return string.Concat(Inlines.Select(i => i.PlainText)); }
-        }
-    }
-
-    public sealed class Bold : Span { }
-    public sealed class Italic : Span { }
-    public sealed class Underline : Span { }
 
     public sealed class InlineCollection : System.Collections.ObjectModel.Collection<Inline>
     {

@@ -185,15 +185,6 @@ namespace System.Windows
             lastTime = now;
             return Math.Max(0f, Math.Min(100f, load));
         }
-
-        public IList<GpuInformation> GpuCollection
-        {
-            get { return new List<GpuInformation>(); }
-        }
-    }
-
-    public class GpuInformation
-    {
     }
 
     public enum MessageBoxButton
@@ -257,7 +248,6 @@ namespace System.Windows.Interop
         public double ActualWidth { get; internal set; }
         public double ActualHeight { get; internal set; }
         public FullScreenOptions FullScreenOptions { get; set; }
-        public double ZoomFactor { get { return 1; } }
 
         public bool IsFullScreen
         {
@@ -287,9 +277,6 @@ namespace System.Windows.Interop
         }
 
         public bool EnableHTMLAccess { get; internal set; }
-        public bool EnableFrameRateCounter { get; set; }
-        public int MaxFrameRate { get; set; }
-        public bool EnableRedrawRegions { get; set; }
     }
 
     [Flags]
@@ -306,11 +293,6 @@ namespace System.ComponentModel
 
     public static class DesignerProperties
     {
-        public static bool IsInDesignTool
-        {
-            get { return false; }
-        }
-
         public static bool GetIsInDesignMode(DependencyObject element)
         {
             return false;

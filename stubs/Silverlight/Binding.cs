@@ -19,13 +19,6 @@ namespace System.Windows.Data
         TwoWay = 3
     }
 
-    public enum UpdateSourceTrigger
-    {
-        Default = 0,
-        Explicit = 3,
-        PropertyChanged = 2
-    }
-
     public enum RelativeSourceMode
     {
         TemplatedParent = 1,
@@ -72,15 +65,6 @@ namespace System.Windows.Data
         public BindingMode Mode { get; set; }
         public IValueConverter Converter { get; set; }
         public object ConverterParameter { get; set; }
-        public CultureInfo ConverterCulture { get; set; }
-        public string StringFormat { get; set; }
-        public object FallbackValue { get; set; }
-        public object TargetNullValue { get; set; }
-        public UpdateSourceTrigger UpdateSourceTrigger { get; set; }
-        public bool ValidatesOnExceptions { get; set; }
-        public bool NotifyOnValidationError { get; set; }
-        public bool ValidatesOnDataErrors { get; set; }
-        public bool ValidatesOnNotifyDataErrors { get; set; }
     }
 
     public static class BindingOperations
@@ -115,7 +99,6 @@ namespace System.Windows.Data
         }
 
         public Binding ParentBinding { get; private set; }
-        public object DataItem { get; private set; }
         internal BindingMode Mode { get { return ParentBinding.Mode; } }
         internal bool IsUpdatingTarget { get; private set; }
 
@@ -182,7 +165,6 @@ namespace System.Windows.Data
             if (!attached) return;
             Unsubscribe();
             var source = FindSource();
-            DataItem = source;
             object value;
             bool ok = Walk(source, out value);
             if (ParentBinding.Mode == BindingMode.OneTime) Unsubscribe();
@@ -264,13 +246,11 @@ namespace System.Windows.Data
             var b = ParentBinding;
             if (!ok)
             {
-                value = b.FallbackValue ?? (b.Converter != null ? b.Converter.Convert(null, property.PropertyType, b.ConverterParameter, Culture) : property.GetDefault());
+                value = b.Converter != null ? b.Converter.Convert(null, property.PropertyType, b.ConverterParameter, CultureInfo.CurrentCulture) : property.GetDefault();
             }
             else
             {
-                if (value == null && b.TargetNullValue != null) value = b.TargetNullValue;
-                if (b.Converter != null) value = b.Converter.Convert(value, property.PropertyType, b.ConverterParameter, Culture);
-                if (b.StringFormat != null && value != null) value = string.Format(Culture, b.StringFormat.Contains("{") ? b.StringFormat : "{0:" + b.StringFormat + "}", value);
+                if (b.Converter != null) value = b.Converter.Convert(value, property.PropertyType, b.ConverterParameter, CultureInfo.CurrentCulture);
             }
             if (value == DependencyProperty.UnsetValue) value = property.GetDefault();
             IsUpdatingTarget = true;
@@ -280,17 +260,12 @@ namespace System.Windows.Data
             }
             catch (Exception)
             {
-                if (!b.ValidatesOnExceptions) target.SetValue(property, property.GetDefault());
+                target.SetValue(property, property.GetDefault());
             }
             finally
             {
                 IsUpdatingTarget = false;
             }
-        }
-
-        CultureInfo Culture
-        {
-            get { return ParentBinding.ConverterCulture ?? CultureInfo.CurrentCulture; }
         }
 
         /// <summary>Passes the target's value back to the source (two-way bindings).</summary>
@@ -303,23 +278,11 @@ namespace System.Windows.Data
             var dp = d == null ? null : DependencyProperty.Find(d.GetType(), leafName);
             var pi = dp != null ? null : leafObject.GetType().GetProperty(leafName);
             var type = dp != null ? dp.PropertyType : pi != null ? pi.PropertyType : typeof(object);
-            try
-            {
-                if (b.Converter != null) value = b.Converter.ConvertBack(value, type, b.ConverterParameter, Culture);
-                value = XamlValues.ConvertTo(value, type);
-                if (dp != null) d.SetValue(dp, value);
-                else if (pi != null && pi.CanWrite) pi.SetValue(leafObject, value, null);
-            }
-            catch (Exception)
-            {
-                if (!b.ValidatesOnExceptions) throw;
-            }
+            if (b.Converter != null) value = b.Converter.ConvertBack(value, type, b.ConverterParameter, CultureInfo.CurrentCulture);
+            value = XamlValues.ConvertTo(value, type);
+            if (dp != null) d.SetValue(dp, value);
+            else if (pi != null && pi.CanWrite) pi.SetValue(leafObject, value, null);
         }
-    }
-
-    /// <summary>Raised with a two-way binding's errors (never here: values are passed as they are).</summary>
-    public class ValidationErrorEventArgs : RoutedEventArgs
-    {
     }
 }
 

@@ -94,11 +94,6 @@ namespace System.Windows.Browser
         {
             return System.Web.HttpUtility.UrlDecode(s);
         }
-
-        public static string HtmlEncode(string s)
-        {
-            return System.Web.HttpUtility.HtmlEncode(s);
-        }
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface)]

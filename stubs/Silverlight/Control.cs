@@ -8,29 +8,13 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Input;
 using System.Windows.Markup;
-using System.Windows.Media;
 
 namespace System.Windows.Controls
 {
     public abstract class Control : FrameworkElement
     {
         public static readonly DependencyProperty TemplateProperty = DependencyProperty.Register("Template", typeof(ControlTemplate), typeof(Control), new PropertyMetadata(null, (d, e) => ((Control)d).TemplateChanged()));
-        public static readonly DependencyProperty IsEnabledProperty = DependencyProperty.Register("IsEnabled", typeof(bool), typeof(Control), new PropertyMetadata(true, (d, e) => ((Control)d).RaiseIsEnabledChanged(e)));
-        public static readonly DependencyProperty IsTabStopProperty = DependencyProperty.Register("IsTabStop", typeof(bool), typeof(Control), new PropertyMetadata(true));
-        public static readonly DependencyProperty TabIndexProperty = DependencyProperty.Register("TabIndex", typeof(int), typeof(Control), new PropertyMetadata(int.MaxValue));
-        public static readonly DependencyProperty TabNavigationProperty = DependencyProperty.Register("TabNavigation", typeof(KeyboardNavigationMode), typeof(Control), null);
-        public static readonly DependencyProperty BackgroundProperty = DependencyProperty.Register("Background", typeof(Brush), typeof(Control), null);
-        public static readonly DependencyProperty ForegroundProperty = DependencyProperty.Register("Foreground", typeof(Brush), typeof(Control), null);
-        public static readonly DependencyProperty BorderBrushProperty = DependencyProperty.Register("BorderBrush", typeof(Brush), typeof(Control), null);
-        public static readonly DependencyProperty BorderThicknessProperty = DependencyProperty.Register("BorderThickness", typeof(Thickness), typeof(Control), null);
-        public static readonly DependencyProperty PaddingProperty = DependencyProperty.Register("Padding", typeof(Thickness), typeof(Control), null);
-        public static readonly DependencyProperty FontSizeProperty = DependencyProperty.Register("FontSize", typeof(double), typeof(Control), new PropertyMetadata(11.0));
-        public static readonly DependencyProperty FontFamilyProperty = DependencyProperty.Register("FontFamily", typeof(FontFamily), typeof(Control), null);
-        public static readonly DependencyProperty FontWeightProperty = DependencyProperty.Register("FontWeight", typeof(FontWeight), typeof(Control), null);
-        public static readonly DependencyProperty FontStyleProperty = DependencyProperty.Register("FontStyle", typeof(FontStyle), typeof(Control), null);
-        public static readonly DependencyProperty FontStretchProperty = DependencyProperty.Register("FontStretch", typeof(FontStretch), typeof(Control), null);
-        public static readonly DependencyProperty HorizontalContentAlignmentProperty = DependencyProperty.Register("HorizontalContentAlignment", typeof(HorizontalAlignment), typeof(Control), null);
-        public static readonly DependencyProperty VerticalContentAlignmentProperty = DependencyProperty.Register("VerticalContentAlignment", typeof(VerticalAlignment), typeof(Control), null);
+        public static readonly DependencyProperty IsEnabledProperty = DependencyProperty.Register("IsEnabled", typeof(bool), typeof(Control), new PropertyMetadata(true));
 
         FrameworkElement templateRoot;
         bool defaultStyleApplied;
@@ -47,106 +31,8 @@ namespace System.Windows.Controls
             set { SetValue(IsEnabledProperty, value); }
         }
 
-        public bool IsTabStop
-        {
-            get { return (bool)GetValue(IsTabStopProperty); }
-            set { SetValue(IsTabStopProperty, value); }
-        }
-
-        public int TabIndex
-        {
-            get { return (int)GetValue(TabIndexProperty); }
-            set { SetValue(TabIndexProperty, value); }
-        }
-
-        public KeyboardNavigationMode TabNavigation
-        {
-            get { return (KeyboardNavigationMode)GetValue(TabNavigationProperty); }
-            set { SetValue(TabNavigationProperty, value); }
-        }
-
-        public Brush Background
-        {
-            get { return (Brush)GetValue(BackgroundProperty); }
-            set { SetValue(BackgroundProperty, value); }
-        }
-
-        public Brush Foreground
-        {
-            get { return (Brush)GetValue(ForegroundProperty); }
-            set { SetValue(ForegroundProperty, value); }
-        }
-
-        public Brush BorderBrush
-        {
-            get { return (Brush)GetValue(BorderBrushProperty); }
-            set { SetValue(BorderBrushProperty, value); }
-        }
-
-        public Thickness BorderThickness
-        {
-            get { return (Thickness)GetValue(BorderThicknessProperty); }
-            set { SetValue(BorderThicknessProperty, value); }
-        }
-
-        public Thickness Padding
-        {
-            get { return (Thickness)GetValue(PaddingProperty); }
-            set { SetValue(PaddingProperty, value); }
-        }
-
-        public double FontSize
-        {
-            get { return (double)GetValue(FontSizeProperty); }
-            set { SetValue(FontSizeProperty, value); }
-        }
-
-        public FontFamily FontFamily
-        {
-            get { return (FontFamily)GetValue(FontFamilyProperty); }
-            set { SetValue(FontFamilyProperty, value); }
-        }
-
-        public FontWeight FontWeight
-        {
-            get { return (FontWeight)GetValue(FontWeightProperty); }
-            set { SetValue(FontWeightProperty, value); }
-        }
-
-        public FontStyle FontStyle
-        {
-            get { return (FontStyle)GetValue(FontStyleProperty); }
-            set { SetValue(FontStyleProperty, value); }
-        }
-
-        public FontStretch FontStretch
-        {
-            get { return (FontStretch)GetValue(FontStretchProperty); }
-            set { SetValue(FontStretchProperty, value); }
-        }
-
-        public HorizontalAlignment HorizontalContentAlignment
-        {
-            get { return (HorizontalAlignment)GetValue(HorizontalContentAlignmentProperty); }
-            set { SetValue(HorizontalContentAlignmentProperty, value); }
-        }
-
-        public VerticalAlignment VerticalContentAlignment
-        {
-            get { return (VerticalAlignment)GetValue(VerticalContentAlignmentProperty); }
-            set { SetValue(VerticalContentAlignmentProperty, value); }
-        }
-
         /// <summary>The key of the control's style in its assembly's Themes/generic.xaml.</summary>
         protected object DefaultStyleKey { get; set; }
-
-        public event DependencyPropertyChangedEventHandler IsEnabledChanged;
-
-        void RaiseIsEnabledChanged(DependencyPropertyChangedEventArgs e)
-        {
-            var handler = IsEnabledChanged;
-            if (handler != null) handler(this, e);
-        }
 
         internal FrameworkElement TemplateRoot
         {
@@ -218,27 +104,11 @@ namespace System.Windows.Controls
             return true;
         }
 
-        protected virtual void OnKeyDown(KeyEventArgs e)
-        {
-        }
-
-        protected virtual void OnKeyUp(KeyEventArgs e)
-        {
-        }
-
         protected virtual void OnMouseEnter(MouseEventArgs e)
         {
         }
 
         protected virtual void OnMouseLeave(MouseEventArgs e)
-        {
-        }
-
-        protected virtual void OnMouseLeftButtonDown(MouseButtonEventArgs e)
-        {
-        }
-
-        protected virtual void OnMouseLeftButtonUp(MouseButtonEventArgs e)
         {
         }
 
@@ -250,16 +120,6 @@ namespace System.Windows.Controls
         {
         }
 
-        internal override void OnKeyDownCore(KeyEventArgs e)
-        {
-            OnKeyDown(e);
-        }
-
-        internal override void OnKeyUpCore(KeyEventArgs e)
-        {
-            OnKeyUp(e);
-        }
-
         internal override void OnMouseEnterCore(MouseEventArgs e)
         {
             OnMouseEnter(e);
@@ -268,16 +128,6 @@ namespace System.Windows.Controls
         internal override void OnMouseLeaveCore(MouseEventArgs e)
         {
             OnMouseLeave(e);
-        }
-
-        internal override void OnMouseLeftButtonDownCore(MouseButtonEventArgs e)
-        {
-            OnMouseLeftButtonDown(e);
-        }
-
-        internal override void OnMouseLeftButtonUpCore(MouseButtonEventArgs e)
-        {
-            OnMouseLeftButtonUp(e);
         }
 
         internal override void OnGotFocusCore(RoutedEventArgs e)
@@ -484,12 +334,5 @@ namespace System.Windows.Controls
                 else if (Content != null) yield return Content;
             }
         }
-    }
-
-    public enum KeyboardNavigationMode
-    {
-        Local = 0,
-        Cycle = 1,
-        Once = 2
     }
 }

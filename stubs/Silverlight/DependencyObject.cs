@@ -204,18 +204,6 @@ namespace System.Windows
             if (e.Binding != null && !e.Binding.IsUpdatingTarget) e.Binding.UpdateSource();
         }
 
-        public void ClearValue(DependencyProperty dp)
-        {
-            Entry e;
-            if (!entries.TryGetValue(dp, out e)) return;
-            if (e.Binding != null)
-            {
-                e.Binding.Detach();
-                e.Binding = null;
-            }
-            Change(dp, () => e.Local = DependencyProperty.UnsetValue);
-        }
-
         internal void SetStyleValue(DependencyProperty dp, object value)
         {
             var e = GetEntry(dp);
@@ -233,12 +221,6 @@ namespace System.Windows
             var e = GetEntry(dp);
             if (e.Binding != null) e.Binding.Detach();
             e.Binding = expression;
-        }
-
-        internal BindingExpression GetBindingExpressionOf(DependencyProperty dp)
-        {
-            Entry e;
-            return entries.TryGetValue(dp, out e) ? e.Binding : null;
         }
 
         /// <summary>After the object joins a tree: bindings to named elements or the templated parent look again.</summary>

@@ -8,13 +8,11 @@ using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 
 namespace System.Windows
 {
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
     public delegate void SizeChangedEventHandler(object sender, SizeChangedEventArgs e);
-    public delegate void ExceptionRoutedEventHandler(object sender, ExceptionRoutedEventArgs e);
 
     public class RoutedEventArgs : EventArgs
     {
@@ -37,14 +35,6 @@ namespace System.Windows
 
     public class SizeChangedEventArgs : RoutedEventArgs
     {
-        internal SizeChangedEventArgs(Size previous, Size now)
-        {
-            PreviousSize = previous;
-            NewSize = now;
-        }
-
-        public Size PreviousSize { get; private set; }
-        public Size NewSize { get; private set; }
     }
 
     public enum Visibility
@@ -59,10 +49,7 @@ namespace System.Windows
         public static readonly DependencyProperty OpacityProperty = DependencyProperty.Register("Opacity", typeof(double), typeof(UIElement), new PropertyMetadata(1.0));
         public static readonly DependencyProperty IsHitTestVisibleProperty = DependencyProperty.Register("IsHitTestVisible", typeof(bool), typeof(UIElement), new PropertyMetadata(true));
         public static readonly DependencyProperty RenderTransformProperty = DependencyProperty.Register("RenderTransform", typeof(Transform), typeof(UIElement), null);
-        public static readonly DependencyProperty RenderTransformOriginProperty = DependencyProperty.Register("RenderTransformOrigin", typeof(Point), typeof(UIElement), null);
         public static readonly DependencyProperty ClipProperty = DependencyProperty.Register("Clip", typeof(Geometry), typeof(UIElement), null);
-        public static readonly DependencyProperty OpacityMaskProperty = DependencyProperty.Register("OpacityMask", typeof(Brush), typeof(UIElement), null);
-        public static readonly DependencyProperty UseLayoutRoundingProperty = DependencyProperty.Register("UseLayoutRounding", typeof(bool), typeof(UIElement), new PropertyMetadata(true));
 
         public Visibility Visibility
         {
@@ -88,50 +75,24 @@ namespace System.Windows
             set { SetValue(RenderTransformProperty, value); }
         }
 
-        public Point RenderTransformOrigin
-        {
-            get { return (Point)GetValue(RenderTransformOriginProperty); }
-            set { SetValue(RenderTransformOriginProperty, value); }
-        }
-
         public Geometry Clip
         {
             get { return (Geometry)GetValue(ClipProperty); }
             set { SetValue(ClipProperty, value); }
         }
 
-        public Brush OpacityMask
-        {
-            get { return (Brush)GetValue(OpacityMaskProperty); }
-            set { SetValue(OpacityMaskProperty, value); }
-        }
-
-        public bool UseLayoutRounding
-        {
-            get { return (bool)GetValue(UseLayoutRoundingProperty); }
-            set { SetValue(UseLayoutRoundingProperty, value); }
-        }
-
-        public Size DesiredSize { get; private set; }
         public Size RenderSize { get; internal set; }
-        public Projection Projection { get; set; }
-        public CacheMode CacheMode { get; set; }
-        public System.Windows.Media.Effects.Effect Effect { get; set; }
 
-        public event KeyEventHandler KeyDown;
         public event KeyEventHandler KeyUp;
         public event MouseEventHandler MouseEnter;
         public event MouseEventHandler MouseLeave;
-        public event MouseEventHandler MouseMove;
-        public event MouseButtonEventHandler MouseLeftButtonDown;
         public event MouseButtonEventHandler MouseLeftButtonUp;
-        public event MouseWheelEventHandler MouseWheel;
         public event RoutedEventHandler GotFocus;
         public event RoutedEventHandler LostFocus;
 
         public void Measure(Size availableSize)
         {
-            DesiredSize = MeasureCore(availableSize);
+            MeasureCore(availableSize);
         }
 
         internal virtual Size MeasureCore(Size availableSize)
@@ -148,28 +109,6 @@ namespace System.Windows
         {
         }
 
-        public void InvalidateArrange()
-        {
-        }
-
-        public void UpdateLayout()
-        {
-        }
-
-        public bool CaptureMouse()
-        {
-            return true;
-        }
-
-        public void ReleaseMouseCapture()
-        {
-        }
-
-        public GeneralTransform TransformToVisual(UIElement visual)
-        {
-            return new MatrixTransform();
-        }
-
         /// <summary>The elements under this one in the tree (content, children, template root).</summary>
         internal virtual IEnumerable<UIElement> VisualChildren
         {
@@ -183,23 +122,11 @@ namespace System.Windows
 
         // input raised by the host ------------------------------------------------------------
 
-        internal virtual void OnKeyDownCore(KeyEventArgs e)
-        {
-        }
-
-        internal virtual void OnKeyUpCore(KeyEventArgs e)
-        {
-        }
-
         internal virtual void OnMouseEnterCore(MouseEventArgs e)
         {
         }
 
         internal virtual void OnMouseLeaveCore(MouseEventArgs e)
-        {
-        }
-
-        internal virtual void OnMouseLeftButtonDownCore(MouseButtonEventArgs e)
         {
         }
 
@@ -215,26 +142,24 @@ namespace System.Windows
         {
         }
 
-        internal void RaiseKey(KeyEventArgs e, bool down)
+        internal void RaiseKeyUp(KeyEventArgs e)
         {
             e.OriginalSource = this;
             for (var el = this; el != null && !e.Handled; el = el.VisualParent)
             {
-                if (down) el.OnKeyDownCore(e); else el.OnKeyUpCore(e);
-                if (e.Handled) break;
-                var handler = down ? el.KeyDown : el.KeyUp;
+                var handler = el.KeyUp;
                 if (handler != null) handler(el, e);
             }
         }
 
-        internal void RaiseMouseButton(MouseButtonEventArgs e, bool down)
+        internal void RaiseMouseLeftButtonUp(MouseButtonEventArgs e)
         {
             e.OriginalSource = this;
             for (var el = this; el != null && !e.Handled; el = el.VisualParent)
             {
-                if (down) el.OnMouseLeftButtonDownCore(e); else el.OnMouseLeftButtonUpCore(e);
+                el.OnMouseLeftButtonUpCore(e);
                 if (e.Handled) break;
-                var handler = down ? el.MouseLeftButtonDown : el.MouseLeftButtonUp;
+                var handler = el.MouseLeftButtonUp;
                 if (handler != null) handler(el, e);
             }
         }
@@ -281,16 +206,9 @@ namespace System.Windows
         public static readonly DependencyProperty TagProperty = DependencyProperty.Register("Tag", typeof(object), typeof(FrameworkElement), null);
         public static readonly DependencyProperty WidthProperty = DependencyProperty.Register("Width", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.NaN));
         public static readonly DependencyProperty HeightProperty = DependencyProperty.Register("Height", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.NaN));
-        public static readonly DependencyProperty MinWidthProperty = DependencyProperty.Register("MinWidth", typeof(double), typeof(FrameworkElement), new PropertyMetadata(0.0));
-        public static readonly DependencyProperty MinHeightProperty = DependencyProperty.Register("MinHeight", typeof(double), typeof(FrameworkElement), new PropertyMetadata(0.0));
-        public static readonly DependencyProperty MaxWidthProperty = DependencyProperty.Register("MaxWidth", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.PositiveInfinity));
-        public static readonly DependencyProperty MaxHeightProperty = DependencyProperty.Register("MaxHeight", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.PositiveInfinity));
         public static readonly DependencyProperty MarginProperty = DependencyProperty.Register("Margin", typeof(Thickness), typeof(FrameworkElement), null);
         public static readonly DependencyProperty HorizontalAlignmentProperty = DependencyProperty.Register("HorizontalAlignment", typeof(HorizontalAlignment), typeof(FrameworkElement), new PropertyMetadata(HorizontalAlignment.Stretch));
         public static readonly DependencyProperty VerticalAlignmentProperty = DependencyProperty.Register("VerticalAlignment", typeof(VerticalAlignment), typeof(FrameworkElement), new PropertyMetadata(VerticalAlignment.Stretch));
-        public static readonly DependencyProperty CursorProperty = DependencyProperty.Register("Cursor", typeof(Cursor), typeof(FrameworkElement), null);
-        public static readonly DependencyProperty FlowDirectionProperty = DependencyProperty.Register("FlowDirection", typeof(FlowDirection), typeof(FrameworkElement), null);
-        public static readonly DependencyProperty LanguageProperty = DependencyProperty.Register("Language", typeof(XmlLanguage), typeof(FrameworkElement), null);
 
         static FrameworkElement()
         {
@@ -301,11 +219,6 @@ namespace System.Windows
         ResourceDictionary resources;
         Size lastSize;
         bool loaded;
-
-        public FrameworkElement()
-        {
-            Triggers = new TriggerCollection();
-        }
 
         public object DataContext
         {
@@ -343,30 +256,6 @@ namespace System.Windows
             set { SetValue(HeightProperty, value); }
         }
 
-        public double MinWidth
-        {
-            get { return (double)GetValue(MinWidthProperty); }
-            set { SetValue(MinWidthProperty, value); }
-        }
-
-        public double MinHeight
-        {
-            get { return (double)GetValue(MinHeightProperty); }
-            set { SetValue(MinHeightProperty, value); }
-        }
-
-        public double MaxWidth
-        {
-            get { return (double)GetValue(MaxWidthProperty); }
-            set { SetValue(MaxWidthProperty, value); }
-        }
-
-        public double MaxHeight
-        {
-            get { return (double)GetValue(MaxHeightProperty); }
-            set { SetValue(MaxHeightProperty, value); }
-        }
-
         public Thickness Margin
         {
             get { return (Thickness)GetValue(MarginProperty); }
@@ -383,24 +272,6 @@ namespace System.Windows
         {
             get { return (VerticalAlignment)GetValue(VerticalAlignmentProperty); }
             set { SetValue(VerticalAlignmentProperty, value); }
-        }
-
-        public Cursor Cursor
-        {
-            get { return (Cursor)GetValue(CursorProperty); }
-            set { SetValue(CursorProperty, value); }
-        }
-
-        public FlowDirection FlowDirection
-        {
-            get { return (FlowDirection)GetValue(FlowDirectionProperty); }
-            set { SetValue(FlowDirectionProperty, value); }
-        }
-
-        public XmlLanguage Language
-        {
-            get { return (XmlLanguage)GetValue(LanguageProperty); }
-            set { SetValue(LanguageProperty, value); }
         }
 
         /// <summary>The size set on the element (there is no layout pass).</summary>
@@ -429,22 +300,13 @@ namespace System.Windows
             }
         }
 
-        public TriggerCollection Triggers { get; private set; }
-
         public event RoutedEventHandler Loaded;
-        public event RoutedEventHandler Unloaded;
         public event SizeChangedEventHandler SizeChanged;
         public event EventHandler LayoutUpdated;
-        public event EventHandler<ValidationErrorEventArgs> BindingValidationError;
 
         public BindingExpressionBase SetBinding(DependencyProperty dp, Binding binding)
         {
             return BindingOperations.SetBinding(this, dp, binding);
-        }
-
-        public BindingExpression GetBindingExpression(DependencyProperty dp)
-        {
-            return GetBindingExpressionOf(dp);
         }
 
         public object FindName(string name)
@@ -550,8 +412,6 @@ namespace System.Windows
                 var fe = child as FrameworkElement;
                 if (fe != null) fe.Detach();
             }
-            var handler = Unloaded;
-            if (handler != null) handler(this, new RoutedEventArgs { OriginalSource = this });
         }
 
         /// <summary>Before the element's children join the live tree (controls apply their template here).</summary>
@@ -570,10 +430,9 @@ namespace System.Windows
                 var size = new Size(ActualWidth, ActualHeight);
                 if (size != lastSize)
                 {
-                    var previous = lastSize;
                     lastSize = size;
                     var handler = SizeChanged;
-                    if (handler != null) handler(this, new SizeChangedEventArgs(previous, size));
+                    if (handler != null) handler(this, new SizeChangedEventArgs());
                 }
             }
         }
@@ -585,10 +444,9 @@ namespace System.Windows
             RenderSize = size;
             if (size != lastSize)
             {
-                var previous = lastSize;
                 lastSize = size;
                 var handler = SizeChanged;
-                if (handler != null) handler(this, new SizeChangedEventArgs(previous, size));
+                if (handler != null) handler(this, new SizeChangedEventArgs());
             }
             foreach (var child in VisualChildren.OfType<FrameworkElement>().ToList()) child.ArrangeTree(size);
         }
@@ -674,40 +532,5 @@ namespace System.Windows
         Center = 1,
         Bottom = 2,
         Stretch = 3
-    }
-
-    public enum FlowDirection
-    {
-        LeftToRight = 0,
-        RightToLeft = 1
-    }
-
-    public class XmlLanguage
-    {
-        public string IetfLanguageTag { get; private set; }
-
-        public static XmlLanguage GetLanguage(string ietfLanguageTag)
-        {
-            return new XmlLanguage { IetfLanguageTag = ietfLanguageTag };
-        }
-    }
-
-    public class TriggerCollection : List<TriggerBase>
-    {
-    }
-
-    public abstract class TriggerBase : DependencyObject
-    {
-    }
-
-    public class EventTrigger : TriggerBase
-    {
-        public EventTrigger()
-        {
-            Actions = new List<BeginStoryboard>();
-        }
-
-        public string RoutedEvent { get; set; }
-        public List<BeginStoryboard> Actions { get; private set; }
     }
 }

@@ -154,7 +154,7 @@ namespace Silverlight.Hosting
             return e;
         }
 
-        /// <summary>Clicks a button (or the element: mouse down and up on it).</summary>
+        /// <summary>Clicks a button (or the element: the mouse button released on it).</summary>
         public void Click(string target)
         {
             Ui(() =>
@@ -162,8 +162,7 @@ namespace Silverlight.Hosting
                 var e = Require(target);
                 var button = e as ButtonBase ?? Hosting.Screen.Ancestors(e).OfType<ButtonBase>().FirstOrDefault();
                 Input.SetFocus(e);
-                e.RaiseMouseButton(new MouseButtonEventArgs(), true);
-                e.RaiseMouseButton(new MouseButtonEventArgs(), false);
+                e.RaiseMouseLeftButtonUp(new MouseButtonEventArgs());
                 if (button != null) button.PerformClick();
             });
         }
@@ -214,8 +213,7 @@ namespace Silverlight.Hosting
                 Keyboard.Modifiers = modifiers;
                 try
                 {
-                    target.RaiseKey(new KeyEventArgs(key), true);
-                    target.RaiseKey(new KeyEventArgs(key), false);
+                    target.RaiseKeyUp(new KeyEventArgs(key));
                 }
                 finally
                 {
@@ -354,14 +352,12 @@ namespace Silverlight.Hosting
             return top;
         }
 
-        /// <summary>Shown: not collapsed, not inside a closed popup, and not fully transparent.</summary>
+        /// <summary>Shown: not collapsed and not fully transparent.</summary>
         public static bool IsShown(FrameworkElement e)
         {
             for (var x = e; x != null; x = x.Parent as FrameworkElement)
             {
                 if (x.Visibility == Visibility.Collapsed || x.Opacity == 0) return false;
-                var popup = x.Parent as Popup;
-                if (popup != null && !popup.IsOpen) return false;
             }
             return true;
         }
@@ -395,7 +391,6 @@ namespace Silverlight.Hosting
         static void Describe(FrameworkElement e, int depth, StringBuilder sb)
         {
             if (e.Visibility == Visibility.Collapsed || e.Opacity == 0) return;
-            var popup = e as Popup;
             bool show = !string.IsNullOrEmpty(e.Name) || e is Control && !(e is UserControl) || e is TextBlock || e is System.Windows.Controls.Image;
             var text = TextOf(e);
             if (e is TextBlock && string.IsNullOrEmpty(text) && string.IsNullOrEmpty(e.Name)) show = false;
@@ -420,7 +415,6 @@ namespace Silverlight.Hosting
                 sb.Append('\n');
                 depth++;
             }
-            if (popup != null && !popup.IsOpen) return;
             if (e is ContentControl && ((ContentControl)e).Content is string) return;
             foreach (var child in e.VisualChildren.OfType<FrameworkElement>()) Describe(child, depth, sb);
         }

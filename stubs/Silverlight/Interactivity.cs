@@ -14,7 +14,7 @@ namespace System.Windows.Interactivity
         void Detach();
     }
 
-    /// <summary>What behaviors and triggers share: the element they are attached to.</summary>
+    /// <summary>What behaviors and triggers share: the element they are attached to, told by OnAttached and OnDetaching.</summary>
     public abstract class AttachableObject : DependencyObject, IAttachedObject
     {
         public DependencyObject AssociatedObject { get; private set; }
@@ -22,17 +22,22 @@ namespace System.Windows.Interactivity
         public void Attach(DependencyObject dependencyObject)
         {
             AssociatedObject = dependencyObject;
-            OnAttachedCore();
+            OnAttached();
         }
 
         public void Detach()
         {
-            OnDetachingCore();
+            OnDetaching();
             AssociatedObject = null;
         }
 
-        internal abstract void OnAttachedCore();
-        internal abstract void OnDetachingCore();
+        protected virtual void OnAttached()
+        {
+        }
+
+        protected virtual void OnDetaching()
+        {
+        }
     }
 
     public abstract class Behavior : AttachableObject
@@ -44,24 +49,6 @@ namespace System.Windows.Interactivity
         protected new T AssociatedObject
         {
             get { return (T)base.AssociatedObject; }
-        }
-
-        protected virtual void OnAttached()
-        {
-        }
-
-        protected virtual void OnDetaching()
-        {
-        }
-
-        internal override void OnAttachedCore()
-        {
-            OnAttached();
-        }
-
-        internal override void OnDetachingCore()
-        {
-            OnDetaching();
         }
     }
 
@@ -116,24 +103,6 @@ namespace System.Windows.Interactivity
         protected new T AssociatedObject
         {
             get { return (T)base.AssociatedObject; }
-        }
-
-        protected virtual void OnAttached()
-        {
-        }
-
-        protected virtual void OnDetaching()
-        {
-        }
-
-        internal override void OnAttachedCore()
-        {
-            OnAttached();
-        }
-
-        internal override void OnDetachingCore()
-        {
-            OnDetaching();
         }
     }
 

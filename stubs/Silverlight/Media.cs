@@ -1,12 +1,11 @@
-// Stand-in for Silverlight's System.Windows.Media: brushes, colours, fonts, transforms,
-// geometries, projections and effects are plain values (nothing is drawn); images are fetched
-// over HTTP; VisualTreeHelper walks the element tree.
+// Stand-in for Silverlight's System.Windows.Media: brushes, colours, fonts, transforms and
+// geometries are plain values (nothing is drawn); images are fetched over HTTP;
+// VisualTreeHelper walks the element tree.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Net;
-using System.Windows.Markup;
 
 namespace System.Windows.Media
 {
@@ -64,7 +63,6 @@ namespace System.Windows.Media
     {
         public double Opacity { get; set; }
         public Transform Transform { get; set; }
-        public Transform RelativeTransform { get; set; }
 
         protected Brush()
         {
@@ -97,70 +95,6 @@ namespace System.Windows.Media
         }
     }
 
-    public enum BrushMappingMode
-    {
-        Absolute = 0,
-        RelativeToBoundingBox = 1
-    }
-
-    [ContentProperty("GradientStops")]
-    public abstract class GradientBrush : Brush
-    {
-        protected GradientBrush()
-        {
-            GradientStops = new GradientStopCollection();
-        }
-
-        public GradientStopCollection GradientStops { get; set; }
-        public BrushMappingMode MappingMode { get; set; }
-    }
-
-    public sealed class LinearGradientBrush : GradientBrush
-    {
-        public Point StartPoint { get; set; }
-        public Point EndPoint { get; set; }
-    }
-
-    public sealed class RadialGradientBrush : GradientBrush
-    {
-        public Point Center { get; set; }
-        public Point GradientOrigin { get; set; }
-        public double RadiusX { get; set; }
-        public double RadiusY { get; set; }
-    }
-
-    public sealed class GradientStop : DependencyObject
-    {
-        public Color Color { get; set; }
-        public double Offset { get; set; }
-    }
-
-    public sealed class GradientStopCollection : List<GradientStop>
-    {
-    }
-
-    public enum AlignmentX
-    {
-        Left = 0,
-        Center = 1,
-        Right = 2
-    }
-
-    public enum AlignmentY
-    {
-        Top = 0,
-        Center = 1,
-        Bottom = 2
-    }
-
-    public sealed class ImageBrush : Brush
-    {
-        public ImageSource ImageSource { get; set; }
-        public Stretch Stretch { get; set; }
-        public AlignmentX AlignmentX { get; set; }
-        public AlignmentY AlignmentY { get; set; }
-    }
-
     public enum Stretch
     {
         None = 0,
@@ -188,51 +122,8 @@ namespace System.Windows.Media
     {
     }
 
-    public class DoubleCollection : List<double>
+    public abstract class Transform : DependencyObject
     {
-    }
-
-    public class PointCollection : List<Point>
-    {
-    }
-
-    public enum PenLineCap
-    {
-        Flat = 0,
-        Square = 1,
-        Round = 2,
-        Triangle = 3
-    }
-
-    public enum PenLineJoin
-    {
-        Miter = 0,
-        Bevel = 1,
-        Round = 2
-    }
-
-    public struct Matrix
-    {
-        public static Matrix Identity { get { return new Matrix(); } }
-    }
-
-    public abstract class GeneralTransform : DependencyObject
-    {
-        public Point Transform(Point point)
-        {
-            return point;
-        }
-
-        public GeneralTransform Inverse { get { return this; } }
-    }
-
-    public abstract class Transform : GeneralTransform
-    {
-    }
-
-    public sealed class MatrixTransform : Transform
-    {
-        public Matrix Matrix { get; set; }
     }
 
     public sealed class ScaleTransform : Transform
@@ -251,27 +142,6 @@ namespace System.Windows.Media
             get { return (double)GetValue(ScaleYProperty); }
             set { SetValue(ScaleYProperty, value); }
         }
-
-        public double CenterX { get; set; }
-        public double CenterY { get; set; }
-    }
-
-    public sealed class TranslateTransform : Transform
-    {
-        public static readonly DependencyProperty XProperty = DependencyProperty.Register("X", typeof(double), typeof(TranslateTransform), null);
-        public static readonly DependencyProperty YProperty = DependencyProperty.Register("Y", typeof(double), typeof(TranslateTransform), null);
-
-        public double X
-        {
-            get { return (double)GetValue(XProperty); }
-            set { SetValue(XProperty, value); }
-        }
-
-        public double Y
-        {
-            get { return (double)GetValue(YProperty); }
-            set { SetValue(YProperty, value); }
-        }
     }
 
     public sealed class RotateTransform : Transform
@@ -283,47 +153,6 @@ namespace System.Windows.Media
             get { return (double)GetValue(AngleProperty); }
             set { SetValue(AngleProperty, value); }
         }
-
-        public double CenterX { get; set; }
-        public double CenterY { get; set; }
-    }
-
-    public sealed class SkewTransform : Transform
-    {
-        public double AngleX { get; set; }
-        public double AngleY { get; set; }
-    }
-
-    public sealed class CompositeTransform : Transform
-    {
-        public static readonly DependencyProperty ScaleXProperty = DependencyProperty.Register("ScaleX", typeof(double), typeof(CompositeTransform), new PropertyMetadata(1.0));
-        public static readonly DependencyProperty ScaleYProperty = DependencyProperty.Register("ScaleY", typeof(double), typeof(CompositeTransform), new PropertyMetadata(1.0));
-        public static readonly DependencyProperty TranslateXProperty = DependencyProperty.Register("TranslateX", typeof(double), typeof(CompositeTransform), null);
-        public static readonly DependencyProperty TranslateYProperty = DependencyProperty.Register("TranslateY", typeof(double), typeof(CompositeTransform), null);
-        public static readonly DependencyProperty RotationProperty = DependencyProperty.Register("Rotation", typeof(double), typeof(CompositeTransform), null);
-
-        public double ScaleX { get { return (double)GetValue(ScaleXProperty); } set { SetValue(ScaleXProperty, value); } }
-        public double ScaleY { get { return (double)GetValue(ScaleYProperty); } set { SetValue(ScaleYProperty, value); } }
-        public double TranslateX { get { return (double)GetValue(TranslateXProperty); } set { SetValue(TranslateXProperty, value); } }
-        public double TranslateY { get { return (double)GetValue(TranslateYProperty); } set { SetValue(TranslateYProperty, value); } }
-        public double Rotation { get { return (double)GetValue(RotationProperty); } set { SetValue(RotationProperty, value); } }
-        public double CenterX { get; set; }
-        public double CenterY { get; set; }
-    }
-
-    [ContentProperty("Children")]
-    public sealed class TransformGroup : Transform
-    {
-        public TransformGroup()
-        {
-            Children = new TransformCollection();
-        }
-
-        public TransformCollection Children { get; set; }
-    }
-
-    public sealed class TransformCollection : List<Transform>
-    {
     }
 
     public abstract class Geometry : DependencyObject
@@ -336,38 +165,6 @@ namespace System.Windows.Media
         public Rect Rect { get; set; }
         public double RadiusX { get; set; }
         public double RadiusY { get; set; }
-    }
-
-    public sealed class EllipseGeometry : Geometry
-    {
-        public Point Center { get; set; }
-        public double RadiusX { get; set; }
-        public double RadiusY { get; set; }
-    }
-
-    /// <summary>Path data as written (nothing is drawn).</summary>
-    public sealed class PathGeometry : Geometry
-    {
-        internal string Data { get; set; }
-    }
-
-    public abstract class Projection : DependencyObject
-    {
-    }
-
-    public sealed class PlaneProjection : Projection
-    {
-        public double RotationX { get; set; }
-        public double RotationY { get; set; }
-        public double RotationZ { get; set; }
-    }
-
-    public abstract class CacheMode : DependencyObject
-    {
-    }
-
-    public sealed class BitmapCache : CacheMode
-    {
     }
 
     public enum MediaElementState
@@ -389,13 +186,6 @@ namespace System.Windows.Media
         Script = 2
     }
 
-    public sealed class TimelineMarker : DependencyObject
-    {
-        public string Text { get; set; }
-        public string Type { get; set; }
-        public TimeSpan Time { get; set; }
-    }
-
     public static class VisualTreeHelper
     {
         public static DependencyObject GetParent(DependencyObject reference)
@@ -414,52 +204,13 @@ namespace System.Windows.Media
         {
             return ((UIElement)reference).VisualChildren.ElementAt(childIndex);
         }
-
-        public static IEnumerable<UIElement> FindElementsInHostCoordinates(Point intersectingPoint, UIElement subtree)
-        {
-            return new UIElement[0];
-        }
-    }
-}
-
-namespace System.Windows.Media.Effects
-{
-    public abstract class Effect : DependencyObject
-    {
-    }
-
-    public sealed class DropShadowEffect : Effect
-    {
-        public double BlurRadius { get; set; }
-        public double ShadowDepth { get; set; }
-        public double Opacity { get; set; }
-        public double Direction { get; set; }
-        public Color Color { get; set; }
-    }
-
-    public sealed class BlurEffect : Effect
-    {
-        public double Radius { get; set; }
     }
 }
 
 namespace System.Windows.Media.Imaging
 {
-    public abstract class BitmapSource : ImageSource
-    {
-        public int PixelWidth { get; protected set; }
-        public int PixelHeight { get; protected set; }
-    }
-
-    public enum BitmapCreateOptions
-    {
-        None = 0,
-        DelayCreation = 2,
-        IgnoreImageCache = 8
-    }
-
     /// <summary>An image at an address; the bytes are fetched when an Image shows it.</summary>
-    public sealed class BitmapImage : BitmapSource
+    public sealed class BitmapImage : ImageSource
     {
         public static readonly DependencyProperty UriSourceProperty = DependencyProperty.Register("UriSource", typeof(Uri), typeof(BitmapImage), null);
 
@@ -478,10 +229,7 @@ namespace System.Windows.Media.Imaging
             set { SetValue(UriSourceProperty, value); }
         }
 
-        public BitmapCreateOptions CreateOptions { get; set; }
-
         public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
-        public event EventHandler<RoutedEventArgs> ImageOpened;
         public event EventHandler<DownloadProgressEventArgs> DownloadProgress;
 
         /// <summary>Fetches the image (relative addresses from the page) and reports the outcome on the UI thread.</summary>
@@ -499,11 +247,6 @@ namespace System.Windows.Media.Imaging
                 {
                     var failed = ImageFailed;
                     if (failed != null) failed(this, new ExceptionRoutedEventArgs(error));
-                }
-                else
-                {
-                    var opened = ImageOpened;
-                    if (opened != null) opened(this, new RoutedEventArgs());
                 }
             };
             client.OpenReadAsync(uri);

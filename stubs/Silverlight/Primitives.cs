@@ -25,26 +25,6 @@ namespace System.Windows
         public double Bottom { get; set; }
     }
 
-    public struct CornerRadius
-    {
-        public CornerRadius(double uniformRadius) : this(uniformRadius, uniformRadius, uniformRadius, uniformRadius)
-        {
-        }
-
-        public CornerRadius(double topLeft, double topRight, double bottomRight, double bottomLeft) : this()
-        {
-            TopLeft = topLeft;
-            TopRight = topRight;
-            BottomRight = bottomRight;
-            BottomLeft = bottomLeft;
-        }
-
-        public double TopLeft { get; set; }
-        public double TopRight { get; set; }
-        public double BottomRight { get; set; }
-        public double BottomLeft { get; set; }
-    }
-
     public struct Size
     {
         public Size(double width, double height) : this()
@@ -129,8 +109,6 @@ namespace System.Windows
         public double Value { get; private set; }
         public GridUnitType GridUnitType { get; private set; }
         public bool IsAbsolute { get { return GridUnitType == GridUnitType.Pixel; } }
-        public bool IsAuto { get { return GridUnitType == GridUnitType.Auto; } }
-        public bool IsStar { get { return GridUnitType == GridUnitType.Star; } }
         public static GridLength Auto { get { return new GridLength(1, GridUnitType.Auto); } }
     }
 
@@ -168,20 +146,6 @@ namespace System.Windows
         NoWrap = 2
     }
 
-    public enum TextAlignment
-    {
-        Center = 0,
-        Left = 1,
-        Right = 2,
-        Justify = 3
-    }
-
-    public enum LineStackingStrategy
-    {
-        MaxHeight = 0,
-        BlockLineHeight = 1
-    }
-
     public struct FontWeight
     {
         internal int Weight;
@@ -208,23 +172,6 @@ namespace System.Windows
         internal string Name;
     }
 
-    public static class FontStyles
-    {
-        public static FontStyle Normal { get { return new FontStyle { Name = "Normal" }; } }
-        public static FontStyle Italic { get { return new FontStyle { Name = "Italic" }; } }
-    }
-
-    public struct FontStretch
-    {
-        internal string Name;
-    }
-
-    public static class FontStretches
-    {
-        public static FontStretch Normal { get { return new FontStretch { Name = "Normal" }; } }
-        public static FontStretch Condensed { get { return new FontStretch { Name = "Condensed" }; } }
-    }
-
     public sealed class TextDecorationCollection
     {
         internal string Name;
@@ -241,7 +188,6 @@ namespace System.Windows.Input
     public delegate void KeyEventHandler(object sender, KeyEventArgs e);
     public delegate void MouseEventHandler(object sender, MouseEventArgs e);
     public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
-    public delegate void MouseWheelEventHandler(object sender, MouseWheelEventArgs e);
 
     public enum Key
     {
@@ -286,58 +232,10 @@ namespace System.Windows.Input
 
     public class MouseEventArgs : RoutedEventArgs
     {
-        public Point GetPosition(UIElement relativeTo)
-        {
-            return new Point(0, 0);
-        }
-
-        public StylusDevice StylusDevice { get { return null; } }
     }
 
     public class MouseButtonEventArgs : MouseEventArgs
     {
         public bool Handled { get; set; }
-        public int ClickCount { get { return 1; } }
-    }
-
-    public class MouseWheelEventArgs : MouseEventArgs
-    {
-        internal MouseWheelEventArgs(int delta)
-        {
-            Delta = delta;
-        }
-
-        public int Delta { get; private set; }
-        public bool Handled { get; set; }
-    }
-
-    public sealed class StylusDevice
-    {
-    }
-
-    public sealed class Cursor
-    {
-        internal Cursor(string name)
-        {
-            Name = name;
-        }
-
-        internal string Name { get; private set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
-    }
-
-    public static class Cursors
-    {
-        public static Cursor Arrow { get { return new Cursor("Arrow"); } }
-        public static Cursor Hand { get { return new Cursor("Hand"); } }
-        public static Cursor Wait { get { return new Cursor("Wait"); } }
-        public static Cursor IBeam { get { return new Cursor("IBeam"); } }
-        public static Cursor None { get { return new Cursor("None"); } }
-        public static Cursor SizeWE { get { return new Cursor("SizeWE"); } }
-        public static Cursor SizeNS { get { return new Cursor("SizeNS"); } }
     }
 }

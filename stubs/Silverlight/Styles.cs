@@ -26,27 +26,19 @@ namespace System.Windows
         }
 
         public Type TargetType { get; set; }
-        public Style BasedOn { get; set; }
         public SetterBaseCollection Setters { get; private set; }
-        public bool IsSealed { get { return false; } }
 
-        public void Seal()
-        {
-        }
-
-        /// <summary>This style's setters, then its bases' (the first for a property wins).</summary>
+        /// <summary>This style's setters (the first for a property wins).</summary>
         internal IEnumerable<Setter> AllSetters()
         {
             var seen = new HashSet<string>();
-            for (var s = this; s != null; s = s.BasedOn)
-                foreach (var setter in s.Setters.OfType<Setter>())
-                    if (seen.Add(setter.PropertyName)) yield return setter;
+            foreach (var setter in Setters.OfType<Setter>())
+                if (seen.Add(setter.PropertyName)) yield return setter;
         }
     }
 
     public abstract class SetterBase : DependencyObject
     {
-        public bool IsSealed { get { return false; } }
     }
 
     public class SetterBaseCollection : List<SetterBase>
@@ -112,13 +104,7 @@ namespace System.Windows
     {
         readonly Dictionary<object, object> items = new Dictionary<object, object>();
 
-        public ResourceDictionary()
-        {
-            MergedDictionaries = new List<ResourceDictionary>();
-        }
-
         public Uri Source { get; set; }
-        public List<ResourceDictionary> MergedDictionaries { get; private set; }
         internal FrameworkElement Owner { get; set; }
 
         public object this[object key]
@@ -127,8 +113,6 @@ namespace System.Windows
             {
                 object v;
                 if (items.TryGetValue(key, out v)) return v;
-                foreach (var merged in Enumerable.Reverse(MergedDictionaries))
-                    if (merged.Contains(key)) return merged[key];
                 return null;
             }
             set { items[key] = value; }
@@ -136,7 +120,7 @@ namespace System.Windows
 
         public bool Contains(object key)
         {
-            return items.ContainsKey(key) || MergedDictionaries.Any(m => m.Contains(key));
+            return items.ContainsKey(key);
         }
 
         public void Add(object key, object value)
@@ -194,12 +178,6 @@ namespace System.Windows
 
     public sealed class DataTemplate : FrameworkTemplate
     {
-        public Type DataType { get; set; }
-
-        public DependencyObject LoadContent()
-        {
-            return Build(null);
-        }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -214,13 +192,6 @@ namespace System.Windows
     {
         public string Name { get; set; }
         public string GroupName { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class StyleTypedPropertyAttribute : Attribute
-    {
-        public string Property { get; set; }
-        public Type StyleTargetType { get; set; }
     }
 
     // visual states -------------------------------------------------------------------------
@@ -290,12 +261,10 @@ namespace System.Windows
         public VisualStateGroup()
         {
             States = new List<VisualState>();
-            Transitions = new List<VisualTransition>();
         }
 
         public string Name { get; set; }
         public IList States { get; private set; }
-        public IList Transitions { get; private set; }
         public VisualState CurrentState { get; internal set; }
     }
 
@@ -303,15 +272,6 @@ namespace System.Windows
     public sealed class VisualState : DependencyObject
     {
         public string Name { get; set; }
-        public Storyboard Storyboard { get; set; }
-    }
-
-    [ContentProperty("Storyboard")]
-    public class VisualTransition : DependencyObject
-    {
-        public string From { get; set; }
-        public string To { get; set; }
-        public Duration GeneratedDuration { get; set; }
         public Storyboard Storyboard { get; set; }
     }
 }

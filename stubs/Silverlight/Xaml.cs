@@ -1,5 +1,4 @@
-// Stand-in for Silverlight's XAML parser (Application.LoadComponent, XamlReader and the theme
-// lookup): builds the objects a .xaml file describes (attributes, property elements, content,
+// Stand-in for Silverlight's XAML parser (Application.LoadComponent and the theme lookup): builds the objects a .xaml file describes (attributes, property elements, content,
 // attached properties, events wired to the root's methods, x:Name and x:Key, resources,
 // {Binding}, {StaticResource}, {TemplateBinding}, {x:Null}, styles and setters); templates keep
 // their XAML and are built again each time they are used.
@@ -14,7 +13,6 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Controls;
 using System.Windows.Data;
-using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
@@ -33,15 +31,6 @@ namespace System.Windows.Markup
         public string Name { get; private set; }
     }
 
-    public static class XamlReader
-    {
-        public static object Load(string xaml)
-        {
-            var ctx = new XamlReaderContext(null, null);
-            return ctx.Build(XElement.Parse(xaml), null);
-        }
-    }
-
     /// <summary>The state of one reading: the root object, its names and the resources in reach.</summary>
     internal sealed class XamlReaderContext
     {
@@ -50,8 +39,8 @@ namespace System.Windows.Markup
 
         static readonly string[] presentationNamespaces =
         {
-            "System.Windows", "System.Windows.Controls", "System.Windows.Controls.Primitives", "System.Windows.Shapes",
-            "System.Windows.Media", "System.Windows.Media.Animation", "System.Windows.Media.Imaging", "System.Windows.Media.Effects",
+            "System.Windows", "System.Windows.Controls", "System.Windows.Controls.Primitives",
+            "System.Windows.Media", "System.Windows.Media.Animation", "System.Windows.Media.Imaging",
             "System.Windows.Documents", "System.Windows.Data", "System.Windows.Input", "System.Windows.Markup"
         };
 
@@ -333,7 +322,7 @@ namespace System.Windows.Markup
                     ((Setter)obj).Scope.lastElement = el;
                     continue;
                 }
-                if ((obj is Style || obj is ControlTemplate || obj is DataTemplate) && (local == "TargetType" || local == "DataType"))
+                if ((obj is Style || obj is ControlTemplate) && local == "TargetType")
                 {
                     var t = ResolveQualified(attr.Value, el);
                     type.GetProperty(local).SetValue(obj, t, null);
@@ -532,7 +521,6 @@ namespace System.Windows.Markup
                 {
                     object key = (string)child.Attribute(XName.Get("Key", XamlNs)) ?? (string)child.Attribute(XName.Get("Name", XamlNs));
                     if (key == null && item is Style) key = ((Style)item).TargetType;
-                    if (key == null && item is DataTemplate) key = ((DataTemplate)item).DataType;
                     if (key == null) continue;
                     dictionary[key] = item;
                     var sb = item as Storyboard;
@@ -702,13 +690,6 @@ namespace System.Windows.Markup
                     case "ElementName": b.ElementName = value; break;
                     case "Source": b.Source = IsMarkup(value) ? ParseMarkup(value, el) : value; break;
                     case "RelativeSource": b.RelativeSource = (RelativeSource)ParseMarkup(value, el); break;
-                    case "StringFormat": b.StringFormat = value; break;
-                    case "FallbackValue": b.FallbackValue = value; break;
-                    case "TargetNullValue": b.TargetNullValue = value; break;
-                    case "UpdateSourceTrigger": b.UpdateSourceTrigger = (UpdateSourceTrigger)Enum.Parse(typeof(UpdateSourceTrigger), value); break;
-                    case "ValidatesOnExceptions": b.ValidatesOnExceptions = bool.Parse(value); break;
-                    case "NotifyOnValidationError": b.NotifyOnValidationError = bool.Parse(value); break;
-                    case "ConverterCulture": b.ConverterCulture = new CultureInfo(value); break;
                 }
             }
             return b;
@@ -781,11 +762,6 @@ namespace System.Windows.Markup
                 var n = Numbers(s);
                 return n.Length == 1 ? new Thickness(n[0]) : n.Length == 2 ? new Thickness(n[0], n[1], n[0], n[1]) : new Thickness(n[0], n[1], n[2], n[3]);
             }
-            if (type == typeof(CornerRadius))
-            {
-                var n = Numbers(s);
-                return n.Length == 1 ? new CornerRadius(n[0]) : new CornerRadius(n[0], n[1], n[2], n[3]);
-            }
             if (type == typeof(Color)) return ParseColor(s);
             if (typeof(Brush).IsAssignableFrom(type) && type.IsAssignableFrom(typeof(SolidColorBrush))) return new SolidColorBrush(ParseColor(s));
             if (type == typeof(GridLength))
@@ -810,16 +786,6 @@ namespace System.Windows.Markup
             if (type == typeof(Uri)) return new Uri(s, UriKind.RelativeOrAbsolute);
             if (typeof(ImageSource).IsAssignableFrom(type)) return new BitmapImage(new Uri(s, UriKind.RelativeOrAbsolute));
             if (type == typeof(FontFamily)) return new FontFamily(s);
-            if (type == typeof(FontWeight)) return typeof(FontWeights).GetProperty(s).GetValue(null, null);
-            if (type == typeof(FontStyle)) return typeof(FontStyles).GetProperty(s).GetValue(null, null);
-            if (type == typeof(FontStretch)) return typeof(FontStretches).GetProperty(s).GetValue(null, null);
-            if (type == typeof(TextDecorationCollection)) return s == "Underline" ? TextDecorations.Underline : null;
-            if (type == typeof(Cursor)) return typeof(Cursors).GetProperty(s).GetValue(null, null);
-            if (type == typeof(Point))
-            {
-                var n = Numbers(s);
-                return new Point(n[0], n[1]);
-            }
             if (type == typeof(Size))
             {
                 var n = Numbers(s);
@@ -831,21 +797,6 @@ namespace System.Windows.Markup
                 return new Rect(n[0], n[1], n[2], n[3]);
             }
             if (type == typeof(PropertyPath)) return new PropertyPath(s);
-            if (type == typeof(XmlLanguage)) return XmlLanguage.GetLanguage(s);
-            if (typeof(Geometry).IsAssignableFrom(type)) return new PathGeometry { Data = s };
-            if (type == typeof(DoubleCollection))
-            {
-                var c = new DoubleCollection();
-                c.AddRange(Numbers(s));
-                return c;
-            }
-            if (type == typeof(PointCollection))
-            {
-                var n = Numbers(s);
-                var c = new PointCollection();
-                for (int i = 0; i + 1 < n.Length; i += 2) c.Add(new Point(n[i], n[i + 1]));
-                return c;
-            }
             if (type == typeof(Type)) return XamlReaderContext.ResolveTypeName(s, null);
             var converter = TypeDescriptor.GetConverter(type);
             if (converter != null && converter.CanConvertFrom(typeof(string))) return converter.ConvertFromString(null, inv, s);

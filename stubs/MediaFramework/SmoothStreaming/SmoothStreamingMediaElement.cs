@@ -194,15 +194,13 @@ namespace Microsoft.Web.Media.SmoothStreaming
 
     public class TrackChangedEventArgs : EventArgs
     {
-        internal TrackChangedEventArgs(MediaStreamType type, TrackInfo oldTrack, TrackInfo newTrack)
+        internal TrackChangedEventArgs(MediaStreamType type, TrackInfo newTrack)
         {
             StreamType = type;
-            OldTrack = oldTrack;
             NewTrack = newTrack;
         }
 
         public MediaStreamType StreamType { get; private set; }
-        public TrackInfo OldTrack { get; private set; }
         public TrackInfo NewTrack { get; private set; }
     }
 
@@ -273,7 +271,6 @@ namespace Microsoft.Web.Media.SmoothStreaming
         public ManifestInfo ManifestInfo { get; private set; }
         public int? CurrentSegmentIndex { get; private set; }
         public TrackInfo VideoPlaybackTrack { get; private set; }
-        public TrackInfo VideoDownloadTrack { get { return downloadTrack; } }
         public PlaybackStartPosition LivePlaybackStartPosition { get; set; }
         public LicenseAcquirer LicenseAcquirer { get; set; }
         public int NaturalVideoWidth { get { return VideoPlaybackTrack == null ? 0 : 1280; } }
@@ -285,7 +282,6 @@ namespace Microsoft.Web.Media.SmoothStreaming
         public virtual TimeSpan EstimatedDuration { get { return NaturalDuration; } }
         public TimeSpan NaturalDuration { get; private set; }
         public double DownloadProgress { get; private set; }
-        public double BufferingProgress { get { return state == SmoothStreamingMediaElementState.Opening ? 0 : 1; } }
 
         public TimeSpan Position
         {
@@ -305,8 +301,6 @@ namespace Microsoft.Web.Media.SmoothStreaming
         public event EventHandler<EventArgs> ManifestReady;
         public event EventHandler<TrackChangedEventArgs> DownloadTrackChanged;
         public event EventHandler<TrackChangedEventArgs> PlaybackTrackChanged;
-        public event EventHandler<ClipPlaybackEventArgs> ClipProgressUpdate;
-        public event EventHandler<ClipEventArgs> ClipError;
 
         void SetState(SmoothStreamingMediaElementState now)
         {
@@ -518,14 +512,13 @@ namespace Microsoft.Web.Media.SmoothStreaming
             if (allowed.Count == 0) return;
             var pick = measured ? allowed.OrderBy(t => t.Bitrate).Last() : allowed.OrderBy(t => t.Bitrate).First();
             if (pick == downloadTrack) return;
-            var old = downloadTrack;
             downloadTrack = pick;
             playedOnTrack = TimeSpan.Zero;
             var download = DownloadTrackChanged;
-            if (download != null) download(this, new TrackChangedEventArgs(MediaStreamType.Video, old, pick));
+            if (download != null) download(this, new TrackChangedEventArgs(MediaStreamType.Video, pick));
             VideoPlaybackTrack = pick;
             var playback = PlaybackTrackChanged;
-            if (playback != null) playback(this, new TrackChangedEventArgs(MediaStreamType.Video, old, pick));
+            if (playback != null) playback(this, new TrackChangedEventArgs(MediaStreamType.Video, pick));
         }
 
         string IDescribed.Describe()

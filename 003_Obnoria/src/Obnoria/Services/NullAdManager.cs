@@ -62,10 +62,6 @@ namespace Obnoria.Services
         public virtual void Init(CoreSmoothStreamingMediaElement mediaElement)
         {
             this.mediaElement = mediaElement;
-            mediaElement.ClipProgressUpdate += mediaElement_ClipProgressUpdate;
-            mediaElement.ClipError += mediaElement_ClipError;
-            mediaElement.MediaEnded += mediaElement_MediaEnded;
-            mediaElement.MediaOpened += mediaElement_MediaOpened;
         }
 
         /// <summary>
