@@ -33,7 +33,7 @@ namespace Silverlight.Hosting
         {
             if (args.Length == 0)
             {
-                Console.Error.WriteLine("usage: Host <program.dll> [--entry Namespace.App] [--server http://127.0.0.1:8080] [--page URL] [--init key=value,key=value] [--storage folder]");
+                Console.Error.WriteLine("usage: Host <program.dll> [--server http://127.0.0.1:8080] [--page URL] [--init key=value,key=value] [--storage folder]");
                 return 2;
             }
             var path = Path.GetFullPath(args[0]);
@@ -47,10 +47,7 @@ namespace Silverlight.Hosting
                 return File.Exists(candidate) ? Assembly.LoadFrom(candidate) : null;
             };
             var assembly = Assembly.LoadFrom(path);
-            string entry;
-            var appType = options.TryGetValue("entry", out entry)
-                ? assembly.GetType(entry, true)
-                : assembly.GetTypes().First(t => typeof(Application).IsAssignableFrom(t) && !t.IsAbstract);
+            var appType = assembly.GetTypes().First(t => typeof(Application).IsAssignableFrom(t) && !t.IsAbstract);
 
             string server;
             PluginHost.UseServer(new Uri(options.TryGetValue("server", out server) ? server : "http://127.0.0.1:8080"));

@@ -58,10 +58,10 @@ namespace StandIn.Server
             return Records.Where(r => r.Path.EndsWith(path, StringComparison.OrdinalIgnoreCase)).ToList();
         }
 
-        /// <summary>Starts on that address (port 0: a free one) with the data files of that folder.</summary>
-        public static StandInServer Start(string url = "http://127.0.0.1:0", string dataFolder = null)
+        /// <summary>Starts on that address (port 0: a free one) with the data files beside it.</summary>
+        public static StandInServer Start(string url = "http://127.0.0.1:0")
         {
-            var server = new StandInServer(dataFolder ?? Path.Combine(AppContext.BaseDirectory, "data"));
+            var server = new StandInServer(Path.Combine(AppContext.BaseDirectory, "data"));
             var builder = WebApplication.CreateSlimBuilder();
             builder.Logging.ClearProviders();
             builder.WebHost.UseUrls(url);

@@ -112,9 +112,7 @@ namespace StandIn.Server
                 new XElement("ProgramTypeName", (string)asset.Attribute("type")),
                 new XElement("ChannelId", (string)asset.Attribute("channel")),
                 new XElement("ImageUrl", (string)asset.Attribute("image")),
-                new XElement("Free", (string)asset.Attribute("access") == "free"),
-                new XElement("Widescreen", true),
-                new XElement("HomeUrl", "http://webtv.example/webtv/"));
+                new XElement("Free", (string)asset.Attribute("access") == "free"));
             if (item != null)
                 answer.Add(new XElement("StartPos", (string)item.Element("TimeBegin")), new XElement("TimeBegin", (string)item.Element("TimeBegin")), new XElement("TimeEnd", (string)item.Element("TimeEnd")));
             if (status == "GEO_BLOCKED")
@@ -123,7 +121,7 @@ namespace StandIn.Server
             {
                 var licensing = (string)asset.Attribute("licensingServer");
                 answer.Add(new XElement("DRM", licensing != null), new XElement("LicensingServer", licensing),
-                    new XElement("URLS", asset.Elements("Url").Select(u => new XElement("URL", new XAttribute("Base", ""), new XAttribute("Bitrate", (string)u.Attribute("bitrate")), u.Value))));
+                    new XElement("URLS", asset.Elements("Url").Select(u => new XElement("URL", new XAttribute("Bitrate", (string)u.Attribute("bitrate")), u.Value))));
             }
             return answer;
         }
