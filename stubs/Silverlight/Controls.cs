@@ -539,6 +539,19 @@ namespace System.Windows.Controls.Primitives
             if (!IsEnabled) return;
             OnClick();
         }
+
+        /// <summary>A button takes the presses of the mouse button: they go no further up the tree.</summary>
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonDown(e);
+            e.Handled = true;
+        }
+
+        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonUp(e);
+            e.Handled = true;
+        }
     }
 
     public class ToggleButton : ButtonBase
