@@ -28,18 +28,25 @@ namespace SELDENOR.Tests
         }
 
         [Fact]
-        public void TransportAndFullScreen()
+        public void TransportGoToLiveAndFullScreen()
         {
-            var program = Playing("1001");
+            var program = Playing("1005");
+            program.Host.Ui(() => program.Player.GoToLiveWhenPlay = true);
 
             program.Host.Click("PlayPauseButton");
             Assert.Equal(PlaybackState.Paused, program.State);
             program.Host.Click("PlayPauseButton");
             Assert.Equal(PlaybackState.Playing, program.State);
+            // the live programme starts from the first of its 30 s sent; play goes on at its edge
+            Assert.True(program.Host.Ui(() => program.Media.RelativePosition) >= TimeSpan.FromSeconds(30), program.Host.Screen());
+            program.Host.Click("SkipBackButton");
+            program.Host.Click("GoToLiveButton");
+            Assert.True(program.Host.Ui(() => program.Media.RelativePosition) >= TimeSpan.FromSeconds(30), program.Host.Screen());
             program.Host.Click("FullscreenButton");
             Assert.True(program.WaitForCall("FullscreenChanged(true)"), program.Calls);
             program.Host.Click("FullscreenButton");
             Assert.True(program.WaitForCall("FullscreenChanged(false)"), program.Calls);
+            Assert.Equal("callbackObj.FullscreenChanged(false)", program.Host.Page.Calls.Last(c => c.Contains("FullscreenChanged")));
         }
 
         [Fact]

@@ -2,7 +2,8 @@
 // it fetches the client manifest at SmoothStreamingSource (a plain source: the file at Source),
 // reads its streams, tracks, bitrates and duration, raises ManifestReady and MediaOpened, then
 // plays on a clock: the position advances, the download track starts low and moves to the
-// highest track it may pick (SelectTracks limits them), and MediaEnded comes at the end.
+// highest track it may pick (SelectTracks limits them), and MediaEnded comes at the end. A live
+// presentation (IsLive) has no end: it grows on in real time, and StartSeekToLive goes to its edge.
 // No fragments are fetched and nothing is decoded.
 using System;
 using System.Collections.Generic;
@@ -145,6 +146,13 @@ namespace Microsoft.Web.Media.SmoothStreaming
             long duration = (long?)root.Attribute("Duration") ?? 0L;
             manifest.Duration = TimeSpan.FromSeconds((double)duration / scale);
             manifest.IsLive = string.Equals((string)root.Attribute("IsLive"), "TRUE", StringComparison.OrdinalIgnoreCase);
+            if (manifest.IsLive && duration == 0)
+            {
+                // a live manifest names no duration: what was sent so far ends with its last chunk (c: start t, duration d)
+                long end = 0;
+                foreach (var chunk in root.Elements("StreamIndex").First().Elements("c")) end = ((long?)chunk.Attribute("t") ?? end) + (long)chunk.Attribute("d");
+                manifest.Duration = TimeSpan.FromSeconds((double)end / scale);
+            }
             var segment = new SegmentInfo(manifest);
             foreach (var index in root.Elements("StreamIndex"))
             {
@@ -228,6 +236,8 @@ namespace Microsoft.Web.Media.SmoothStreaming
         TrackInfo downloadTrack;
         bool ended;
         string failure;
+        TimeSpan duration;
+        DateTime opened;
 
         public Uri SmoothStreamingSource
         {
@@ -283,7 +293,12 @@ namespace Microsoft.Web.Media.SmoothStreaming
         public virtual TimeSpan StartPosition { get { return TimeSpan.Zero; } }
         public virtual TimeSpan EndPosition { get { return NaturalDuration; } }
         public virtual TimeSpan EstimatedDuration { get { return NaturalDuration; } }
-        public TimeSpan NaturalDuration { get; private set; }
+        /// <summary>The media's length; a live presentation grows on from what its manifest had when it was read.</summary>
+        public TimeSpan NaturalDuration
+        {
+            get { return ManifestInfo != null && ManifestInfo.IsLive ? duration + (DateTime.UtcNow - opened) : duration; }
+            private set { duration = value; opened = DateTime.UtcNow; }
+        }
         public double DownloadProgress { get; private set; }
         public double BufferingProgress { get { return state == SmoothStreamingMediaElementState.Opening ? 0 : 1; } }
 
@@ -293,7 +308,7 @@ namespace Microsoft.Web.Media.SmoothStreaming
             set
             {
                 position = value < TimeSpan.Zero ? TimeSpan.Zero : value;
-                if (!IsLive && NaturalDuration > TimeSpan.Zero && position > NaturalDuration) position = NaturalDuration;
+                if (NaturalDuration > TimeSpan.Zero && position > NaturalDuration) position = NaturalDuration;
                 ended = false;
             }
         }
@@ -469,7 +484,7 @@ namespace Microsoft.Web.Media.SmoothStreaming
 
         public void StartSeekToLive()
         {
-            if (IsLive) position = NaturalDuration + (DateTime.UtcNow - lastTick);
+            if (IsLive) position = NaturalDuration;
         }
 
         void StartClock()
