@@ -67,6 +67,8 @@ namespace SELDENOR.Tests
             var program = Program.Start("assetId=1001", "autoPlay=false");
 
             Assert.True(program.Host.WaitFor(() => program.Text("AssetTitleTextBlock") == "Dagsnytt"), program.Host.Screen());
+            var picture = program.Host.Ui(() => program.Host.Find<System.Windows.Controls.Image>("AssetImage").Source as System.Windows.Media.Imaging.BitmapImage);
+            Assert.Equal("http://media.example/images/assets/1001.jpg", picture.UriSource.OriginalString);
             program.Host.Click("StartButton");
             Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing), program.Host.Screen());
         }
