@@ -214,7 +214,7 @@ namespace StandIn.Server
             }
         }
 
-        /// <summary>Ends the signed-in user's session as a login somewhere else would (for tests).</summary>
+        /// <summary>Ends the signed-in user's session as a login somewhere else would (the console's "end session", tests).</summary>
         public void EndSessionElsewhere()
         {
             lock (signInLock)
