@@ -199,7 +199,7 @@ namespace ReportingSilverlightApp2
                     this.eventQ.RemoveAt(0);
 
                     string playstate = toPost.playState.ToLower();
-                    if (playstate.Equals("closed") || playstate.Equals("stopped") || toPost.sourceIpAndPort.Equals("127.0.0.1:80"))
+                    if (toPost.eventName.Equals("PlayStateChanged") && (playstate.Equals("closed") || playstate.Equals("stopped") || toPost.sourceIpAndPort.Equals("127.0.0.1:80")))
                     {
                         this.alive = false;
                     }

@@ -54,7 +54,7 @@ namespace Statistics.Tests
         }
 
         [Fact]
-        public void AfterAStopTheNextStateChangeIsStillReported()
+        public void AfterAStopThePlayAndLaterChangesAreStillReported()
         {
             var player = Player.Start(typeof(ReportingSilverlightApp2.App));
             player.WaitForPost(Collector, Logger, "InitialInformation", "DONE");
@@ -62,8 +62,12 @@ namespace Statistics.Tests
             player.Host.Click("Stop");
             player.WaitForPost(Collector, Logger, "PlayStateChanged", "Stopped");
             player.Host.Wait(500);
+            player.Host.Click("Full Screen");
+            player.Host.Wait(1000);
             player.Host.Click("Play");
             player.WaitForPost(Collector, Logger, "PlayStateChanged", "Playing");
+            player.Host.Click("Full Screen");
+            player.WaitForPost(Collector, Logger, "FullScreenChanged", "False");
         }
 
         [Fact]

@@ -171,7 +171,7 @@ namespace ReportingSilverlightApp2
                     }
                     eventQ.RemoveAt(0);
                     string playState = postInformation.playState.ToLower();
-                    if(playState.Equals("closed") || playState.Equals("stopped") || postInformation.sourceIpAndPort.Equals("127.0.0.1:80"))
+                    if(postInformation.eventName.Equals("PlayStateChanged") && (playState.Equals("closed") || playState.Equals("stopped") || postInformation.sourceIpAndPort.Equals("127.0.0.1:80")))
                     {
                         alive = false;
                     }
