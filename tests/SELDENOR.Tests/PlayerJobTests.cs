@@ -87,6 +87,9 @@ namespace SELDENOR.Tests
         [Fact]
         public void ASessionEndedElsewhereStopsThePlaybackWithItsMessage()
         {
+            // signed out first: a user an earlier test left signed in would let the wait below pass before
+            // this login reaches the server, and that login would then start a new session after the kick
+            Backend.Server.State.Logout();
             var program = Playing("1001");
             program.Script("Login", "kari", "nordmann2", false);
             Assert.True(program.Host.WaitFor(() => Backend.Server.State.SignedIn != null));
