@@ -28,18 +28,25 @@ namespace SELDENOR.Tests
         }
 
         [Fact]
-        public void TransportAndFullScreen()
+        public void TransportGoToLiveAndFullScreen()
         {
-            var program = Playing("1001");
+            var program = Playing("1005");
+            program.Host.Ui(() => program.Player.GoToLiveWhenPlay = true);
 
             program.Host.Click("PlayPauseButton");
             Assert.Equal(PlaybackState.Paused, program.State);
             program.Host.Click("PlayPauseButton");
             Assert.Equal(PlaybackState.Playing, program.State);
+            // the live programme starts from the first of its 30 s sent; play goes on at its edge
+            Assert.True(program.Host.Ui(() => program.Media.RelativePosition) >= TimeSpan.FromSeconds(30), program.Host.Screen());
+            program.Host.Click("SkipBackButton");
+            program.Host.Click("GoToLiveButton");
+            Assert.True(program.Host.Ui(() => program.Media.RelativePosition) >= TimeSpan.FromSeconds(30), program.Host.Screen());
             program.Host.Click("FullscreenButton");
             Assert.True(program.WaitForCall("FullscreenChanged(true)"), program.Calls);
             program.Host.Click("FullscreenButton");
             Assert.True(program.WaitForCall("FullscreenChanged(false)"), program.Calls);
+            Assert.Equal("callbackObj.FullscreenChanged(false)", program.Host.Page.Calls.Last(c => c.Contains("FullscreenChanged")));
         }
 
         [Fact]
@@ -60,6 +67,8 @@ namespace SELDENOR.Tests
             var program = Program.Start("assetId=1001", "autoPlay=false");
 
             Assert.True(program.Host.WaitFor(() => program.Text("AssetTitleTextBlock") == "Dagsnytt"), program.Host.Screen());
+            var picture = program.Host.Ui(() => program.Host.Find<System.Windows.Controls.Image>("AssetImage").Source as System.Windows.Media.Imaging.BitmapImage);
+            Assert.Equal("http://media.example/images/assets/1001.jpg", picture.UriSource.OriginalString);
             program.Host.Click("StartButton");
             Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing), program.Host.Screen());
         }
@@ -78,6 +87,9 @@ namespace SELDENOR.Tests
         [Fact]
         public void ASessionEndedElsewhereStopsThePlaybackWithItsMessage()
         {
+            // signed out first: a user an earlier test left signed in would let the wait below pass before
+            // this login reaches the server, and that login would then start a new session after the kick
+            Backend.Server.State.Logout();
             var program = Playing("1001");
             program.Script("Login", "kari", "nordmann2", false);
             Assert.True(program.Host.WaitFor(() => Backend.Server.State.SignedIn != null));
