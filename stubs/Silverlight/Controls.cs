@@ -376,16 +376,10 @@ namespace System.Windows.Controls.Primitives
             OnClick();
         }
 
-        /// <summary>A button takes the presses of the mouse button: they go no further up the tree.</summary>
-        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        /// <summary>A button takes the release of the mouse button: it goes no further up the tree.</summary>
+        internal override void OnMouseLeftButtonUpCore(MouseButtonEventArgs e)
         {
-            base.OnMouseLeftButtonDown(e);
-            e.Handled = true;
-        }
-
-        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
-        {
-            base.OnMouseLeftButtonUp(e);
+            base.OnMouseLeftButtonUpCore(e);
             e.Handled = true;
         }
     }
