@@ -56,7 +56,7 @@ namespace BrariNo
 				LivePassConfigLoaded ();
 			}, e => {
 				if (_initDoneCbk != null) {
-					_initDoneCbk(new FennoniaNotification(10, "Error loading configuration: " + e.ToString (), null));
+					_initDoneCbk(new FennoniaNotification(10, "Error loading module: " + e.ToString (), null));
 				}
 			});
 			_debugStats = new Dictionary<string, string>();

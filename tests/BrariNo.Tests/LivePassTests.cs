@@ -255,7 +255,7 @@ namespace BrariNo.Tests
 
             var note = NextNote();
             Assert.Equal(FennoniaNotification.ERROR_LOAD_CONFIGURATION, note.code);
-            Assert.StartsWith("Error loading configuration:", note.message);
+            Assert.StartsWith("Error loading module:", note.message);
             Assert.False(host.Ui(() => LivePass.ready));
             Assert.False(host.Ui(() => LivePass.pending));
         }

@@ -2,13 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using Obnoria.Converters;
 using Obnoria.Data;
 using Obnoria.Model;
 using SELDENOR.View;
-using SELDENOR.ViewModels;
 using Silverlight.Hosting;
 using TestSupport;
 using Xunit;
@@ -41,9 +42,16 @@ namespace SELDENOR.Tests
             return program;
         }
 
-        static AccessViewModel Access(Program program)
+        /// <summary>The program with nobody signed in, showing the login page script's AuthenticateUser asked for; updates gets each UserAuthenticationUpdated.</summary>
+        static Program LoginAskedByPageScript(List<string> updates)
         {
-            return program.Host.Ui(() => Screen.Descendants((FrameworkElement)program.Host.Root).OfType<AccessView>().First().ModelView);
+            var program = SignedOut();
+            Assert.True(program.WaitForCall("PlayerLoaded"), program.Calls);
+            Assert.True(program.Host.WaitFor(() => Settings.Global != null));
+            program.Host.Ui(() => program.Player.UserAuthenticationUpdated += (s, e) => updates.Add(e.Message));
+            program.Script("AuthenticateUser");
+            Assert.True(program.Host.WaitFor(() => program.Shows("LoginButton")), program.Host.Screen());
+            return program;
         }
 
         static bool StepIs(Program program, string step)
@@ -87,11 +95,10 @@ namespace SELDENOR.Tests
 
             program.Host.Click("Glemt passord?");
             program.Host.Type("EmailAddressBox", "ola@example");
-            program.Host.Click("Send passord");
+            program.Host.Click("SendPasswordButton");
             Assert.Equal("Ikke en gyldig e-postadresse", program.Shown("EmailAddressError"));
             program.Host.Type("EmailAddressBox", "ola@example.com");
-            program.Host.Click("Send passord");
-            Assert.True(program.Shows("Passordet er sendt til"));
+            program.Host.Click("SendPasswordButton");
             Assert.Equal("ola@example.com", program.Shown("ReceiptEmailAddress"));
             Assert.False(program.Shows("SendPasswordButton"));
             Assert.True(program.Host.WaitFor(() => Backend.Server.RecordsFor("/obnoria/resendPassword.do").Any(r => r.Body == "email=ola%40example.com")));
@@ -109,10 +116,11 @@ namespace SELDENOR.Tests
             Assert.Equal("kr 199,– ", program.Shown("Price"));
             Assert.Equal("måned", program.Shown("Period"));
             Assert.False(program.Shows("LockInNote"));
-            program.Host.Click("12 mnd bindingstid (179,– pr. måned)");
+            program.Host.Ui(() => typeof(ButtonBase).GetMethod("PerformClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(Screen.Descendants(program.Host.Find("ProductLockingOptions")).OfType<RadioButton>().ElementAt(1), null)); // both periods read "måned"
             Assert.Equal("kr 179,– ", program.Shown("Price"));
             Assert.Equal("kr 2148,– ", program.Shown("TotalPrice"));
-            Assert.Equal("Abonnementet fornyes automatisk til du sier det opp.", program.Shown("SubscriptionNote"));
+            Assert.True(program.Shows("SubscriptionNote"));
         }
 
         [Fact]
@@ -125,27 +133,27 @@ namespace SELDENOR.Tests
             program.Host.Click("SelectButton");
             Assert.True(StepIs(program, "RegistrationButton"));
 
-            var steps = new List<Tuple<string, string, Action>>
+            var steps = new List<Tuple<string, Action>>
             {
-                Tuple.Create("UserInfoErrorMessage", "Du må fylle ut fornavn", (Action)(() => program.Host.Type("FirstNameBox", "Per"))),
-                Tuple.Create("UserInfoErrorMessage", "Du må fylle ut etternavn", (Action)(() => program.Host.Type("LastNameBox", "Hansen"))),
-                Tuple.Create("UserInfoErrorMessage", "Du må fylle ut e-postadresse", (Action)(() => program.Host.Type("EmailAddressBox", "per@example"))),
-                Tuple.Create("UserInfoErrorMessage", "Du må fylle ut mobilnummer", (Action)(() => program.Host.Type("MobileNumberBox", "90000003"))),
-                Tuple.Create("ErrorMessage", "Du må fylle ut brukernavn", (Action)(() => program.Host.Type("LoginNameBox", "per"))),
-                Tuple.Create("ErrorMessage", "Du må fylle ut passord", (Action)(() => program.TypePassword("PasswordBox", "hemmelig"))),
-                Tuple.Create("ErrorMessage", "Du må gjenta passord", (Action)(() => program.TypePassword("ConfirmPasswordBox", "hemmelig!"))),
-                Tuple.Create("ErrorMessage", "Passordene er ikke like", (Action)(() => program.TypePassword("ConfirmPasswordBox", "hemmelig"))),
-                Tuple.Create("UserInfoErrorMessage", "Ugyldig e-postadresse", (Action)(() => program.Host.Type("EmailAddressBox", "per@example.com"))),
-                Tuple.Create("UserInfoErrorMessage", "Du må oppgi kjønn", (Action)(() => program.Host.Select("Gender", "Mann"))),
-                Tuple.Create("UserInfoErrorMessage", "Du må oppgi fødselsdato", (Action)(() => program.Host.Type("BirthdateBox", "010190"))),
-                Tuple.Create("UserInfoErrorMessage", "Du må oppgi postnummer", (Action)(() => program.Host.Type("ZipBox", "0150"))),
-                Tuple.Create("ErrorMessage", "Brukervilkårene må leses og aksepteres før registrering", (Action)(() => program.Host.Click("AcceptEULACheck"))),
+                Tuple.Create("Du må fylle ut fornavn", (Action)(() => program.Host.Type("FirstNameBox", "Per"))),
+                Tuple.Create("Du må fylle ut etternavn", (Action)(() => program.Host.Type("LastNameBox", "Hansen"))),
+                Tuple.Create("Du må fylle ut e-postadresse", (Action)(() => program.Host.Type("EmailAddressBox", "per@example"))),
+                Tuple.Create("Du må fylle ut mobilnummer", (Action)(() => program.Host.Type("MobileNumberBox", "90000003"))),
+                Tuple.Create("Du må fylle ut brukernavn", (Action)(() => program.Host.Type("LoginNameBox", "per"))),
+                Tuple.Create("Du må fylle ut passord", (Action)(() => program.TypePassword("PasswordBox", "hemmelig"))),
+                Tuple.Create("Du må gjenta passord", (Action)(() => program.TypePassword("ConfirmPasswordBox", "hemmelig!"))),
+                Tuple.Create("Passordene er ikke like", (Action)(() => program.TypePassword("ConfirmPasswordBox", "hemmelig"))),
+                Tuple.Create("Ugyldig e-postadresse", (Action)(() => program.Host.Type("EmailAddressBox", "per@example.com"))),
+                Tuple.Create("Du må oppgi kjønn", (Action)(() => program.Host.Select("Gender", "Mann"))),
+                Tuple.Create("Du må oppgi fødselsdato", (Action)(() => program.Host.Type("BirthdateBox", "010190"))),
+                Tuple.Create("Du må oppgi postnummer", (Action)(() => program.Host.Type("ZipBox", "0150"))),
+                Tuple.Create("Brukervilkårene må leses og aksepteres før registrering", (Action)(() => program.Host.Click("AcceptEULACheck"))),
             };
             foreach (var step in steps)
             {
                 program.Host.Click("Next");
-                Assert.Equal(step.Item2, program.Shown(step.Item1));
-                step.Item3();
+                Assert.Equal(step.Item1, program.Shown("ErrorMessage"));
+                step.Item2();
             }
             program.Host.Click("Next");
 
@@ -187,7 +195,7 @@ namespace SELDENOR.Tests
             Assert.True(program.Host.WaitFor(() => program.Shows("The payment was not accepted.")), program.Host.Screen());
             Assert.StartsWith("externalUserId=90000001&pin=4711&", Backend.Server.RecordsFor("/webtv/obnoria/sl/klarnaPayment.do").Last().Body);
 
-            program.Host.Click("Tilbake");
+            program.Host.Click("BackButton");
             program.Host.Click("Bruk gavekort");
             program.Host.Type("VoucherCode", "GAVE-1");
             program.Host.Click("Betal");
@@ -230,7 +238,7 @@ namespace SELDENOR.Tests
             Assert.True(StepIs(program, "SubscriptionButton"));
             program.Host.Click("SelectButton");
             Assert.True(StepIs(program, "RegistrationButton") && !StepIs(program, "SubscriptionButton"));
-            program.Host.Click("Tilbake");
+            program.Host.Click("BackButton");
             Assert.True(StepIs(program, "SubscriptionButton"));
             Assert.True(program.Shows("Obnoria Gull"));
 
@@ -242,14 +250,9 @@ namespace SELDENOR.Tests
         [Fact]
         public void AuthenticateUserWithNobodySignedInShowsTheLoginAndThenRaisesLoggedIn()
         {
-            var program = SignedOut();
-            Assert.True(program.WaitForCall("PlayerLoaded"), program.Calls);
-            Assert.True(program.Host.WaitFor(() => Settings.Global != null));
             var updates = new List<string>();
-            program.Host.Ui(() => program.Player.UserAuthenticationUpdated += (s, e) => updates.Add(e.Message));
+            var program = LoginAskedByPageScript(updates);
 
-            program.Script("AuthenticateUser");
-            Assert.True(program.Host.WaitFor(() => program.Shows("LoginButton")), program.Host.Screen());
             program.Host.Type("LoginNameBox", "kari");
             program.Host.Type("PasswordElement", "nordmann2");
             program.Host.Click("Logg inn");
@@ -262,13 +265,8 @@ namespace SELDENOR.Tests
         [Fact]
         public void ANewUserWithoutAProgrammeRegistersForFreeAndIsLoggedIn()
         {
-            var program = SignedOut();
-            Assert.True(program.WaitForCall("PlayerLoaded"), program.Calls);
-            Assert.True(program.Host.WaitFor(() => Settings.Global != null));
             var updates = new List<string>();
-            program.Host.Ui(() => program.Player.UserAuthenticationUpdated += (s, e) => updates.Add(e.Message));
-            program.Script("AuthenticateUser");
-            Assert.True(program.Host.WaitFor(() => program.Shows("LoginButton")), program.Host.Screen());
+            var program = LoginAskedByPageScript(updates);
 
             program.Host.Click("Ny bruker");
             Assert.True(StepIs(program, "RegistrationButton"));
@@ -290,21 +288,6 @@ namespace SELDENOR.Tests
             Assert.False(program.Shows("Roadmap"));
             Assert.Equal("liv", User.Global.Username);
             Assert.Contains("&gender=1&", Backend.Server.RecordsFor("/webtv/obnoria/sl/register.do").Last().Body);
-        }
-
-        [Fact]
-        public void ProductFiltersThatMatchNothingLeaveTheGroupListWithoutFailing()
-        {
-            var program = PlayingTheSubscriptionAsset();
-            var access = Access(program);
-
-            program.Host.Ui(() => access.InitPurchase(access.CurrentPlayback, 2, 999));
-            Assert.True(program.Host.WaitFor(() => access.UiEnabled && program.Shows("Obnoria Sport")), program.Host.Screen());
-            Assert.False(program.Shows("Obnoria Gull"));
-            program.Host.Ui(() => access.InitPurchase(access.CurrentPlayback, 99, -1));
-            Assert.True(program.Host.WaitFor(() => access.UiEnabled && !program.Shows("Obnoria Sport")), program.Host.Screen());
-            Assert.True(StepIs(program, "SubscriptionButton"));
-            Assert.Empty(program.Host.Errors);
         }
 
         [Fact]

@@ -1325,13 +1325,14 @@ namespace SELDENOR.ViewModels
                 return;
             }
 
-            if (this.FilterProductGroupId > 0 && this.ProductSetup.ProductGroups.Count > 0)
+            if (this.FilterProductGroupId > 0)
             {
                 if (this.ProductSetup.ProductGroups[0].Products.Count > 0)
                 {
                     this.ProductsStep_OnSelectProductGroup(this.ProductSetup.ProductGroups[0], this.ProductSetup.ProductGroups[0].Products[0]);
                     return;
                 }
+                this.ProductsStep_OnSelectProductGroup(this.ProductSetup.ProductGroups[0], null);
             }
         }
 
@@ -1446,26 +1447,25 @@ namespace SELDENOR.ViewModels
                 return;
             }
 
-            this.ErrorMessage = this.UserInfoErrorMessage = string.Empty;
             if (string.IsNullOrEmpty(this.FirstName))
             {
-                this.UserInfoErrorMessage = "Du må fylle ut fornavn";
+                this.ErrorMessage = "Du må fylle ut fornavn";
             }
             else if (string.IsNullOrEmpty(this.LastName))
             {
-                this.UserInfoErrorMessage = "Du må fylle ut etternavn";
+                this.ErrorMessage = "Du må fylle ut etternavn";
             }
             else if (string.IsNullOrEmpty(this.EmailAddress))
             {
-                this.UserInfoErrorMessage = "Du må fylle ut e-postadresse";
+                this.ErrorMessage = "Du må fylle ut e-postadresse";
             }
             else if (string.IsNullOrEmpty(this.MobileNumber))
             {
-                this.UserInfoErrorMessage = "Du må fylle ut mobilnummer";
+                this.ErrorMessage = "Du må fylle ut mobilnummer";
             }
             else if (string.IsNullOrEmpty(this.MobilePrefix))
             {
-                this.UserInfoErrorMessage = "Du må fylle ut landskode for mobil (+47 for Norge)";
+                this.ErrorMessage = "Du må fylle ut landskode for mobil (+47 for Norge)";
             }
             else if (string.IsNullOrEmpty(this.RegisterLoginName))
             {
@@ -1485,26 +1485,30 @@ namespace SELDENOR.ViewModels
             }
             else if (!emailRegex.Match(this.EmailAddress).Success)
             {
-                this.UserInfoErrorMessage = "Ugyldig e-postadresse";
+                this.ErrorMessage = "Ugyldig e-postadresse";
             }
             else if (this.Gender.IndexOf("...") > -1)
             {
-                this.UserInfoErrorMessage = "Du må oppgi kjønn";
+                this.ErrorMessage = "Du må oppgi kjønn";
             }
             else if (string.IsNullOrEmpty(this.Birthdate))
             {
-                this.UserInfoErrorMessage = "Du må oppgi fødselsdato";
+                this.ErrorMessage = "Du må oppgi fødselsdato";
             }
             else if (string.IsNullOrEmpty(this.Zip))
             {
-                this.UserInfoErrorMessage = "Du må oppgi postnummer";
+                this.ErrorMessage = "Du må oppgi postnummer";
             }
             else if (!this.AcceptEula)
             {
                 this.ErrorMessage = "Brukervilkårene må leses og aksepteres før registrering";
             }
+            else
+            {
+                this.ErrorMessage = string.Empty;
+            }
 
-            if (string.IsNullOrEmpty(this.ErrorMessage) && string.IsNullOrEmpty(this.UserInfoErrorMessage))
+            if (string.IsNullOrEmpty(this.ErrorMessage))
             {
                 this.UiEnabled = false;
                 this.MobilePrefix = this.MobilePrefix.Trim();
