@@ -54,20 +54,7 @@ namespace Statistics.Tests
         }
 
         [Fact]
-        public void AfterAStopTheNextStateChangeIsStillReported()
-        {
-            var player = Player.Start(typeof(ReportingSilverlightApp2.App));
-            player.WaitForPost(Collector, Logger, "InitialInformation", "DONE");
-
-            player.Host.Click("Stop");
-            player.WaitForPost(Collector, Logger, "PlayStateChanged", "Stopped");
-            player.Host.Wait(500);
-            player.Host.Click("Play");
-            player.WaitForPost(Collector, Logger, "PlayStateChanged", "Playing");
-        }
-
-        [Fact]
-        public void AnErrorReplyIsShownAndANewClientGoesOnPosting()
+        public void AnErrorReplyIsShownAndReportingGoesOnAfterItAndAfterAStop()
         {
             var player = Player.Start(typeof(ReportingSilverlightApp2.App));
             player.WaitForPost(Collector, Logger, "InitialInformation", "DONE");
@@ -82,6 +69,9 @@ namespace Statistics.Tests
             {
                 Backend.Server.State.CollectorDown = false;
             }
+            player.Host.Click("Stop");
+            player.WaitForPost(Collector, Logger, "PlayStateChanged", "Stopped");
+            player.Host.Wait(500);
             player.Host.Click("Play");
             player.WaitForPost(Collector, Logger, "PlayStateChanged", "Playing");
         }
