@@ -1,4 +1,5 @@
 using System;
+using System.IO.IsolatedStorage;
 using System.Linq;
 using Obnoria.Data.oldAndBad;
 using TestSupport;
@@ -34,12 +35,16 @@ namespace SELDENOR.Tests
 
             program.Host.Click("PlayPauseButton");
             Assert.Equal(PlaybackState.Paused, program.State);
+            program.Host.Click("SkipForwardButton");
+            Assert.True(program.Host.Ui(() => program.Media.RelativePosition) >= TimeSpan.FromSeconds(10), program.Host.Screen());
             program.Host.Click("PlayPauseButton");
             Assert.Equal(PlaybackState.Playing, program.State);
             program.Host.Click("FullscreenButton");
             Assert.True(program.WaitForCall("FullscreenChanged(true)"), program.Calls);
             program.Host.Click("FullscreenButton");
             Assert.True(program.WaitForCall("FullscreenChanged(false)"), program.Calls);
+            program.Script("Stop");
+            Assert.True(program.Host.WaitFor(() => program.Source == ""), program.Host.Screen());
         }
 
         [Fact]
@@ -55,13 +60,38 @@ namespace SELDENOR.Tests
         }
 
         [Fact]
-        public void ThePosterStartScreenStartsThePlayback()
+        public void WithoutAStoredBandwidthTheTestRunsAnotherQualityKeepsThePositionAndCtrlAltRForgetsIt()
         {
-            var program = Program.Start("assetId=1001", "autoPlay=false");
+            Func<Program, bool> stored = p => p.Host.Ui(() => IsolatedStorageSettings.SiteSettings.Keys.Cast<string>().Any(k => k.StartsWith("Obnoria.Player.")));
+            var program = Program.Start();
+            Assert.True(program.WaitForCall("PlayerLoaded"), program.Calls);
+            Assert.True(program.Host.WaitFor(() => Obnoria.Model.Settings.Global != null));
+            program.Host.Key("ctrl+alt+R");
 
-            Assert.True(program.Host.WaitFor(() => program.Text("AssetTitleTextBlock") == "Dagsnytt"), program.Host.Screen());
-            program.Host.Click("StartButton");
+            program.Script("Play", 1009);
             Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing), program.Host.Screen());
+            Assert.Contains(Backend.Server.Records, r => r.Path.StartsWith("/webtv/obnoria/sl/bwtest/"));
+            Assert.True(stored(program));
+            var first = program.Source;
+            program.Host.Ui(() => program.Player.PositionSeconds = 20); // as page script sets it
+            program.Host.Select("BitrateList", "2");
+            Assert.True(program.Host.WaitFor(() => program.Source != first && program.State == PlaybackState.Playing), program.Host.Screen());
+            Assert.True(program.Host.Ui(() => program.Media.RelativePosition) >= TimeSpan.FromSeconds(20), program.Host.Screen());
+
+            program.Host.Key("ctrl+alt+R");
+            Assert.False(stored(program));
+        }
+
+        [Fact]
+        public void ThePosterStartScreenStartsThePlaybackAndTheEndScreenFollows()
+        {
+            var program = Program.Start("assetId=1008", "autoPlay=false");
+
+            Assert.True(program.Host.WaitFor(() => program.Text("AssetTitleTextBlock") == "Kortfilm"), program.Host.Screen());
+            program.Host.Click("StartButton");
+            Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing && !program.Shows("StartButton")), program.Host.Screen());
+            Assert.True(program.WaitForCall("PlaybackCompleted", 20000), program.Calls);
+            Assert.True(program.Host.WaitFor(() => program.Shows("StartButton") && program.Text("AssetTitleTextBlock") == "Kortfilm"), program.Host.Screen());
         }
 
         [Fact]

@@ -40,7 +40,7 @@ namespace SELDENOR.Tests
             object last = null;
             var queue = Host.Ui(() =>
             {
-                var statistics = typeof(SELDENOR.Controls.CompletePlayer).GetField("statisticsProcess", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Player);
+                var statistics = Player == null ? null : typeof(SELDENOR.Controls.CompletePlayer).GetField("statisticsProcess", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Player);
                 if (statistics == null) return null;
                 var type = statistics.GetType();
                 var media = type.GetField("_smoothPlayer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(statistics);

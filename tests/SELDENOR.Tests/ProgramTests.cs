@@ -50,6 +50,38 @@ namespace SELDENOR.Tests
             Assert.True(program.WaitForCall("PlaybackCompleted", 20000), program.Calls);
         }
 
+        [Theory]
+        [InlineData(1004, "Denne videoen kan ikke vises i Sverige (SE)")]
+        [InlineData(9999, "Fant ikke videoen.")]
+        [InlineData(1006, "Båndbredden din er for lav")]
+        public void AnAssetThatIsGeoBlockedMissingOrWithoutABandwidthShowsWhy(int assetId, string message)
+        {
+            var program = Program.Start("assetId=" + assetId, "autoPlay=true");
+
+            Assert.True(program.Host.WaitFor(() => (program.Text("MessageTextBlock") ?? "").StartsWith(message)), program.Host.Screen());
+            Assert.Equal("", program.Source);
+        }
+
+        [Fact]
+        public void ATransmissionNotStartedCountsDownThenPlays()
+        {
+            var program = Program.Start("assetId=1005", "autoPlay=true");
+
+            Assert.True(program.Host.WaitFor(() => !string.IsNullOrEmpty(program.Text("CounterText"))), program.Host.Screen());
+            Assert.Equal("", program.Source);
+            Assert.True(program.WaitForCall("PlaybackStarted", 20000), program.Calls);
+        }
+
+        [Fact]
+        public void PlaysTheUrlOfTheInitParamsAndWithoutAUrlOrAnAssetShowsTheStartupError()
+        {
+            var program = Program.Start("videoUrl=http://media.example/vod/testcard.ism/Manifest", "autoPlay=true");
+            Assert.True(program.Host.WaitFor(() => program.Source.EndsWith("testcard.ism/Manifest") && program.State == PlaybackState.Playing), program.Host.Screen());
+
+            program = Program.Start("itemId=5");
+            Assert.True(program.Shows("Ingen video er valgt (assetId mangler)."), program.Host.Screen());
+        }
+
         [Fact]
         public void PageScriptPlaysAnAssetAnItemAStartPositionAndAUrl()
         {
