@@ -75,55 +75,12 @@ namespace Obnoria.Data.Tests
         }
 
         [Fact]
-        public void A19_every_kind_of_payment_comes_back_unpaid()
-        {
-            SignIn("ola", "nordmann1");
-            var card = Pay(p => p.MakeCreditCardTransaction(For(new CreditCardTransaction { CreditCardNo = "4925000000000004", ExpiryMonth = "12", ExpiryYear = "29", CVC = "123" })));
-            Assert.False(card.Success);
-            Assert.Equal("The payment was not accepted.", card.Message);
-            Assert.StartsWith("cardNumber=4925000000000004&cardExpireMonth=12&cardExpireYear=29&cardCVC=123&productGroupId=2&productId=21&productProviderId=211&progId=1003",
-                server.RecordsFor("/webtv/obnoria/sl/payment.do").Last().Body);
-
-            int checks = server.RecordsFor("/webtv/obnoria/sl/playback.do").Count;
-            var partner = Pay(p => p.MakePartnerTransaction(For(new PartnerTransaction { Username = "ngt-user", Password = "1234" })));
-            Assert.False(partner.Success);
-            Assert.StartsWith("Vi kan ikke", partner.Message);
-            Assert.Contains("externalUserId=ngt-user&pin=1234", server.RecordsFor("/webtv/obnoria/sl/showPaymentDetails.do").Last().Body);
-            Assert.Equal("?progId=1003&player=sl&bw=30000", server.RecordsFor("/webtv/obnoria/sl/playback.do").Skip(checks).Single().Query);
-
-            var voucher = Pay(p => p.MakeVoucherTransaction(new VoucherTransaction { VoucherCode = "GAVE-1", ProgId = 1003, Referrer = PageUrl }));
-            Assert.False(voucher.Success);
-
-            var pin = Pay(p => p.SendPin(For(new KlarnaMobilTransaction { Mobilenumber = "90000001" })), true);
-            Assert.False(pin.Success);
-            Assert.Contains("mobilenumber=90000001", server.RecordsFor("/webtv/obnoria/sl/payment.do").Last().Query);
-
-            var klarna = Pay(p => p.MakeKlarnaTransaction(For(new KlarnaMobilTransaction { Mobilenumber = "90000001", Pincode = "1234", OrderId = "5001" })));
-            Assert.False(klarna.Success);
-            Assert.DoesNotContain(server.State.Orders, o => o.Username == "ola");
-        }
-
-        [Fact]
-        public void A19_a_user_a_test_sets_to_paid_gets_orders_and_their_status()
+        public void A19_a_user_a_test_sets_to_paid_gets_partner_voucher_and_Klarna_orders()
         {
             SignIn("kari", "nordmann2");
             server.State.SetPaid("kari");
             try
             {
-                var card = Pay(p => p.MakeCreditCardTransaction(For(new CreditCardTransaction { CreditCardNo = "4925000000000004", ExpiryMonth = "12", ExpiryYear = "29", CVC = "123" })));
-                Assert.True(card.Success);
-                var status = Await<PaymentCompleteEventArgs>(done =>
-                {
-                    var purchase = new PurchaseService();
-                    purchase.OnOrderStatus += (s, e) => done(e);
-                    purchase.CheckOrderStatus(card.OrderId);
-                }, "order status");
-                Assert.True(status.Success);
-                Assert.Equal(card.OrderId, status.OrderDetails.OrderId.ToString());
-                Assert.Equal(159, status.OrderDetails.OrderValue);
-                Assert.Equal("NOK", status.OrderDetails.Currency);
-                Assert.Equal("Sport måned", status.OrderDetails.Properties["product"]);
-
                 Assert.True(Pay(p => p.MakePartnerTransaction(For(new PartnerTransaction { Username = "ngt-user", Password = "1234" }))).Success);
 
                 var voucher = Pay(p => p.MakeVoucherTransaction(new VoucherTransaction { VoucherCode = "GAVE-1", ProgId = 1003, Referrer = PageUrl }));

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.SilverlightMediaFramework.Data;
 using Obnoria.Data;
 using Obnoria.Data.oldAndBad;
 using Obnoria.Model;
@@ -63,11 +62,6 @@ namespace Obnoria.Data.Tests
                 fresh.ApplySettingsSource(url, PageUrl);
                 SettingsLoader.LoadSettings(fresh);
             }, "settings");
-        }
-
-        protected Source DataSource(string name)
-        {
-            return host.Ui(() => Settings.Global.GetDataSource(name));
         }
 
         /// <summary>Signs in through the player's own login service.</summary>
