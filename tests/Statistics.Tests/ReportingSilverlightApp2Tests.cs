@@ -54,24 +54,7 @@ namespace Statistics.Tests
         }
 
         [Fact]
-        public void AfterAStopThePlayAndLaterChangesAreStillReported()
-        {
-            var player = Player.Start(typeof(ReportingSilverlightApp2.App));
-            player.WaitForPost(Collector, Logger, "InitialInformation", "DONE");
-
-            player.Host.Click("Stop");
-            player.WaitForPost(Collector, Logger, "PlayStateChanged", "Stopped");
-            player.Host.Wait(500);
-            player.Host.Click("Full Screen");
-            player.Host.Wait(1000);
-            player.Host.Click("Play");
-            player.WaitForPost(Collector, Logger, "PlayStateChanged", "Playing");
-            player.Host.Click("Full Screen");
-            player.WaitForPost(Collector, Logger, "FullScreenChanged", "False");
-        }
-
-        [Fact]
-        public void AnErrorReplyIsShownAndANewClientGoesOnPosting()
+        public void AnErrorReplyIsShownAndReportingGoesOnAfterItAndAfterAStop()
         {
             var player = Player.Start(typeof(ReportingSilverlightApp2.App));
             player.WaitForPost(Collector, Logger, "InitialInformation", "DONE");
@@ -86,8 +69,15 @@ namespace Statistics.Tests
             {
                 Backend.Server.State.CollectorDown = false;
             }
+            player.Host.Click("Stop");
+            player.WaitForPost(Collector, Logger, "PlayStateChanged", "Stopped");
+            player.Host.Wait(500);
+            player.Host.Click("Full Screen");
+            player.Host.Wait(1000);
             player.Host.Click("Play");
             player.WaitForPost(Collector, Logger, "PlayStateChanged", "Playing");
+            player.Host.Click("Full Screen");
+            player.WaitForPost(Collector, Logger, "FullScreenChanged", "False");
         }
 
         [Fact]
