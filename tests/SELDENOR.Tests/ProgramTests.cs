@@ -97,8 +97,18 @@ namespace SELDENOR.Tests
 
             Assert.True(program.Host.WaitFor(() => (program.Text("DebugText") ?? "").StartsWith("Received ")), program.Host.Screen());
             Assert.Contains(Backend.Server.Records, r => r.Host == "collector.stats.example:23500" && r.Body.Contains("event=InitialInformation"));
-            Assert.Contains(Backend.Server.Records, r => r.Host == "logging.stats.example" && r.Path == "/logger/logScript.php");
+            Assert.True(program.Host.WaitFor(() => Backend.Server.Records.Any(r => r.Host == "logging.stats.example" && r.Path == "/logger/logScript.php")));
             Assert.False(program.Host.Ui(() => program.Media.IsMuted));
+
+            // each programme switched to reports its Closed, Opening and Playing, one post at a time on the one web client
+            var clientId = program.Text("DebugText").Split(' ').Last();
+            foreach (var id in new[] { 1009, 1001, 1008 })
+            {
+                program.Script("Play", id);
+                Assert.True(program.Host.WaitFor(() => program.Player.PlaybackDetails.AssetId == id && program.State == PlaybackState.Playing), program.Host.Screen());
+            }
+            Assert.True(program.Host.WaitFor(() => Backend.Server.Records.Count(r => r.Host == "collector.stats.example:23500" && r.Body.Contains("event=PlayStateChanged") && r.Body.Contains(clientId)) >= 9),
+                string.Join("\n", Backend.Server.Records.Where(r => r.Body.Contains(clientId))));
         }
 
         [Fact]

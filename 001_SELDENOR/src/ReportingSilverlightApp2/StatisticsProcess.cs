@@ -140,10 +140,13 @@ namespace ReportingSilverlightApp2
         }
 
         List<PostInformation> eventQ;
+        private Thread infoThread;
         private void StartInfoThread()
         {
-            Thread thread = new Thread(new ThreadStart(DoInfoThread));
-            thread.Start();
+            // the last info thread may still drain the queue: the new one waits for it to end, so that one posts at a time on the one web client
+            Thread lastInfoThread = infoThread;
+            infoThread = new Thread(new ThreadStart(() => { if(lastInfoThread != null) lastInfoThread.Join(); DoInfoThread(); }));
+            infoThread.Start();
         }
         public void DoInfoThread()
         {
