@@ -61,6 +61,8 @@ namespace SELDENOR.Tests
             Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing), program.Host.Screen());
             program.Script("Play", 1008, 2);
             Assert.True(program.Host.WaitFor(() => Backend.Server.Records.Any(r => r.Path == "/webtv/obnoria/sl/playback.do" && r.Query.StartsWith("?progId=1008&itemId=2&"))));
+            // item 2 plays from its own begin, 4 s into the programme
+            Assert.True(program.Host.WaitFor(() => program.Source.Contains("short.ism") && program.State == PlaybackState.Playing && program.Media.Position >= TimeSpan.FromSeconds(4) && program.Media.Position < TimeSpan.FromSeconds(6)), program.Host.Screen());
             Assert.True(program.WaitForCall("PlaybackCompleted"), program.Calls);
             program.Script("Play", 1001, 30.0);
             Assert.True(program.Host.WaitFor(() => program.Source.Contains("testcard.ism") && program.Media.RelativePosition >= TimeSpan.FromSeconds(30)), program.Host.Screen());

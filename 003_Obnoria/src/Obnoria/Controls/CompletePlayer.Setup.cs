@@ -31,7 +31,8 @@ namespace Obnoria.Controls
             }
             viewModel.VideoPlayerLogRequested += viewModel_VideoPlayerLogRequested;
             viewModel.VideoStopRequested += (s, e) => mediaElement.Stop();
-            viewModel.PositionPropertyChanged += (s, e) => mediaElement.RelativePosition = e.Result;
+            // the view model's position is the media element's own: it comes back as a video's start, which the media element seeks to as it is
+            viewModel.PositionPropertyChanged += (s, e) => mediaElement.Position = e.Result;
             viewModel.BandwidthTestRequested += viewModel_BandwidthTestRequested;
             viewModel.DrmLicenseRequested += (s, e) => mediaElement.LicenseAcquirer = e.Result;
             if (tempLicenseAquirer != null)
@@ -49,7 +50,7 @@ namespace Obnoria.Controls
             mediaElement.CurrentStateChanged += (s, e) => viewModel.OnPlayStateChanged(mediaElement.CurrentPlaybackState);
 
             videoStatusTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(250) };
-            videoStatusTimer.Tick += (s, e) => viewModel.UpdateVideoStatus(mediaElement.RelativePosition, mediaElement.EstimatedDuration, 0);
+            videoStatusTimer.Tick += (s, e) => viewModel.UpdateVideoStatus(mediaElement.Position, mediaElement.EstimatedDuration, 0);
             videoStatusTimer.Start();
 
             if (adManager != null)
