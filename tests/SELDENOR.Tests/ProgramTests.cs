@@ -71,6 +71,18 @@ namespace SELDENOR.Tests
         }
 
         [Fact]
+        public void APlainUrlWithoutAutoPlayStartsFromThePosterAndEndsOnIt()
+        {
+            var program = Program.Start("videoUrl=http://media.example/media/testcard-300.wmv", "startPosition=58", "autoPlay=false");
+            Assert.True(program.Host.WaitFor(() => program.Shows("StartButton")), program.Host.Screen());
+
+            program.Host.Click("StartButton");
+            Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing), program.Host.Screen());
+            Assert.True(program.WaitForCall("PlaybackCompleted(null)"), program.Calls);
+            Assert.True(program.Shows("StartButton"), program.Host.Screen());
+        }
+
+        [Fact]
         public void AnEntryStartGoesToTheSiteLogThePageConsoleAndPlaylistEntryChanged()
         {
             var program = Program.Start("assetId=1008", "autoPlay=true");

@@ -1147,7 +1147,7 @@ namespace Obnoria.ViewModels
                         assetMetadataClient.Fetch(
                             ((Playback) Playback).AssetId,
                             ((Playback) Playback).ItemId, EndSuggestions);
-                    else
+                    else if (PlaybackDetails != null)
                         assetMetadataClient.Fetch(PlaybackDetails.AssetId, PlaybackDetails.ItemId, EndSuggestions);
                 }
 
