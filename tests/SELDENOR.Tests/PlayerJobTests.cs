@@ -43,6 +43,20 @@ namespace SELDENOR.Tests
         }
 
         [Fact]
+        public void TheQualityIsCappedShownAndRetested()
+        {
+            var program = Program.Start("assetId=1001", "autoPlay=true", "maximumBandwidth=700");
+
+            // the smooth stream starts low and climbs to its best track under the cap, which the quality element shows
+            Assert.True(program.Host.WaitFor(() => program.Text("TxtBitrateValue") == "300"), program.Host.Screen());
+            Assert.True(program.Host.WaitFor(() => program.Media.VideoPlaybackTrack.Bitrate == 600000 && program.Text("TxtBitrateValue") == "600"), program.Host.Screen());
+            var tests = Backend.Server.RecordsFor("/webtv/obnoria/sl/bwtest/400000.wmv").Count;
+            program.Host.Click("BtnRemeasure");
+            program.Host.Click("BtnConfirmRemeasure");
+            Assert.True(program.Host.WaitFor(() => Backend.Server.RecordsFor("/webtv/obnoria/sl/bwtest/400000.wmv").Count > tests && program.State == PlaybackState.Playing), program.Host.Screen());
+        }
+
+        [Fact]
         public void AFailingStreamFallsBackAndMarkersSeek()
         {
             var program = Playing("1010");

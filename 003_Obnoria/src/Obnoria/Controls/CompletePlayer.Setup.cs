@@ -70,6 +70,10 @@ namespace Obnoria.Controls
             }
 
             // the video player's controls
+            if (videoPlayer.Quality != null)
+            {
+                videoPlayer.Quality.RetestBitrateRequested += (s, e) => viewModel.StartBandwidthTest(false);
+            }
             videoPlayer.ControlsActivated += (s, e) =>
             {
                 if (ControlsActivated != null) { ControlsActivated(this, e); }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -11,7 +12,7 @@ namespace Obnoria.Controls.Toolbox
     /// <summary>
     /// The video area of the player: holds the media element and its transport controls
     /// (play/pause, stop, skip back and forward, go to live, full screen, position and duration),
-    /// the timeline markers and the in-stream data. The controls are activated while the mouse is over it.
+    /// the quality element, the timeline markers and the in-stream data. The controls are activated while the mouse is over it.
     /// </summary>
     [TemplatePart(Name = ElementName.MediaElement, Type = typeof(CoreSmoothStreamingMediaElement))]
     [TemplatePart(Name = ElementName.PlayPauseButton, Type = typeof(ButtonBase))]
@@ -22,6 +23,7 @@ namespace Obnoria.Controls.Toolbox
     [TemplatePart(Name = ElementName.FullscreenButton, Type = typeof(ButtonBase))]
     [TemplatePart(Name = ElementName.PositionDisplay, Type = typeof(TextBlock))]
     [TemplatePart(Name = ElementName.DurationDisplay, Type = typeof(TextBlock))]
+    [TemplatePart(Name = ElementName.Quality, Type = typeof(BitrateDetailsElement))]
     [TemplateVisualState(Name = VisualStateName.ControlsActive, GroupName = "ControlsStates")]
     [TemplateVisualState(Name = VisualStateName.ControlsInactive, GroupName = "ControlsStates")]
     [TemplateVisualState(Name = VisualStateName.Loading, GroupName = "MediaStates")]
@@ -40,6 +42,7 @@ namespace Obnoria.Controls.Toolbox
             public const string FullscreenButton = "FullscreenButton";
             public const string PositionDisplay = "PositionDisplay";
             public const string DurationDisplay = "DurationDisplay";
+            public const string Quality = "Quality";
         }
 
         private static class VisualStateName
@@ -83,6 +86,9 @@ namespace Obnoria.Controls.Toolbox
         /// <summary>The media element of the template (null until the template is applied).</summary>
         public CoreSmoothStreamingMediaElement MediaElement { get; private set; }
 
+        /// <summary>The quality element of the template (null when it has none).</summary>
+        public BitrateDetailsElement Quality { get; private set; }
+
         public MarkerData MarkerData
         {
             get { return (MarkerData)GetValue(MarkerDataProperty); }
@@ -121,6 +127,7 @@ namespace Obnoria.Controls.Toolbox
 
             positionDisplay = GetTemplateChild(ElementName.PositionDisplay) as TextBlock;
             durationDisplay = GetTemplateChild(ElementName.DurationDisplay) as TextBlock;
+            Quality = GetTemplateChild(ElementName.Quality) as BitrateDetailsElement;
 
             WireButton(ElementName.PlayPauseButton, PlayPause);
             WireButton(ElementName.StopButton, () => MediaElement.Stop());
@@ -198,6 +205,13 @@ namespace Obnoria.Controls.Toolbox
             if (durationDisplay != null)
             {
                 durationDisplay.Text = FormatTime(MediaElement.EstimatedDuration);
+            }
+
+            // a smooth stream's bitrate is the track it plays (a plain stream's comes from the bitrate list), in kbps
+            if (Quality != null && Quality.IsSmooth && MediaElement.VideoPlaybackTrack != null)
+            {
+                Quality.BitrateValue = MediaElement.VideoPlaybackTrack.Bitrate / 1000;
+                Quality.MaximumBitrate = MediaElement.VideoPlaybackTrack.Stream.AvailableTracks.Max(t => t.Bitrate) / 1000;
             }
 
             var state = MediaElement.CurrentPlaybackState;
