@@ -66,6 +66,8 @@ namespace SELDENOR.Tests
             Assert.True(program.Host.WaitFor(() => program.Host.Find("Slutt") != null), program.Host.Screen());
             program.Host.Click("Slutt");
             Assert.True(program.Host.Ui(() => program.Media.RelativePosition) >= TimeSpan.FromSeconds(4), program.Host.Screen());
+            program.Script("Play", 1001);
+            Assert.True(program.Host.WaitFor(() => program.Source.Contains("testcard.ism") && program.Host.Find("Slutt") == null), program.Host.Screen());
         }
 
         [Fact]

@@ -41,6 +41,15 @@ namespace Obnoria.Controls
             }
 
             SetupInstreamDataHandling();
+            // the markers are the items of the playback that is on (they outlive its stream changes): a new playback's replace them
+            viewModel.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == "Playback")
+                {
+                    videoPlayer.InStreamData.Clear();
+                    videoPlayer.MarkerData.Markers.Clear();
+                }
+            };
 
             // the media element's events
             mediaElement.MediaOpened += (s, e) => viewModel.OnVideoOpened(s);
