@@ -145,7 +145,14 @@ namespace ReportingSilverlightApp2
         {
             // the last info thread may still drain the queue: the new one waits for it to end, so that one posts at a time on the one web client
             Thread lastInfoThread = infoThread;
-            infoThread = new Thread(new ThreadStart(() => { if(lastInfoThread != null) lastInfoThread.Join(); DoInfoThread(); }));
+            infoThread = new Thread(new ThreadStart(() =>
+            {
+                if(lastInfoThread != null)
+                {
+                    lastInfoThread.Join();
+                }
+                DoInfoThread();
+            }));
             infoThread.Start();
         }
         public void DoInfoThread()
