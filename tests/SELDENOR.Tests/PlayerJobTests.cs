@@ -55,6 +55,20 @@ namespace SELDENOR.Tests
         }
 
         [Fact]
+        public void TheQualityIsCappedShownAndRetested()
+        {
+            var program = Program.Start("assetId=1001", "autoPlay=true", "maximumBandwidth=700");
+
+            // the smooth stream starts low and climbs to its best track under the cap, which the quality element shows
+            Assert.True(program.Host.WaitFor(() => program.Text("TxtBitrateValue") == "300"), program.Host.Screen());
+            Assert.True(program.Host.WaitFor(() => program.Media.VideoPlaybackTrack.Bitrate == 600000 && program.Text("TxtBitrateValue") == "600"), program.Host.Screen());
+            var tests = Backend.Server.RecordsFor("/webtv/obnoria/sl/bwtest/400000.wmv").Count;
+            program.Host.Click("BtnRemeasure");
+            program.Host.Click("BtnConfirmRemeasure");
+            Assert.True(program.Host.WaitFor(() => Backend.Server.RecordsFor("/webtv/obnoria/sl/bwtest/400000.wmv").Count > tests && program.State == PlaybackState.Playing), program.Host.Screen());
+        }
+
+        [Fact]
         public void AFailingStreamFallsBackAndMarkersSeek()
         {
             var program = Playing("1010");
@@ -64,6 +78,8 @@ namespace SELDENOR.Tests
             Assert.True(program.Host.WaitFor(() => program.Host.Find("Slutt") != null), program.Host.Screen());
             program.Host.Click("Slutt");
             Assert.True(program.Host.Ui(() => program.Media.RelativePosition) >= TimeSpan.FromSeconds(4), program.Host.Screen());
+            program.Script("Play", 1001);
+            Assert.True(program.Host.WaitFor(() => program.Source.Contains("testcard.ism") && program.Host.Find("Slutt") == null), program.Host.Screen());
         }
 
         [Fact]

@@ -93,11 +93,25 @@ namespace SELDENOR.Tests
             Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing), program.Host.Screen());
             program.Script("Play", 1008, 2);
             Assert.True(program.Host.WaitFor(() => Backend.Server.Records.Any(r => r.Path == "/webtv/obnoria/sl/playback.do" && r.Query.StartsWith("?progId=1008&itemId=2&"))));
+            // item 2 plays from its own begin, 4 s into the programme
+            Assert.True(program.Host.WaitFor(() => program.Source.Contains("short.ism") && program.State == PlaybackState.Playing && program.Media.Position >= TimeSpan.FromSeconds(4) && program.Media.Position < TimeSpan.FromSeconds(6)), program.Host.Screen());
             Assert.True(program.WaitForCall("PlaybackCompleted"), program.Calls);
             program.Script("Play", 1001, 30.0);
             Assert.True(program.Host.WaitFor(() => program.Source.Contains("testcard.ism") && program.Media.RelativePosition >= TimeSpan.FromSeconds(30)), program.Host.Screen());
             program.Script("Play", "http://media.example/media/testcard-300.wmv");
             Assert.True(program.Host.WaitFor(() => program.Source.EndsWith("testcard-300.wmv") && program.State == PlaybackState.Playing), program.Host.Screen());
+        }
+
+        [Fact]
+        public void APlainUrlWithoutAutoPlayStartsFromThePosterAndEndsOnIt()
+        {
+            var program = Program.Start("videoUrl=http://media.example/media/testcard-300.wmv", "startPosition=58", "autoPlay=false");
+            Assert.True(program.Host.WaitFor(() => program.Shows("StartButton")), program.Host.Screen());
+
+            program.Host.Click("StartButton");
+            Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing), program.Host.Screen());
+            Assert.True(program.WaitForCall("PlaybackCompleted(null)"), program.Calls);
+            Assert.True(program.Shows("StartButton"), program.Host.Screen());
         }
 
         [Fact]
@@ -137,8 +151,18 @@ namespace SELDENOR.Tests
 
             Assert.True(program.Host.WaitFor(() => (program.Text("DebugText") ?? "").StartsWith("Received ")), program.Host.Screen());
             Assert.Contains(Backend.Server.Records, r => r.Host == "collector.stats.example:23500" && r.Body.Contains("event=InitialInformation"));
-            Assert.Contains(Backend.Server.Records, r => r.Host == "logging.stats.example" && r.Path == "/logger/logScript.php");
+            Assert.True(program.Host.WaitFor(() => Backend.Server.Records.Any(r => r.Host == "logging.stats.example" && r.Path == "/logger/logScript.php")));
             Assert.False(program.Host.Ui(() => program.Media.IsMuted));
+
+            // each programme switched to reports its Closed, Opening and Playing, one post at a time on the one web client
+            var clientId = program.Text("DebugText").Split(' ').Last();
+            foreach (var id in new[] { 1009, 1001, 1008 })
+            {
+                program.Script("Play", id);
+                Assert.True(program.Host.WaitFor(() => program.Player.PlaybackDetails.AssetId == id && program.State == PlaybackState.Playing), program.Host.Screen());
+            }
+            Assert.True(program.Host.WaitFor(() => Backend.Server.Records.Count(r => r.Host == "collector.stats.example:23500" && r.Body.Contains("event=PlayStateChanged") && r.Body.Contains(clientId)) >= 9),
+                string.Join("\n", Backend.Server.Records.Where(r => r.Body.Contains(clientId))));
         }
 
         [Fact]

@@ -31,7 +31,8 @@ namespace Obnoria.Controls
             }
             viewModel.VideoPlayerLogRequested += viewModel_VideoPlayerLogRequested;
             viewModel.VideoStopRequested += (s, e) => mediaElement.Stop();
-            viewModel.PositionPropertyChanged += (s, e) => mediaElement.RelativePosition = e.Result;
+            // the view model's position is the media element's own: it comes back as a video's start, which the media element seeks to as it is
+            viewModel.PositionPropertyChanged += (s, e) => mediaElement.Position = e.Result;
             viewModel.BandwidthTestRequested += viewModel_BandwidthTestRequested;
             viewModel.DrmLicenseRequested += (s, e) => mediaElement.LicenseAcquirer = e.Result;
             if (tempLicenseAquirer != null)
@@ -40,6 +41,15 @@ namespace Obnoria.Controls
             }
 
             SetupInstreamDataHandling();
+            // the markers are the items of the playback that is on (they outlive its stream changes): a new playback's replace them
+            viewModel.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == "Playback")
+                {
+                    videoPlayer.InStreamData.Clear();
+                    videoPlayer.MarkerData.Markers.Clear();
+                }
+            };
 
             // the media element's events
             mediaElement.MediaOpened += (s, e) => viewModel.OnVideoOpened(s);
@@ -49,7 +59,7 @@ namespace Obnoria.Controls
             mediaElement.CurrentStateChanged += (s, e) => viewModel.OnPlayStateChanged(mediaElement.CurrentPlaybackState);
 
             videoStatusTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(250) };
-            videoStatusTimer.Tick += (s, e) => viewModel.UpdateVideoStatus(mediaElement.RelativePosition, mediaElement.EstimatedDuration, 0);
+            videoStatusTimer.Tick += (s, e) => viewModel.UpdateVideoStatus(mediaElement.Position, mediaElement.EstimatedDuration, 0);
             videoStatusTimer.Start();
 
             if (adManager != null)
@@ -69,6 +79,10 @@ namespace Obnoria.Controls
             }
 
             // the video player's controls
+            if (videoPlayer.Quality != null)
+            {
+                videoPlayer.Quality.RetestBitrateRequested += (s, e) => viewModel.StartBandwidthTest(false);
+            }
             videoPlayer.ControlsActivated += (s, e) =>
             {
                 if (ControlsActivated != null) { ControlsActivated(this, e); }
