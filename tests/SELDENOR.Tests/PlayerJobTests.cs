@@ -31,7 +31,7 @@ namespace SELDENOR.Tests
         [Fact]
         public void TransportGoToLiveAndFullScreen()
         {
-            var program = Playing("1005");
+            var program = Playing("1011");
             program.Host.Ui(() => program.Player.GoToLiveWhenPlay = true);
 
             program.Host.Click("PlayPauseButton");
