@@ -33,6 +33,8 @@ namespace SELDENOR.Tests
         /// The players' statistics share one web client and one signal per process (the plug-in runs one
         /// player, and its statistics end with its page): the last player's statistics stop following its
         /// media, and their threads end once what they had queued is sent, before the next player starts.
+        /// A last player whose statistics have not started yet (its playback starts later) gets a blank
+        /// one, which starts no threads, so that they never start.
         /// </summary>
         void Quiet()
         {
@@ -40,8 +42,13 @@ namespace SELDENOR.Tests
             object last = null;
             var queue = Host.Ui(() =>
             {
-                var statistics = Player == null ? null : typeof(SELDENOR.Controls.CompletePlayer).GetField("statisticsProcess", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Player);
-                if (statistics == null) return null;
+                var field = typeof(SELDENOR.Controls.CompletePlayer).GetField("statisticsProcess", BindingFlags.NonPublic | BindingFlags.Instance);
+                var statistics = Player == null ? null : field.GetValue(Player);
+                if (statistics == null)
+                {
+                    if (Player != null) field.SetValue(Player, System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(field.FieldType));
+                    return null;
+                }
                 var type = statistics.GetType();
                 var media = type.GetField("_smoothPlayer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(statistics);
                 foreach (var name in new[] { "DownloadTrackChanged", "CurrentStateChanged" })

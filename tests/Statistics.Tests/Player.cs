@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Loader;
 using System.Windows.Controls;
 using Silverlight.Hosting;
 using TestSupport;
@@ -22,6 +23,8 @@ namespace Statistics.Tests
         {
             var server = Backend.Server;
             if (last != null) last.Quiet();
+            // Each player gets its own copy of its program, so of its statics, as each plug-in has its own process.
+            app = new AssemblyLoadContext(app.FullName).LoadFromAssemblyPath(app.Assembly.Location).GetType(app.FullName);
             var player = last = new Player { Host = PluginHost.Start(app, null) };
             string greeting = null;
             Assert.True(player.Host.WaitFor(() => (greeting = player.Info) != null && greeting.Contains("clientId: ")), "no greeting");
@@ -29,10 +32,7 @@ namespace Statistics.Tests
             return player;
         }
 
-        /// <summary>
-        /// The players' statistics share one web client per process (the plug-in runs one player): the
-        /// last player is stopped, and its reporting has sent that, before the next player starts.
-        /// </summary>
+        /// <summary>The last player is stopped, and its reporting has sent that, before the next player starts.</summary>
         void Quiet()
         {
             if (!Host.WaitFor(() => Posts("", "/receiveParams2.php").Any(f => f["event"] == "InitialInformation"), 5000)) return;
