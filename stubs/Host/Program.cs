@@ -33,7 +33,7 @@ namespace Silverlight.Hosting
         {
             if (args.Length == 0)
             {
-                Console.Error.WriteLine("usage: Host <program.dll> [--server http://127.0.0.1:8080] [--page URL] [--init key=value,key=value] [--storage folder]");
+                Console.Error.WriteLine("usage: Host <program.dll> [--server http://127.0.0.1:8080] [--page URL] [--init key=value,key=value] [--size 640x360] [--storage folder]");
                 return 2;
             }
             var path = Path.GetFullPath(args[0]);
@@ -56,10 +56,12 @@ namespace Silverlight.Hosting
             if (options.TryGetValue("init", out init))
                 foreach (var pair in init.Split(',').Where(p => p.Contains("=")))
                     initParams[pair.Substring(0, pair.IndexOf('=')).Trim()] = pair.Substring(pair.IndexOf('=') + 1).Trim();
-            string page, storage;
+            string page, storage, size;
             options.TryGetValue("storage", out storage);
             var browserPage = new BrowserPage();
             if (options.TryGetValue("page", out page)) browserPage.DocumentUri = new Uri(page);
+            if (options.TryGetValue("size", out size))
+                browserPage.PluginSize = new Size(double.Parse(size.Split('x')[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(size.Split('x')[1], System.Globalization.CultureInfo.InvariantCulture));
             browserPage.Called += line => Console.WriteLine("page: " + line);
 
             var host = PluginHost.Start(appType, initParams, browserPage, storage);

@@ -238,11 +238,13 @@ namespace System.Windows.Interop
     public sealed class Content
     {
         bool fullScreen;
+        readonly Size embedded;
 
         internal Content()
         {
-            ActualWidth = 640;
-            ActualHeight = 360;
+            embedded = Silverlight.Hosting.BrowserPage.Current.PluginSize;
+            ActualWidth = embedded.Width;
+            ActualHeight = embedded.Height;
         }
 
         public double ActualWidth { get; internal set; }
@@ -256,8 +258,8 @@ namespace System.Windows.Interop
             {
                 if (fullScreen == value) return;
                 fullScreen = value;
-                ActualWidth = value ? 1920 : 640;
-                ActualHeight = value ? 1080 : 360;
+                ActualWidth = value ? 1920 : embedded.Width;
+                ActualHeight = value ? 1080 : embedded.Height;
                 var handler = FullScreenChanged;
                 if (handler != null) handler(this, EventArgs.Empty);
                 var resized = Resized;

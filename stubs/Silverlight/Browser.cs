@@ -134,9 +134,12 @@ namespace Silverlight.Hosting
             IsEnabled = true;
             Platform = "Linux x86_64";
             ScriptObjectNames = new List<string> { "callbackObj" };
+            PluginSize = new System.Windows.Size(640, 360);
         }
 
         public Uri DocumentUri { get; set; }
+        /// <summary>The width and height the page gives the plug-in's object tag.</summary>
+        public System.Windows.Size PluginSize { get; set; }
         public bool IsEnabled { get; set; }
         public string Platform { get; set; }
         /// <summary>Names of the script objects the page hands to the plug-in.</summary>

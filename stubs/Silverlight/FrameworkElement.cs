@@ -352,7 +352,7 @@ namespace System.Windows
             get { return loaded; }
         }
 
-        /// <summary>Links a child under this element; its inherited values and Loaded follow.</summary>
+        /// <summary>Links a child under this element; its inherited values, Loaded and (in a live tree) its size follow.</summary>
         internal void AddChild(DependencyObject child)
         {
             AddChild(child, true);
@@ -370,7 +370,11 @@ namespace System.Windows
             var old = fe.DataContext;
             fe.parent = this;
             fe.InvalidateInherited(DataContextProperty, old);
-            if (loaded && attach) fe.Attach();
+            if (loaded && attach)
+            {
+                fe.Attach();
+                fe.ArrangeTree(RenderSize);
+            }
         }
 
         internal void RemoveChild(DependencyObject child)

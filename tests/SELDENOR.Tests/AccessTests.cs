@@ -23,9 +23,14 @@ namespace SELDENOR.Tests
         /// <summary>The program started with nobody signed in, on the server or in the player.</summary>
         static Program SignedOut(params string[] initParams)
         {
+            return SignedOutAt(null, initParams);
+        }
+
+        static Program SignedOutAt(Size? size, params string[] initParams)
+        {
             Backend.Server.State.Logout();
             User.Global = null;
-            return Program.Start(initParams);
+            return Program.StartAt(size, initParams);
         }
 
         /// <summary>The program, with ola signed in by page script, playing the asset that needs a subscription.</summary>
@@ -65,6 +70,7 @@ namespace SELDENOR.Tests
             var program = SignedOut("assetId=1002", "autoPlay=true");
 
             Assert.True(program.Host.WaitFor(() => program.Shows("LoginButton")), program.Host.Screen());
+            Assert.False(program.Shows("LoginButtonMini"));
             Assert.Equal("Fotball: Nord - Sør", program.Shown("ProgramTitle"));
             var root = program.Host.Ui(() => (Panel)program.Host.Find("TemplateRoot"));
             Assert.True(program.Host.Ui(() => root.Children.IndexOf(root.Children.OfType<AccessView>().Single()) == root.Children.IndexOf((UIElement)program.Host.Find("Backstage")) - 1));
@@ -84,6 +90,22 @@ namespace SELDENOR.Tests
             program.Host.Type("PasswordElement", "nordmann1");
             program.Host.Click("Logg inn");
             Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing && !program.Shows("LoginButton")), program.Host.Screen());
+            Assert.Equal("ola", User.Global.Username);
+        }
+
+        [Fact]
+        public void AtASmallSizeTheLoginShowsItsMiniPanelWhichLogsInAndPlays()
+        {
+            var program = SignedOutAt(new Size(480, 270), "assetId=1002", "autoPlay=true");
+
+            Assert.True(program.Host.WaitFor(() => program.Shows("LoginButtonMini")), program.Host.Screen());
+            Assert.False(program.Shows("LoginButton"));
+            var accessView = program.Host.Ui(() => ((Panel)program.Host.Find("TemplateRoot")).Children.OfType<AccessView>().Single());
+            Assert.Equal(1.5, program.Host.Ui(() => ((System.Windows.Media.ScaleTransform)accessView.FindName("PwdDialogScale")).ScaleX));
+            program.Host.Type("LoginNameBoxMini", "ola");
+            program.Host.Type("LoginPasswordBoxMini", "nordmann1");
+            program.Host.Click("LoginButtonMini");
+            Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing && !program.Shows("LoginButtonMini")), program.Host.Screen());
             Assert.Equal("ola", User.Global.Username);
         }
 

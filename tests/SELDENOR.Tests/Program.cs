@@ -21,11 +21,18 @@ namespace SELDENOR.Tests
 
         public static Program Start(params string[] initParams)
         {
+            return StartAt(null, initParams);
+        }
+
+        /// <summary>The program on a page that gives the plug-in that size (else the page's default).</summary>
+        public static Program StartAt(System.Windows.Size? size, params string[] initParams)
+        {
             var server = Backend.Server;
             if (last != null) last.Quiet();
             Obnoria.Model.Settings.Global = null; // a page's plug-in starts without settings
             var parameters = initParams.Select(p => p.Split(new[] { '=' }, 2)).ToDictionary(p => p[0], p => p[1]);
             var page = new BrowserPage { DocumentUri = new Uri("http://www.example/tv.html?logToConsole=true") };
+            if (size.HasValue) page.PluginSize = size.Value;
             return last = new Program { Host = PluginHost.Start(typeof(SELDENOR.App), parameters, page) };
         }
 

@@ -104,7 +104,7 @@ namespace SELDENOR.View
 
         #region Internal callbacks
 
-        void ModelView_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        internal void ModelView_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "ScaleFactor")
             {

@@ -17,6 +17,8 @@ namespace SELDENOR.Services.Access
             viewModel.OnSSOMerge += () => view.ModelView_OnSSOMerge(null);
             viewModel.OnAccessViewClose += () => viewModel.ViewVisible = false;
             viewModel.Referrer = Obnoria.Model.Settings.Global.Referrer;
+            viewModel.PropertyChanged += view.ModelView_PropertyChanged;
+            view.SizeChanged += (sender, e) => viewModel.ActualScaledWidth = view.ActualWidth;
             return view; 
 
         }
