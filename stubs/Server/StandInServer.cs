@@ -138,11 +138,6 @@ namespace StandIn.Server
             return Path.Combine(server.DataFolder, relative);
         }
 
-        public List<Record> Records
-        {
-            get { return server.Records; }
-        }
-
         /// <summary>The bitrate cap the rate-control collector answers (0: none).</summary>
         public ulong MaxBitrate { get; set; }
 

@@ -20,18 +20,11 @@ namespace System.Windows.Media.Animation
         Stopped = 2
     }
 
-    public enum FillBehavior
-    {
-        HoldEnd = 0,
-        Stop = 1
-    }
-
     public struct RepeatBehavior
     {
         public static RepeatBehavior Forever { get { return new RepeatBehavior { IsForever = true }; } }
         public bool IsForever { get; private set; }
         public double Count { get; set; }
-        public bool HasCount { get { return Count > 0; } }
     }
 
     public struct KeyTime
@@ -41,11 +34,6 @@ namespace System.Windows.Media.Animation
         public static KeyTime FromTimeSpan(TimeSpan timeSpan)
         {
             return new KeyTime { TimeSpan = timeSpan };
-        }
-
-        public static implicit operator KeyTime(TimeSpan timeSpan)
-        {
-            return FromTimeSpan(timeSpan);
         }
     }
 
@@ -59,7 +47,6 @@ namespace System.Windows.Media.Animation
         public TimeSpan? BeginTime { get; set; }
         public Duration Duration { get; set; }
         public RepeatBehavior RepeatBehavior { get; set; }
-        public FillBehavior FillBehavior { get; set; }
         public event EventHandler Completed;
 
         internal void RaiseCompleted()
@@ -82,15 +69,11 @@ namespace System.Windows.Media.Animation
 
         internal string TargetName { get; set; }
         internal string TargetProperty { get; set; }
-        internal DependencyObject Target { get; set; }
     }
 
     [ContentProperty("Children")]
     public sealed class Storyboard : Timeline
     {
-        public static readonly DependencyProperty TargetNameProperty = DependencyProperty.RegisterAttached("TargetName", typeof(string), typeof(Storyboard), null);
-        public static readonly DependencyProperty TargetPropertyProperty = DependencyProperty.RegisterAttached("TargetProperty", typeof(PropertyPath), typeof(Storyboard), null);
-
         readonly List<Action> undo = new List<Action>();
         DispatcherTimer timer;
         ClockState state = ClockState.Stopped;
@@ -106,10 +89,7 @@ namespace System.Windows.Media.Animation
         internal FrameworkElement Scope { get; set; }
 
         public static void SetTargetName(Timeline element, string name) { element.TargetName = name; }
-        public static string GetTargetName(Timeline element) { return element.TargetName; }
         public static void SetTargetProperty(Timeline element, PropertyPath path) { element.TargetProperty = path.Path; }
-        public static PropertyPath GetTargetProperty(Timeline element) { return new PropertyPath(element.TargetProperty); }
-        public static void SetTarget(Timeline timeline, DependencyObject target) { timeline.Target = target; }
 
         internal override TimeSpan NaturalLength
         {
@@ -238,9 +218,9 @@ namespace System.Windows.Media.Animation
         bool Resolve(Timeline child, out DependencyObject target, out DependencyProperty dp)
         {
             dp = null;
-            target = child.Target ?? Target;
+            target = null;
             var name = child.TargetName ?? TargetName;
-            if (target == null && name != null && Scope != null) target = (FrameworkElement.FindNameFrom(Scope, name) ?? FindByName(Scope, name)) as DependencyObject;
+            if (name != null && Scope != null) target = (FrameworkElement.FindNameFrom(Scope, name) ?? FindByName(Scope, name)) as DependencyObject;
             var path = child.TargetProperty ?? TargetProperty;
             if (target == null || path == null) return false;
             var steps = path.Replace("(", "").Replace(")", "").Split('.');
@@ -340,15 +320,9 @@ namespace System.Windows.Media.Animation
 
 namespace System.Windows.Documents
 {
-    using System.Windows.Media;
-
     public abstract class TextElement : DependencyObject
     {
-        public Brush Foreground { get; set; }
-        public double FontSize { get; set; }
-        public FontFamily FontFamily { get; set; }
         public FontWeight FontWeight { get; set; }
-        public FontStyle FontStyle { get; set; }
         public TextDecorationCollection TextDecorations { get; set; }
     }
 

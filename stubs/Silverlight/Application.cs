@@ -1,6 +1,6 @@
 // Stand-in for Silverlight's application model (System.Windows): the Application with its
 // startup, exit and unhandled-exception events and its root visual, the plug-in host's content
-// (full screen, size) and settings, Deployment, AssemblyPart, Analytics and MessageBox.
+// (full screen, size) and settings, Deployment, AssemblyPart and Analytics.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -201,21 +201,6 @@ namespace System.Windows
         Yes = 6,
         No = 7
     }
-
-    /// <summary>A message box: the host page shows it (recorded as a call) and it answers OK.</summary>
-    public static class MessageBox
-    {
-        public static MessageBoxResult Show(string messageBoxText)
-        {
-            return Show(messageBoxText, "", MessageBoxButton.OK);
-        }
-
-        public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button)
-        {
-            Silverlight.Hosting.BrowserPage.Current.Record("alert", caption, messageBoxText);
-            return MessageBoxResult.OK;
-        }
-    }
 }
 
 namespace System.Windows.Interop
@@ -232,7 +217,6 @@ namespace System.Windows.Interop
         public Settings Settings { get; private set; }
         public Uri Source { get { return Silverlight.Hosting.BrowserPage.Current.DocumentUri; } }
         public string Background { get { return "White"; } }
-        public bool IsLoaded { get { return true; } }
     }
 
     public sealed class Content

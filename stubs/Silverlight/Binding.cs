@@ -304,10 +304,6 @@ namespace System.Windows
             Steps = Parse(Path);
         }
 
-        public PropertyPath(object parameter) : this(parameter as string ?? (parameter is DependencyProperty ? ((DependencyProperty)parameter).Name : ""))
-        {
-        }
-
         public string Path { get; private set; }
         internal List<Step> Steps { get; private set; }
 

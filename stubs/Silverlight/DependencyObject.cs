@@ -48,8 +48,6 @@ namespace System.Windows
         public object NewValue { get; private set; }
     }
 
-    public delegate void DependencyPropertyChangedEventHandler(object sender, DependencyPropertyChangedEventArgs e);
-
     public class DependencyProperty
     {
         public static readonly object UnsetValue = new object();

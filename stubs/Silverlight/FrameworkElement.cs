@@ -21,10 +21,6 @@ namespace System.Windows
 
     public class ExceptionRoutedEventArgs : RoutedEventArgs
     {
-        public ExceptionRoutedEventArgs()
-        {
-        }
-
         public ExceptionRoutedEventArgs(Exception error)
         {
             ErrorException = error;
@@ -98,11 +94,6 @@ namespace System.Windows
         internal virtual Size MeasureCore(Size availableSize)
         {
             return new Size(0, 0);
-        }
-
-        public void Arrange(Rect finalRect)
-        {
-            RenderSize = new Size(finalRect.Width, finalRect.Height);
         }
 
         public void InvalidateMeasure()

@@ -22,20 +22,12 @@ namespace Silverlight.Hosting
 {
     public sealed class PluginHost
     {
-        readonly List<Exception> errors = new List<Exception>();
-
         PluginHost()
         {
         }
 
         public Application Application { get; private set; }
         public BrowserPage Page { get; private set; }
-
-        /// <summary>Exceptions the application left unhandled on the UI thread.</summary>
-        public List<Exception> Errors
-        {
-            get { lock (errors) return errors.ToList(); }
-        }
 
         /// <summary>Sends every request the programs make through the server at that address (it answers every host by path).</summary>
         public static void UseServer(Uri server)
@@ -80,7 +72,6 @@ namespace Silverlight.Hosting
                 e = inner;
             }
             if (handled) return;
-            lock (errors) errors.Add(e);
             Console.Error.WriteLine("Unhandled: " + e);
         }
 

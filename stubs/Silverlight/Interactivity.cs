@@ -54,18 +54,11 @@ namespace System.Windows.Interactivity
 
     public abstract class TriggerAction : DependencyObject
     {
-        internal DependencyObject Target { get; set; }
-
         internal abstract void InvokeCore(object parameter);
     }
 
     public abstract class TriggerAction<T> : TriggerAction where T : DependencyObject
     {
-        protected T AssociatedObject
-        {
-            get { return (T)Target; }
-        }
-
         protected abstract void Invoke(object parameter);
 
         internal override void InvokeCore(object parameter)
@@ -92,7 +85,6 @@ namespace System.Windows.Interactivity
         {
             foreach (var action in Actions)
             {
-                action.Target = AssociatedObject;
                 action.InvokeCore(parameter);
             }
         }

@@ -9,7 +9,7 @@ using Silverlight.Hosting;
 
 namespace System.IO.IsolatedStorage
 {
-    public sealed class IsolatedStorageSettings : IEnumerable<KeyValuePair<string, object>>
+    public sealed class IsolatedStorageSettings
     {
         static IsolatedStorageSettings application, site;
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
@@ -39,7 +39,6 @@ namespace System.IO.IsolatedStorage
 
         public int Count { get { return values.Count; } }
         public ICollection Keys { get { return values.Keys; } }
-        public ICollection Values { get { return values.Values; } }
 
         public object this[string key]
         {
@@ -57,31 +56,9 @@ namespace System.IO.IsolatedStorage
             return values.ContainsKey(key);
         }
 
-        public void Add(string key, object value)
-        {
-            values.Add(key, value);
-        }
-
         public bool Remove(string key)
         {
             return values.Remove(key);
-        }
-
-        public void Clear()
-        {
-            values.Clear();
-        }
-
-        public bool TryGetValue<T>(string key, out T value)
-        {
-            object v;
-            if (values.TryGetValue(key, out v) && v is T)
-            {
-                value = (T)v;
-                return true;
-            }
-            value = default(T);
-            return false;
         }
 
         public void Save()
@@ -105,16 +82,6 @@ namespace System.IO.IsolatedStorage
                 var type = Type.GetType(kv.Value[0]);
                 if (type != null) values[kv.Key] = JsonSerializer.Deserialize(kv.Value[1], type);
             }
-        }
-
-        public IEnumerator<KeyValuePair<string, object>> GetEnumerator()
-        {
-            return values.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 }

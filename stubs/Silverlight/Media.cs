@@ -1,4 +1,4 @@
-// Stand-in for Silverlight's System.Windows.Media: brushes, colours, fonts, transforms and
+// Stand-in for Silverlight's System.Windows.Media: brushes, colours, transforms and
 // geometries are plain values (nothing is drawn); images are fetched over HTTP;
 // VisualTreeHelper walks the element tree.
 using System;
@@ -38,18 +38,6 @@ namespace System.Windows.Media
         public static Color Black { get { return C(0xFF000000); } }
         public static Color White { get { return C(0xFFFFFFFF); } }
         public static Color Transparent { get { return C(0x00FFFFFF); } }
-        public static Color Red { get { return C(0xFFFF0000); } }
-        public static Color Green { get { return C(0xFF008000); } }
-        public static Color Blue { get { return C(0xFF0000FF); } }
-        public static Color Gray { get { return C(0xFF808080); } }
-        public static Color DarkGray { get { return C(0xFFA9A9A9); } }
-        public static Color LightGray { get { return C(0xFFD3D3D3); } }
-        public static Color Yellow { get { return C(0xFFFFFF00); } }
-        public static Color Orange { get { return C(0xFFFFA500); } }
-        public static Color Brown { get { return C(0xFFA52A2A); } }
-        public static Color Cyan { get { return C(0xFF00FFFF); } }
-        public static Color Magenta { get { return C(0xFFFF00FF); } }
-        public static Color Purple { get { return C(0xFF800080); } }
 
         /// <summary>A colour by its XAML name.</summary>
         internal static Color? Named(string name)
@@ -62,7 +50,6 @@ namespace System.Windows.Media
     public abstract class Brush : DependencyObject
     {
         public double Opacity { get; set; }
-        public Transform Transform { get; set; }
 
         protected Brush()
         {
@@ -73,10 +60,6 @@ namespace System.Windows.Media
     public sealed class SolidColorBrush : Brush
     {
         public static readonly DependencyProperty ColorProperty = DependencyProperty.Register("Color", typeof(Color), typeof(SolidColorBrush), null);
-
-        public SolidColorBrush()
-        {
-        }
 
         public SolidColorBrush(Color color)
         {
@@ -101,21 +84,6 @@ namespace System.Windows.Media
         Fill = 1,
         Uniform = 2,
         UniformToFill = 3
-    }
-
-    public class FontFamily
-    {
-        public FontFamily(string familyName)
-        {
-            Source = familyName;
-        }
-
-        public string Source { get; private set; }
-
-        public override string ToString()
-        {
-            return Source;
-        }
     }
 
     public abstract class ImageSource : DependencyObject
@@ -157,14 +125,11 @@ namespace System.Windows.Media
 
     public abstract class Geometry : DependencyObject
     {
-        public Rect Bounds { get { return new Rect(); } }
     }
 
     public sealed class RectangleGeometry : Geometry
     {
         public Rect Rect { get; set; }
-        public double RadiusX { get; set; }
-        public double RadiusY { get; set; }
     }
 
     public enum MediaElementState
@@ -230,7 +195,6 @@ namespace System.Windows.Media.Imaging
         }
 
         public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
-        public event EventHandler<DownloadProgressEventArgs> DownloadProgress;
 
         /// <summary>Fetches the image (relative addresses from the page) and reports the outcome on the UI thread.</summary>
         internal void Fetch(Action<Exception> done)
@@ -251,10 +215,5 @@ namespace System.Windows.Media.Imaging
             };
             client.OpenReadAsync(uri);
         }
-    }
-
-    public sealed class DownloadProgressEventArgs : EventArgs
-    {
-        public int Progress { get; internal set; }
     }
 }

@@ -31,11 +31,6 @@ namespace System.Windows.Controls
         /// <summary>Share of the file downloaded, 0 to 1.</summary>
         public double DownloadProgress { get; private set; }
 
-        public MediaElementState CurrentState
-        {
-            get { return state; }
-        }
-
         public event RoutedEventHandler DownloadProgressChanged;
         public event RoutedEventHandler MediaOpened;
         public event EventHandler<ExceptionRoutedEventArgs> MediaFailed;
@@ -44,16 +39,6 @@ namespace System.Windows.Controls
         public void Play()
         {
             if (state != MediaElementState.Closed && state != MediaElementState.Opening) SetState(MediaElementState.Playing);
-        }
-
-        public void Pause()
-        {
-            if (state == MediaElementState.Playing) SetState(MediaElementState.Paused);
-        }
-
-        public void Stop()
-        {
-            if (state != MediaElementState.Closed && state != MediaElementState.Opening) SetState(MediaElementState.Stopped);
         }
 
         void Open(Uri source)

@@ -8,10 +8,7 @@ namespace System.Windows.Messaging
     {
         public LocalMessageSender(string receiverName, string receiverDomain)
         {
-            ReceiverName = receiverName;
         }
-
-        public string ReceiverName { get; private set; }
 
         public void SendAsync(string message)
         {

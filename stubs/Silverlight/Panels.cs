@@ -108,15 +108,6 @@ namespace System.Windows.Controls
 
         public RowDefinitionCollection RowDefinitions { get; private set; }
         public ColumnDefinitionCollection ColumnDefinitions { get; private set; }
-
-        public static int GetRow(FrameworkElement element) { return (int)element.GetValue(RowProperty); }
-        public static void SetRow(FrameworkElement element, int value) { element.SetValue(RowProperty, value); }
-        public static int GetColumn(FrameworkElement element) { return (int)element.GetValue(ColumnProperty); }
-        public static void SetColumn(FrameworkElement element, int value) { element.SetValue(ColumnProperty, value); }
-        public static int GetRowSpan(FrameworkElement element) { return (int)element.GetValue(RowSpanProperty); }
-        public static void SetRowSpan(FrameworkElement element, int value) { element.SetValue(RowSpanProperty, value); }
-        public static int GetColumnSpan(FrameworkElement element) { return (int)element.GetValue(ColumnSpanProperty); }
-        public static void SetColumnSpan(FrameworkElement element, int value) { element.SetValue(ColumnSpanProperty, value); }
     }
 
     public class RowDefinitionCollection : List<RowDefinition>
@@ -135,7 +126,6 @@ namespace System.Windows.Controls
         }
 
         public GridLength Height { get; set; }
-        public double ActualHeight { get { return Height.IsAbsolute ? Height.Value : 0; } }
     }
 
     public sealed class ColumnDefinition : DependencyObject
@@ -146,7 +136,6 @@ namespace System.Windows.Controls
         }
 
         public GridLength Width { get; set; }
-        public double ActualWidth { get { return Width.IsAbsolute ? Width.Value : 0; } }
     }
 
     [ContentProperty("Child")]
@@ -240,18 +229,11 @@ namespace System.Windows.Controls
     public class Image : FrameworkElement
     {
         public static readonly DependencyProperty SourceProperty = DependencyProperty.Register("Source", typeof(ImageSource), typeof(Image), new PropertyMetadata(null, (d, e) => ((Image)d).SourceChanged()));
-        public static readonly DependencyProperty StretchProperty = DependencyProperty.Register("Stretch", typeof(Stretch), typeof(Image), new PropertyMetadata(Stretch.Uniform));
 
         public ImageSource Source
         {
             get { return (ImageSource)GetValue(SourceProperty); }
             set { SetValue(SourceProperty, value); }
-        }
-
-        public Stretch Stretch
-        {
-            get { return (Stretch)GetValue(StretchProperty); }
-            set { SetValue(StretchProperty, value); }
         }
 
         public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;

@@ -44,18 +44,6 @@ namespace System.Windows
         public override int GetHashCode() { return Width.GetHashCode() ^ Height.GetHashCode(); }
     }
 
-    public struct Point
-    {
-        public Point(double x, double y) : this()
-        {
-            X = x;
-            Y = y;
-        }
-
-        public double X { get; set; }
-        public double Y { get; set; }
-    }
-
     public struct Rect
     {
         public Rect(double x, double y, double width, double height) : this()
@@ -66,25 +54,10 @@ namespace System.Windows
             Height = height;
         }
 
-        public Rect(Point location, Size size) : this(location.X, location.Y, size.Width, size.Height)
-        {
-        }
-
         public double X { get; set; }
         public double Y { get; set; }
         public double Width { get; set; }
         public double Height { get; set; }
-        public double Left { get { return X; } }
-        public double Top { get { return Y; } }
-        public double Right { get { return X + Width; } }
-        public double Bottom { get { return Y + Height; } }
-        public static Rect Empty { get { return new Rect(double.PositiveInfinity, double.PositiveInfinity, double.NegativeInfinity, double.NegativeInfinity); } }
-        public bool IsEmpty { get { return Width < 0; } }
-
-        public bool Contains(Point p)
-        {
-            return p.X >= X && p.X <= Right && p.Y >= Y && p.Y <= Bottom;
-        }
     }
 
     public enum GridUnitType
@@ -108,7 +81,6 @@ namespace System.Windows
 
         public double Value { get; private set; }
         public GridUnitType GridUnitType { get; private set; }
-        public bool IsAbsolute { get { return GridUnitType == GridUnitType.Pixel; } }
         public static GridLength Auto { get { return new GridLength(1, GridUnitType.Auto); } }
     }
 
@@ -133,11 +105,6 @@ namespace System.Windows
         public static Duration Forever { get { return new Duration(true); } }
         public bool HasTimeSpan { get { return time.HasValue; } }
         public TimeSpan TimeSpan { get { return time ?? TimeSpan.Zero; } }
-
-        public static implicit operator Duration(TimeSpan timeSpan)
-        {
-            return new Duration(timeSpan);
-        }
     }
 
     public enum TextWrapping
@@ -155,21 +122,7 @@ namespace System.Windows
     public static class FontWeights
     {
         static FontWeight W(int w) { return new FontWeight { Weight = w }; }
-        public static FontWeight Thin { get { return W(100); } }
-        public static FontWeight ExtraLight { get { return W(200); } }
-        public static FontWeight Light { get { return W(300); } }
-        public static FontWeight Normal { get { return W(400); } }
-        public static FontWeight Medium { get { return W(500); } }
-        public static FontWeight SemiBold { get { return W(600); } }
         public static FontWeight Bold { get { return W(700); } }
-        public static FontWeight ExtraBold { get { return W(800); } }
-        public static FontWeight Black { get { return W(900); } }
-        public static FontWeight ExtraBlack { get { return W(950); } }
-    }
-
-    public struct FontStyle
-    {
-        internal string Name;
     }
 
     public sealed class TextDecorationCollection
@@ -226,7 +179,6 @@ namespace System.Windows.Input
         }
 
         public Key Key { get; private set; }
-        public int PlatformKeyCode { get { return (int)Key; } }
         public bool Handled { get; set; }
     }
 

@@ -20,11 +20,6 @@ namespace System.Windows
             Setters = new SetterBaseCollection();
         }
 
-        public Style(Type targetType) : this()
-        {
-            TargetType = targetType;
-        }
-
         public Type TargetType { get; set; }
         public SetterBaseCollection Setters { get; private set; }
 
@@ -52,12 +47,6 @@ namespace System.Windows
 
         public Setter()
         {
-        }
-
-        public Setter(DependencyProperty property, object value)
-        {
-            Property = property;
-            Value = value;
         }
 
         public DependencyProperty Property { get; set; }

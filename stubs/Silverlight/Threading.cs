@@ -47,12 +47,6 @@ namespace System.Windows.Threading
             return new DispatcherOperation();
         }
 
-        public DispatcherOperation BeginInvoke(Delegate d, params object[] args)
-        {
-            Post(() => d.DynamicInvoke(args));
-            return new DispatcherOperation();
-        }
-
         internal void Post(Action a)
         {
             lock (queue)

@@ -785,7 +785,6 @@ namespace System.Windows.Markup
             }
             if (type == typeof(Uri)) return new Uri(s, UriKind.RelativeOrAbsolute);
             if (typeof(ImageSource).IsAssignableFrom(type)) return new BitmapImage(new Uri(s, UriKind.RelativeOrAbsolute));
-            if (type == typeof(FontFamily)) return new FontFamily(s);
             if (type == typeof(Size))
             {
                 var n = Numbers(s);

@@ -197,7 +197,6 @@ namespace Microsoft.Web.Media.SmoothStreaming
 
     public class ClipEventArgs : EventArgs
     {
-        public Exception Error { get; internal set; }
     }
 
     public class TrackChangedEventArgs : EventArgs
@@ -296,7 +295,6 @@ namespace Microsoft.Web.Media.SmoothStreaming
             get { return ManifestInfo != null && ManifestInfo.IsLive ? duration + (DateTime.UtcNow - opened) : duration; }
             private set { duration = value; opened = DateTime.UtcNow; }
         }
-        public double DownloadProgress { get; private set; }
 
         public TimeSpan Position
         {
