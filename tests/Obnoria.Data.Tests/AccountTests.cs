@@ -24,5 +24,15 @@ namespace Obnoria.Data.Tests
             Assert.Equal("The username ola is taken.", result.ErrorMessage);
             Assert.Null(server.State.SignedIn);
         }
+
+        [Fact]
+        public void A16_registration_sends_the_fields_as_typed_so_the_chosen_password_logs_in()
+        {
+            var result = Register(new User { Username = "anne", Password = "salt&pepper+1", ConfirmPassword = "salt&pepper+1", Email = "anne@example.com", Firstname = "Anne Lise" });
+            Assert.True(result.Success, result.ErrorMessage);
+            Assert.Equal("Anne Lise", server.State.SignedIn.Firstname);
+            server.State.Logout();
+            Assert.True(SignIn("anne", "salt&pepper+1").Success);
+        }
     }
 }

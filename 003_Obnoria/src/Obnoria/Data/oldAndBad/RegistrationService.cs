@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Net;
+using System.Windows.Browser;
 using System.Xml.Linq;
 using Obnoria.Model;
 using static Obnoria.Model.Settings;
@@ -18,20 +19,20 @@ namespace Obnoria.Data.oldAndBad
 
         public void RegisterUser(User user)
         {
-            string parameters = "username=" + user.Username +
-                                "&nick=" + user.Nickname +
-                                "&password=" + user.Password +
-                                "&confirmPassword=" + user.ConfirmPassword +
-                                "&email=" + user.Email +
-                                "&firstname=" + user.Firstname +
-                                "&lastname=" + user.Lastname +
-                                "&mobilenumber=" + user.Mobile +
-                                "&postalCode=" + user.Zip +
-                                "&dateOfBirthStr=" + user.Birthdate +
+            string parameters = "username=" + HttpUtility.UrlEncode(user.Username) +
+                                "&nick=" + HttpUtility.UrlEncode(user.Nickname) +
+                                "&password=" + HttpUtility.UrlEncode(user.Password) +
+                                "&confirmPassword=" + HttpUtility.UrlEncode(user.ConfirmPassword) +
+                                "&email=" + HttpUtility.UrlEncode(user.Email) +
+                                "&firstname=" + HttpUtility.UrlEncode(user.Firstname) +
+                                "&lastname=" + HttpUtility.UrlEncode(user.Lastname) +
+                                "&mobilenumber=" + HttpUtility.UrlEncode(user.Mobile) +
+                                "&postalCode=" + HttpUtility.UrlEncode(user.Zip) +
+                                "&dateOfBirthStr=" + HttpUtility.UrlEncode(user.Birthdate) +
                                 "&dateOfBirthFmt=ddMMyy" +
-                                "&ssn=" + user.SocialSecurityNumber +
+                                "&ssn=" + HttpUtility.UrlEncode(user.SocialSecurityNumber) +
                                 "&gender=" + user.Gender +
-                                "&country=" + user.Country +
+                                "&country=" + HttpUtility.UrlEncode(user.Country) +
                                 "&utf8=true";
 
             foreach (string key in user.Properties.Keys)
@@ -41,7 +42,7 @@ namespace Obnoria.Data.oldAndBad
                 if (v is bool)
                     v = ((bool) v) ? "on" : "";
 
-                parameters += String.Format(CultureInfo.InvariantCulture, "&properties({0})={1}", key, v);
+                parameters += String.Format(CultureInfo.InvariantCulture, "&properties({0})={1}", key, HttpUtility.UrlEncode(Convert.ToString(v, CultureInfo.InvariantCulture)));
             }
 
             WebClient client = new WebClient();
@@ -65,8 +66,26 @@ namespace Obnoria.Data.oldAndBad
             }
             else
             {
-                XDocument doc = XDocument.Parse(e.Result);
-                StandardResult result = StandardResultService.HydrateResponse(doc);
+                XDocument doc;
+                StandardResult result;
+
+                try
+                {
+                    doc = XDocument.Parse(e.Result);
+                    result = StandardResultService.HydrateResponse(doc);
+                }
+                catch (Exception ex)
+                {
+                    if (OnRegisterUser != null)
+                    {
+                        OnRegisterUser(this, new RegisterUserEventArgs
+                                             {
+                                                 Success = false,
+                                                 ErrorMessage = ex.Message
+                                             });
+                    }
+                    return;
+                }
 
                 if (result.Success)
                 {
