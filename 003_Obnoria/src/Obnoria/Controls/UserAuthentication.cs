@@ -173,11 +173,12 @@ namespace Obnoria.Controls
 
         private void service_OnLogoutCompleted(object sender, bool pSuccess)
         {
-            User.Global = null;
+            if (pSuccess)
+                User.Global = null;
 
             if (UserLoggedOut != null)
             {
-                UserLoggedOut(this, new SimpleEventArgs<bool>(true));
+                UserLoggedOut(this, new SimpleEventArgs<bool>(pSuccess));
             }
         }
 

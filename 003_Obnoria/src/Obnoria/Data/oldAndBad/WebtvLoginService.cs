@@ -43,7 +43,7 @@ namespace Obnoria.Data.oldAndBad
             wc.DownloadStringCompleted += ((object sender, DownloadStringCompletedEventArgs e) =>
             {
                 if (OnLogoutCompleted != null)
-                    OnLogoutCompleted(this, true);
+                    OnLogoutCompleted(this, e.Error == null);
             }
             );
             wc.DownloadStringAsync(Global.GetDataSource("LogoutService").Url);
@@ -64,8 +64,20 @@ namespace Obnoria.Data.oldAndBad
                 return;
             }
 
-            var xml = XDocument.Parse(e.Result);
-            var result = StandardResultService.HydrateResponse(xml);
+            XDocument xml;
+            StandardResult result;
+            try
+            {
+                xml = XDocument.Parse(e.Result);
+                result = StandardResultService.HydrateResponse(xml);
+            }
+            catch (Exception ex)
+            {
+                if (OnLoginCompleted != null)
+                    OnLoginCompleted(this, new LoginCompletedEventArgs(ex));
+
+                return;
+            }
             LoginResult r;
             if (result.Success)
             {
