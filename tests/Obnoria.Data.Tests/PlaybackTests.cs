@@ -11,7 +11,7 @@ using Settings = Obnoria.Model.Settings;
 
 namespace Obnoria.Data.Tests
 {
-    /// <summary>A3 stream choice and fallback, A12 bandwidth test, A13 local storage.</summary>
+    /// <summary>A1 settings, A3 stream choice and fallback, A12 bandwidth test, A13 local storage.</summary>
     public class PlaybackTests : PluginTest
     {
         static List<AsxRef> Progressive(params int[] bitrates)
@@ -30,6 +30,33 @@ namespace Obnoria.Data.Tests
             {
                 Manager.StreamReady += (asx, isFallback, keepPosition) => Ready.Add(Tuple.Create(asx, isFallback));
                 Manager.MediaFailed += (s, e) => Failed.Add(e);
+            }
+        }
+
+        /// <summary>A player's own settings kind, as the SELDENOR player loads its own.</summary>
+        sealed class PlayerSettings : Settings { }
+
+        [Fact]
+        public void A1_settings_of_a_kind_not_yet_loaded_are_fetched_into_the_object_asked_for()
+        {
+            var global = host.Ui(() => Settings.Global);
+            try
+            {
+                var loaded = Await<object>(done =>
+                {
+                    SettingsLoadedEvent handler = null;
+                    handler = (s, result) => { SettingsLoader.OnSettingsLoaded -= handler; done(result); };
+                    SettingsLoader.OnSettingsLoaded += handler;
+                    var own = new PlayerSettings();
+                    own.ApplySettingsSource(SettingsUrl, PageUrl);
+                    SettingsLoader.LoadSettings(own);
+                }, "settings");
+                Assert.IsType<PlayerSettings>(loaded);
+                Assert.NotNull(((Settings)loaded).GetDataSource("PlaybackDetails"));
+            }
+            finally
+            {
+                host.Ui(() => { Settings.Global = global; });
             }
         }
 

@@ -49,7 +49,7 @@ namespace Obnoria.Data
         {
             if (_onSettingsLoaded != null)
             {
-                if (Obnoria.Model.Settings.Global == null)
+                if (Obnoria.Model.Settings.Global == null || !loadingSettings.GetType().IsAssignableFrom(Obnoria.Model.Settings.Global.GetType()))
                     Obnoria.Model.Settings.Global = loadingSettings;
                 Obnoria.Model.Settings.Global.Merge(e.Result);
                 _onSettingsLoaded(null, Obnoria.Model.Settings.Global);
