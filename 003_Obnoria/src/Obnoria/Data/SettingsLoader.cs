@@ -47,11 +47,11 @@ namespace Obnoria.Data
 
         static void settingsClient_RequestCompleted(object sender, SimpleEventArgs<Microsoft.SilverlightMediaFramework.Data.Settings.SettingsBase> e)
         {
+            if (Obnoria.Model.Settings.Global == null || !loadingSettings.GetType().IsAssignableFrom(Obnoria.Model.Settings.Global.GetType()))
+                Obnoria.Model.Settings.Global = loadingSettings;
+            Obnoria.Model.Settings.Global.Merge(e.Result);
             if (_onSettingsLoaded != null)
             {
-                if (Obnoria.Model.Settings.Global == null || !loadingSettings.GetType().IsAssignableFrom(Obnoria.Model.Settings.Global.GetType()))
-                    Obnoria.Model.Settings.Global = loadingSettings;
-                Obnoria.Model.Settings.Global.Merge(e.Result);
                 _onSettingsLoaded(null, Obnoria.Model.Settings.Global);
             }
 
