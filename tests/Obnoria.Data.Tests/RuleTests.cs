@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Windows;
 using System.Xml.Linq;
+using Obnoria.Converters;
 using Obnoria.Data.Mappers;
 using Obnoria.Data.oldAndBad;
 using Obnoria.Model;
@@ -9,7 +12,7 @@ using Xunit;
 
 namespace Obnoria.Data.Tests
 {
-    /// <summary>The rules the jobs rest on: the mappers' parse branches and the standard result.</summary>
+    /// <summary>The rules the jobs rest on: the mappers' parse branches, the standard result and the views' value comparison.</summary>
     public class RuleTests
     {
         static PlaybackTechnicalDetails Playback(string children)
@@ -126,6 +129,15 @@ namespace Obnoria.Data.Tests
             Assert.Equal(-1, user.Id);
             Assert.Equal("u", user.Username);
             Assert.Equal("", user.Email);
+        }
+
+        [Fact]
+        public void Value_to_visibility_ignores_letter_case_unless_it_is_case_sensitive()
+        {
+            var converter = new ValueToVisibilityConverter { CompareValue = "Live", MatchVisibility = Visibility.Visible, MismatchVisibility = Visibility.Collapsed };
+            Assert.Equal(Visibility.Visible, converter.Convert("live", typeof(Visibility), null, CultureInfo.InvariantCulture));
+            converter.CaseSensitive = true;
+            Assert.Equal(Visibility.Collapsed, converter.Convert("live", typeof(Visibility), null, CultureInfo.InvariantCulture));
         }
     }
 }

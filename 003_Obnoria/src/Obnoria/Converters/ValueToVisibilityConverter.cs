@@ -22,7 +22,7 @@ namespace Obnoria.Converters
             {
                 return this.MatchVisibility;
             }
-            if (CaseSensitive)
+            if (!CaseSensitive)
             {
                 if (((value != null) && (this.CompareValue != null)) && ((value.ToString()).ToLower() == (this.CompareValue.ToString()).ToLower()))
                 {
