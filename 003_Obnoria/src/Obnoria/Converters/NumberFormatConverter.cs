@@ -21,7 +21,7 @@ namespace Obnoria.Converters
                 else if (value.GetType() == typeof(long))
                     d = (long)value;
                 else
-                    d = double.Parse(value.ToString(), CultureInfo.InvariantCulture.NumberFormat);
+                    d = double.Parse(System.Convert.ToString(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture.NumberFormat);
 
                 return d.ToString(NumberFormat);
             }

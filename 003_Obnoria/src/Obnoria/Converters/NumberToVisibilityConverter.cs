@@ -32,10 +32,11 @@ namespace Obnoria.Converters
 
         try
         {
-          // Invariant culture makes "2.5" parse as 2.5 whatever the UI culture is. If either
-          // string fails to parse, the catch returns MismatchVisibility.
-          value2 = double.Parse(value.ToString(), System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
-          comparator = double.Parse(CompareValue.ToString(), System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+          // Both values are written and read in the invariant culture, so 2.5 or "2.5" reads as
+          // 2.5 whatever the UI culture is. If either string fails to parse, the catch returns
+          // MismatchVisibility.
+          value2 = double.Parse(System.Convert.ToString(value, CultureInfo.InvariantCulture), System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+          comparator = double.Parse(System.Convert.ToString(CompareValue, CultureInfo.InvariantCulture), System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
         }
         catch(Exception)
         {
