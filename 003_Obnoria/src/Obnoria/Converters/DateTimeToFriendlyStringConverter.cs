@@ -55,9 +55,9 @@ namespace Obnoria.Converters
                     }
 
                     // Check if the date is tonight or today
-                    if (d.Date == DateTime.Now.Date && !string.IsNullOrEmpty(this.FriendlyTonightWord))
+                    if (d.Date == DateTime.Now.Date)
                     {
-                        if(d.Hour >= 18)
+                        if(d.Hour >= 18 && !string.IsNullOrEmpty(this.FriendlyTonightWord))
                         {
                             return this.correctCase(string.Format( this.FriendlyDateFormat, this.FriendlyTonightWord, d));
                         }

@@ -51,6 +51,10 @@ namespace Obnoria.Converters
                 {
                     result.Inlines.Add(new Run() { Text = textString.Substring(r, c - r), TextDecorations = TextDecorations.Underline });
                 }
+                else
+                {
+                    result.Inlines.Add(new Run() { Text = textString.Substring(r, c - r) });
+                }
                 textString = textString.Substring(b);
                 i = textString.IndexOf('<');
                 r = textString.IndexOf('>') + 1;
