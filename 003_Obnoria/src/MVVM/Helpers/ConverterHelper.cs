@@ -34,8 +34,16 @@ namespace MVVM.Helpers
             // TypeConverter.
             if (typeConverter != null && typeConverter.CanConvertFrom(value.GetType()))
             {
-                value = typeConverter.ConvertFrom(value);
-                return value;
+                try
+                {
+                    value = typeConverter.ConvertFrom(value);
+                    return value;
+                }
+                catch
+                {
+                    // Text the converter cannot read, such as "abc" for a number, falls through
+                    // to null below.
+                }
             }
             
             // Failed conversions give null rather than an exception, which keeps two-way bindings

@@ -448,8 +448,8 @@ namespace Obnoria.Data
 
         #region ParseHexColor(XElement element, Color defaultValue)
         /// <summary>
-        /// The default covers only a missing element; malformed colour text throws from the string
-        /// overload, because that overload has no catch.
+        /// The default covers a missing element and colour text that the string overload cannot
+        /// read, such as an empty or non-hex value.
         /// </summary>
         public static Color ParseHexColor(XElement element, Color defaultValue)
         {
@@ -458,7 +458,14 @@ namespace Obnoria.Data
                 return defaultValue;
             }
 
-            return ParseHexColor(element.Value);
+            try
+            {
+                return ParseHexColor(element.Value);
+            }
+            catch
+            {
+                return defaultValue;
+            }
         }
         #endregion
 
@@ -470,7 +477,14 @@ namespace Obnoria.Data
                 return defaultValue;
             }
 
-            return ParseHexColor(attribute.Value);
+            try
+            {
+                return ParseHexColor(attribute.Value);
+            }
+            catch
+            {
+                return defaultValue;
+            }
         }
         #endregion
 
