@@ -26,7 +26,7 @@ namespace Obnoria.Behaviors
             var source = AssociatedObject.Source as BitmapImage;
             // The URI check stops an endless swap when the fallback image itself fails. Sources
             // that are not BitmapImage are left unchanged.
-            if (source != null && FallbackSource != null && source.UriSource.AbsoluteUri != FallbackSource.UriSource.AbsoluteUri)
+            if (source != null && FallbackSource != null && source.UriSource.OriginalString != FallbackSource.UriSource.OriginalString)
             {
                 this.AssociatedObject.Source = FallbackSource;
             }

@@ -22,7 +22,7 @@ namespace Obnoria.Data.Clients
 
             if (this.Uri != null)
             {
-                this.Request = new Request(new Uri(string.Format(this.Uri.AbsoluteUri, requestParameters)));
+                this.Request = new Request(new Uri(string.Format(this.Uri.OriginalString, requestParameters)));
             }
             else if (this.Source != null)
             {

@@ -23,7 +23,7 @@ namespace Obnoria.Data.oldAndBad
                 return false;
             }
 
-            if (item1.Content.Equals(item2.Content))
+            if (object.Equals(item1.Content, item2.Content))
             {
                 return true;
             }

@@ -180,7 +180,7 @@ namespace Obnoria.Utilities.App
     public static string GetAuthority(this Uri uri) {
       // Relative URIs have no host, so an empty string is returned for them.
       if (uri.IsAbsoluteUri) {
-        return uri.Host + (HtmlPage.Document.DocumentUri.Port == 80 ? "" : ":" + HtmlPage.Document.DocumentUri.Port);
+        return uri.Host + (uri.Port == 80 ? "" : ":" + uri.Port);
       } else {
         return "";
       }
