@@ -175,7 +175,7 @@ namespace Obnoria.Services
         {
             if (index >= 0)
             {
-                AsxRef currentStreamItem = streamUrls.FirstOrDefault(s => s.Bitrate == AvailableBitrates[index].Bitrate);
+                AsxRef currentStreamItem = streamUrls.FirstOrDefault(s => !s.IsSmooth && s.Bitrate == AvailableBitrates[index].Bitrate);
 
                 if (currentStreamItem == null) //compatibility, shouldn't happen
                     throw new System.ArgumentException("No streamUrl found for the bitrate specified. " +
@@ -184,6 +184,7 @@ namespace Obnoria.Services
                 // The StreamReady call below passes true as its third argument, which is true only
                 // here and false from Load.
                 this.currentAsxRef = currentStreamItem;
+                SelectedStreamIsSmooth = false;
 
                 //trigger ready event if available
                 if (StreamReady != null) StreamReady( this.currentAsxRef, false, true);

@@ -86,8 +86,8 @@ namespace Obnoria.Data.Mappers
                 string itemTextStripped = item.Text.Trim();
                 XElement content = null;
                 // Text that looks like XML becomes the content itself, stamped with time-begin and
-                // time-end in seconds. A parse failure is only logged and leaves content null, so
-                // the default Item element is used instead.
+                // time-end in seconds. A failure to parse or stamp it is only logged and leaves
+                // content null, so the default Item element is used instead.
                 if (IsXml(itemTextStripped))
                 {
                     try
@@ -98,6 +98,7 @@ namespace Obnoria.Data.Mappers
                     }
                     catch(Exception ex)
                     {
+                        content = null;
                         Microsoft.SilverlightMediaFramework.Logging.Logger.Log(new Microsoft.SilverlightMediaFramework.Logging.DebugLog()
                         {
                             Message = ex.Message,
