@@ -2,7 +2,7 @@
 // DRM licence challenge (AcquireLicense); OnAcquireLicense, unless overridden, posts the challenge
 // to the licence server and passes the answer to SetLicenseResponse. An answer counts as a licence
 // only when it holds a <License> element; anything else is the server's refusal, reported through
-// AcquireLicenseCompleted with the error.
+// AcquireLicenseCompleted with the error. CancelAsync ends it as cancelled.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -78,12 +78,18 @@ namespace System.Windows.Media
             Completed(error);
         }
 
-        void Completed(Exception error)
+        /// <summary>Gives the acquisition up: it completes as cancelled.</summary>
+        public void CancelAsync()
+        {
+            Completed(null, true);
+        }
+
+        void Completed(Exception error, bool cancelled = false)
         {
             SendOrPostCallback raise = _ =>
             {
                 var handler = AcquireLicenseCompleted;
-                if (handler != null) handler(this, new AsyncCompletedEventArgs(error, false, null));
+                if (handler != null) handler(this, new AsyncCompletedEventArgs(error, cancelled, null));
             };
             if (context != null) context.Post(raise, null);
             else raise(null);

@@ -29,6 +29,16 @@ namespace SELDENOR.Tests
         }
 
         [Fact]
+        public void ADrmStreamWhoseLicenceServerGivesAnHttpErrorFailsToo()
+        {
+            var program = Program.Start("videoUrl=http://media.example/vod/protected.ism/Manifest", "licensingUrl=http://drm.example/no-licence-here",
+                "assetId=1007", "autoPlay=true");
+
+            Assert.True(program.WaitForCall("PlaybackFailed"), program.Calls);
+            Assert.Contains(Backend.Server.Records, r => r.Path == "/no-licence-here" && r.Headers["progId"] == "1007");
+        }
+
+        [Fact]
         public void TransportGoToLiveAndFullScreen()
         {
             var program = Playing("1011");

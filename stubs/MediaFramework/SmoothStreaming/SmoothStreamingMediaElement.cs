@@ -412,7 +412,7 @@ namespace Microsoft.Web.Media.SmoothStreaming
             else SetState(SmoothStreamingMediaElementState.Paused);
         }
 
-        /// <summary>Protected content: the licence acquirer gets a challenge for the manifest's key; a refused licence fails the media.</summary>
+        /// <summary>Protected content: the licence acquirer gets a challenge for the manifest's key; a refused or cancelled licence fails the media.</summary>
         void AcquireLicense()
         {
             SetState(SmoothStreamingMediaElementState.AcquiringLicense);
@@ -424,6 +424,7 @@ namespace Microsoft.Web.Media.SmoothStreaming
                 acquirer.AcquireLicenseCompleted -= done;
                 if (mine != generation) return;
                 if (e.Error != null) Fail(e.Error);
+                else if (e.Cancelled) Fail(new OperationCanceledException("The licence acquisition was cancelled."));
                 else FinishOpening();
             };
             acquirer.AcquireLicenseCompleted += done;

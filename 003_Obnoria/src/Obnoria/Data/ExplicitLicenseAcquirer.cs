@@ -66,7 +66,17 @@ namespace Obnoria.Data
         private void ResponseCallback(IAsyncResult ar)
         {
             HttpWebRequest request = ar.AsyncState as HttpWebRequest;
-            WebResponse response = request.EndGetResponse(ar);
+            WebResponse response;
+            try
+            {
+                response = request.EndGetResponse(ar);
+            }
+            catch (WebException)
+            {
+                // No answer from the licence server: the acquisition ends as cancelled.
+                CancelAsync();
+                return;
+            }
             Stream stream = response.GetResponseStream();
 
             SetLicenseResponse(stream);
