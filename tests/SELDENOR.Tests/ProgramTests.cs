@@ -115,6 +115,17 @@ namespace SELDENOR.Tests
         }
 
         [Fact]
+        public void APlainUrlPlayedFromAProgrammesPosterEndsOnThePoster()
+        {
+            var program = Program.Start("assetId=1008", "autoPlay=false");
+            Assert.True(program.Host.WaitFor(() => program.Text("AssetTitleTextBlock") == "Kortfilm"), program.Host.Screen());
+
+            program.Script("Play", "http://media.example/media/testcard-300.wmv", 58.0);
+            Assert.True(program.WaitForCall("PlaybackCompleted(null)"), program.Calls);
+            Assert.True(program.Shows("StartButton"), program.Host.Screen());
+        }
+
+        [Fact]
         public void AnEntryStartGoesToTheSiteLogThePageConsoleAndPlaylistEntryChanged()
         {
             var program = Program.Start("assetId=1008", "autoPlay=true");

@@ -1141,7 +1141,7 @@ namespace Obnoria.ViewModels
             // Turn off player screen if AutoPlay is off, or the the current video has not matching EndSuggetions
             if (!AutoPlay || EndSuggestions > 0)
             {
-                if (AssetMetadata == null || AssetMetadata.Id != PlaybackDetails.AssetId || EndSuggestions > 0)
+                if (AssetMetadata == null || PlaybackDetails == null || AssetMetadata.Id != PlaybackDetails.AssetId || EndSuggestions > 0)
                 {
                     if (Playback is Playback)
                         assetMetadataClient.Fetch(
