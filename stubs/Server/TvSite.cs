@@ -112,6 +112,7 @@ namespace StandIn.Server
                 new XElement("ProgramTypeName", (string)asset.Attribute("type")),
                 new XElement("ChannelId", (string)asset.Attribute("channel")),
                 new XElement("ImageUrl", (string)asset.Attribute("image")),
+                new XElement("AdCategory", (string)asset.Attribute("adCategory")),
                 new XElement("Free", (string)asset.Attribute("access") == "free"));
             if (item != null)
                 answer.Add(new XElement("StartPos", (string)item.Element("TimeBegin")), new XElement("TimeBegin", (string)item.Element("TimeBegin")), new XElement("TimeEnd", (string)item.Element("TimeEnd")));

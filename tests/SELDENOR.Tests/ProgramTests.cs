@@ -50,6 +50,15 @@ namespace SELDENOR.Tests
             Assert.True(program.WaitForCall("PlaybackCompleted", 20000), program.Calls);
         }
 
+        [Fact]
+        public void WhileAdsAreAllowedTheProgrammeKeepsItsAdCategory()
+        {
+            var program = Program.Start("assetId=1001", "autoPlay=true");
+
+            Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing), program.Host.Screen());
+            Assert.Equal("nyheter", program.Host.Ui(() => program.Player.PlaybackDetails.AdCategory));
+        }
+
         [Theory]
         [InlineData(1004, "Denne videoen kan ikke vises i Sverige (SE)")]
         [InlineData(9999, "Fant ikke videoen.")]

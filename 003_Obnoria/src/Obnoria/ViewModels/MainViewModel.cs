@@ -931,9 +931,9 @@ namespace Obnoria.ViewModels
                         if (PlaybackReadyToStart != null)
                             PlaybackReadyToStart(this, new SimpleEventArgs<PlaybackDetails>(PlaybackDetails));
 
-                        if (AdOptions.IsAdsAllowed)
+                        if (!AdOptions.IsAdsAllowed)
                             PlaybackDetails.AdCategory = "";
-                        else if (AdOptions.OverrideAdCategory.Length > 0)
+                        else if (!string.IsNullOrEmpty(AdOptions.OverrideAdCategory))
                             PlaybackDetails.AdCategory = AdOptions.OverrideAdCategory;
 
                         PreferredAudioLanguage = PlaybackDetails.PreferredAudioLanguage;
