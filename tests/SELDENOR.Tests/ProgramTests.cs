@@ -112,6 +112,21 @@ namespace SELDENOR.Tests
         }
 
         [Fact]
+        public void AHandlerThePageAddsAfterTheSettingsHearsTheLoginRequest()
+        {
+            Backend.Server.State.Logout();
+            User.Global = null;
+            var program = Program.Start();
+            Assert.True(program.WaitForCall("PlayerLoaded"), program.Calls);
+            Assert.True(program.Host.WaitFor(() => Settings.Global != null));
+            var asked = new List<int>();
+            program.Host.Ui(() => program.Player.LoginRequested += (s, e) => asked.Add(e.Result.AssetId));
+
+            program.Script("Play", 1002);
+            Assert.True(program.Host.WaitFor(() => asked.Contains(1002)), program.Host.Screen());
+        }
+
+        [Fact]
         public void APlainUrlWithoutAutoPlayStartsFromThePosterAndEndsOnIt()
         {
             var program = Program.Start("videoUrl=http://media.example/media/testcard-300.wmv", "startPosition=58", "autoPlay=false");

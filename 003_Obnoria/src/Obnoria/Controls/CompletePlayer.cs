@@ -465,9 +465,21 @@ namespace Obnoria.Controls
 
         public event EventHandler<DataAndMessageEventArgs<PlaybackDetails, TimeSpan>> PositionUpdated;
 
-        public event EventHandler<SimpleEventArgs<PlaybackDetails>> LoginRequested;
+        // the view model asks whether anyone listens to these two, so a handler joins it as it is added
+        private EventHandler<SimpleEventArgs<PlaybackDetails>> loginRequested;
+        private EventHandler<SimpleEventArgs<PlaybackDetails>> purchaseRequested;
 
-        public event EventHandler<SimpleEventArgs<PlaybackDetails>> PurchaseRequested;
+        public event EventHandler<SimpleEventArgs<PlaybackDetails>> LoginRequested
+        {
+            add { loginRequested += value; if (viewModel != null) viewModel.LoginRequested += value; }
+            remove { loginRequested -= value; if (viewModel != null) viewModel.LoginRequested -= value; }
+        }
+
+        public event EventHandler<SimpleEventArgs<PlaybackDetails>> PurchaseRequested
+        {
+            add { purchaseRequested += value; if (viewModel != null) viewModel.PurchaseRequested += value; }
+            remove { purchaseRequested -= value; if (viewModel != null) viewModel.PurchaseRequested -= value; }
+        }
 
         public event EventHandler<SimpleEventArgs<User>> UserAuthenticated;
 
@@ -730,7 +742,7 @@ namespace Obnoria.Controls
                 viewModel.BandwidthTestEnded += (s, e) => { if (BandwidthTestEnded != null) BandwidthTestEnded(s, e); };
                 viewModel.BandwidthTestStarting += (s, e) => { if (BandwidthTestStarting != null) BandwidthTestStarting(s, e); };
                 viewModel.PositionUpdated += (s, e) => { if (PositionUpdated != null) PositionUpdated(s, e); };
-                viewModel.LoginRequested += LoginRequested;
+                viewModel.LoginRequested += loginRequested;
                 viewModel.PlaybackCompleted += (s, e) => { if (PlaybackCompleted != null) PlaybackCompleted(s, e); };
                 viewModel.PlaybackEnded += (s, e) => { if (PlaybackEnded != null) PlaybackEnded(s, e); };
                 viewModel.PlaybackFailed += (s, e) => { if (PlaybackFailed != null) PlaybackFailed(s, e); };
@@ -740,7 +752,7 @@ namespace Obnoria.Controls
                 viewModel.PlaybackStopped += (s, e) => { if (PlaybackStopped != null) PlaybackStopped(s, e); };
                 viewModel.PlaylistEntryChanged += (s, e) => { if (PlaylistEntryChanged != null) PlaylistEntryChanged(s, e); };
                 viewModel.PurchaseCompleted += (s, e) => { if (PurchaseCompleted != null) PurchaseCompleted(s, e); };
-                viewModel.PurchaseRequested += PurchaseRequested;
+                viewModel.PurchaseRequested += purchaseRequested;
                 viewModel.TransmissionNotStarted += (s, e) => { if (TransmissionNotStarted != null) TransmissionNotStarted(s, e); };
                 viewModel.UserAuthenticated += (s, e) => { if (UserAuthenticated != null) UserAuthenticated(s, e); };
 				// property defaults
