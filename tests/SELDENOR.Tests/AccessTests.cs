@@ -94,6 +94,19 @@ namespace SELDENOR.Tests
         }
 
         [Fact]
+        public void TheLoginShownAgainHasItsPasswordClearedAsWellAsItsName()
+        {
+            var program = SignedOut("assetId=1002", "autoPlay=true");
+            Assert.True(program.Host.WaitFor(() => program.Shows("LoginButton")), program.Host.Screen());
+            program.Host.Type("LoginNameBox", "ola");
+            program.Host.Type("PasswordElement", "feil");
+
+            program.Script("Play", 1002);
+            Assert.True(program.Host.WaitFor(() => program.Shows("LoginButton") && ((TextBox)program.Host.Find("LoginNameBox")).Text == ""), program.Host.Screen());
+            Assert.Equal("", program.Host.Ui(() => Screen.Descendants(program.Host.Find("LoginPasswordBox")).OfType<PasswordBox>().Single().Password));
+        }
+
+        [Fact]
         public void AtASmallSizeTheLoginShowsItsMiniPanelWhichLogsInAndPlays()
         {
             var program = SignedOutAt(new Size(480, 270), "assetId=1002", "autoPlay=true");

@@ -15,10 +15,17 @@ namespace Obnoria.Controls.Toolbox
             "Password",
             typeof(string),
             typeof(LabelledPasswordBox),
-            new PropertyMetadata(""));
+            new PropertyMetadata("", OnPasswordChanged));
 
-
-
+        // a password set by code or through a binding reaches the inner box
+        private static void OnPasswordChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var box = (LabelledPasswordBox)d;
+            if (box.passwordBox != null && !box.isUpdatingPasswordProperty)
+            {
+                box.passwordBox.Password = (string)e.NewValue ?? "";
+            }
+        }
 
         public LabelledPasswordBox()
         {
@@ -34,15 +41,7 @@ namespace Obnoria.Controls.Toolbox
         public string Password
         {
             get { return (string)GetValue(PasswordProperty); }
-            set
-            {
-                SetValue(PasswordProperty, value);
-
-                if (this.passwordBox != null && !this.isUpdatingPasswordProperty)
-                {
-                    this.passwordBox.Password = value;
-                }
-            }
+            set { SetValue(PasswordProperty, value); }
         }
 
         private bool hasFocus = false;
