@@ -271,7 +271,7 @@ namespace Obnoria.Controls.Toolbox
         {
             get
             {
-                var segment = this.ManifestInfo.Segments[this.CurrentSegmentIndex.Value];
+                var segment = this.ManifestInfo != null && this.CurrentSegmentIndex.HasValue ? this.ManifestInfo.Segments[this.CurrentSegmentIndex.Value] : null;
                 if (segment == null)
                 {
                     return null;
@@ -284,7 +284,7 @@ namespace Obnoria.Controls.Toolbox
 
             set
             {
-                var segment = this.ManifestInfo.Segments[this.CurrentSegmentIndex.Value];
+                var segment = this.ManifestInfo != null && this.CurrentSegmentIndex.HasValue ? this.ManifestInfo.Segments[this.CurrentSegmentIndex.Value] : null;
                 if (value == null || segment == null)
                 {
                     return;

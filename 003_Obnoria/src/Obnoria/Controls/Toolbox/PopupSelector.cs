@@ -129,7 +129,10 @@ namespace Obnoria.Controls.Toolbox
             // Only the first added item is kept; a change that adds nothing, such as clearing the
             // selection, sets the selection to null.
             _selectedItem = e.AddedItems.Count > 0 ? e.AddedItems[0] : null;
-            _currentItem.Content = _selectedItem;
+            if (_currentItem != null)
+            {
+                _currentItem.Content = _selectedItem;
+            }
             if (SelectionChanged != null)
             {
                 SelectionChanged(this, e);
