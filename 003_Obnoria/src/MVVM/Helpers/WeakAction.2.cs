@@ -1,35 +1,51 @@
 using System;
+using System.Reflection;
 
 namespace MVVM.Helpers
 {
     public class WeakAction<T> : WeakAction, IExecuteWithObject
     {
         private readonly Action<T> _action;
+        // as in WeakAction: a public method of the target itself is bound to it again while it lives
+        private readonly MethodInfo _method;
         public WeakAction(object target, Action<T> action)
             : base(target, null)
         {
-            _action = action;
+            if (action != null && target != null && action.Target == target && action.Method.IsPublic)
+            {
+                _method = action.Method;
+            }
+            else
+            {
+                _action = action;
+            }
         }
 
         public new Action<T> Action
         {
-            get { return _action; }
+            get
+            {
+                var target = _method == null ? null : Target;
+                return target == null ? _action : (Action<T>)Delegate.CreateDelegate(typeof(Action<T>), target, _method);
+            }
         }
 
         public new void Execute()
         {
-            if (_action != null && IsAlive)
+            var action = Action;
+            if (action != null && IsAlive)
             {
-                _action(default(T));
+                action(default(T));
             }
         }
 
 
         public void Execute(T parameter)
         {
-            if (_action != null && IsAlive)
+            var action = Action;
+            if (action != null && IsAlive)
             {
-                _action(parameter);
+                action(parameter);
             }
         }
         public void ExecuteWithObject(object parameter)

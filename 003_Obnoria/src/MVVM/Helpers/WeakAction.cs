@@ -1,21 +1,36 @@
 using System;
+using System.Reflection;
 
 namespace MVVM.Helpers
 {
     public class WeakAction
     {
         private readonly Action _action;
+        // a public method of the target itself is kept without the target, and bound to it again while it lives
+        // (Silverlight's reflection binds only public methods); any other action is kept as it is
+        private readonly MethodInfo _method;
         private WeakReference _reference;
 
         public WeakAction(object target, Action action)
         {
             _reference = new WeakReference(target);
-            _action = action;
+            if (action != null && target != null && action.Target == target && action.Method.IsPublic)
+            {
+                _method = action.Method;
+            }
+            else
+            {
+                _action = action;
+            }
         }
 
         public Action Action
         {
-            get { return _action; }
+            get
+            {
+                var target = _method == null ? null : Target;
+                return target == null ? _action : (Action)Delegate.CreateDelegate(typeof(Action), target, _method);
+            }
         }
 
         public bool IsAlive
@@ -44,9 +59,10 @@ namespace MVVM.Helpers
 
         public void Execute()
         {
-            if (_action != null && IsAlive)
+            var action = Action;
+            if (action != null && IsAlive)
             {
-                _action();
+                action();
             }
         }
 
