@@ -44,6 +44,7 @@ namespace Obnoria.Behaviors
         protected override void OnDetaching()
         {
             base.OnDetaching();
+            AssociatedObject.Loaded -= AssociatedObject_Loaded;
             AssociatedObject.MouseEnter -= AssociatedObject_MouseEnter;
             AssociatedObject.MouseLeave -= AssociatedObject_MouseLeave;
         }

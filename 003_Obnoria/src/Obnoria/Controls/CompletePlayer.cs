@@ -864,7 +864,7 @@ namespace Obnoria.Controls
 
 				ItemMarker.MarkerClicked += (s, e) =>
 				{
-					if (s is MarkerControl)
+					if (s is MarkerControl && videoPlayer.MarkerData.Markers.Contains(((MarkerControl)s).DataContext as Marker))
 					{
 						var marker = ((MarkerControl)s).DataContext as Marker;
 						mediaElement.Position = marker.Time;

@@ -30,6 +30,11 @@ namespace Obnoria.Model
 
         protected virtual void OnItemChanged(DependencyPropertyChangedEventArgs e)
         {
+            if (Item == null)
+            {
+                return;
+            }
+
             //Get the simple class name
             String[] words = Item.GetType().FullName.Split('.');
             this.ItemType = words[words.Length-1];

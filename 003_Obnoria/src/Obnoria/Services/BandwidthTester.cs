@@ -141,6 +141,14 @@ namespace Obnoria.Services
         /// <param name="e"></param>
         protected virtual void OnBWTestFinished(BWTestEventArgs e)
         {
+            // if the player is not null
+            if (MeasureVideo != null)
+            {
+                // remove the MediaFailed event, so a later failure does not finish the test again
+                MeasureVideo.MediaFailed -= new EventHandler<System.Windows.ExceptionRoutedEventArgs>(MeasureVideo_MediaFailed);
+                // take the media element off the page, which closes it
+                ((Panel)MeasureVideo.Parent).Children.Remove(MeasureVideo);
+            }
             // set the MeasureVideo to null
             MeasureVideo = null;
             // if the event exists

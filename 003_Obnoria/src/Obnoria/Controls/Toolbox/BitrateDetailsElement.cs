@@ -411,7 +411,7 @@ namespace Obnoria.Controls.Toolbox
                 btnRemeasure.Click += new RoutedEventHandler(btnRemeasure_Click);
             }
 
-            if (btnConfirmRemeasure != null && !IsSmooth)
+            if (btnConfirmRemeasure != null)
             {
                 btnConfirmRemeasure.Click += new RoutedEventHandler(btnConfirmRemeasure_Click);
             }
