@@ -150,6 +150,17 @@ namespace SELDENOR.Tests
         }
 
         [Fact]
+        public void AUrlPlayedAfterAProgrammeStartsFromItsOwnStartPosition()
+        {
+            var program = Program.Start("assetId=1001", "autoPlay=true");
+            Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing), program.Host.Screen());
+
+            program.Script("Play", "http://media.example/media/testcard-300.wmv", 58.0);
+            Assert.True(program.Host.WaitFor(() => program.Source.EndsWith("testcard-300.wmv") && program.State == PlaybackState.Playing), program.Host.Screen());
+            Assert.True(program.Host.Ui(() => program.Media.Position) >= TimeSpan.FromSeconds(58), program.Host.Screen());
+        }
+
+        [Fact]
         public void AnEntryStartGoesToTheSiteLogThePageConsoleAndPlaylistEntryChanged()
         {
             var program = Program.Start("assetId=1008", "autoPlay=true");

@@ -878,7 +878,8 @@ namespace Obnoria.ViewModels
             }
             else if (Playback is global::Obnoria.Model.SimplePlayback)
             {
-                // Start playback from non OVP
+                // Start playback from non OVP (it has no playback details; those of a programme played before are not its own)
+                PlaybackDetails = null;
                 
                 // Request a new license if a licensing server is set
                 var simpleCasted = Playback as global::Obnoria.Model.SimpleLicensedPlayback;
