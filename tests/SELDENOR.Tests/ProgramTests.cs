@@ -50,6 +50,15 @@ namespace SELDENOR.Tests
             Assert.True(program.WaitForCall("PlaybackCompleted", 20000), program.Calls);
         }
 
+        [Fact]
+        public void WhileAdsAreAllowedTheProgrammeKeepsItsAdCategory()
+        {
+            var program = Program.Start("assetId=1001", "autoPlay=true");
+
+            Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing), program.Host.Screen());
+            Assert.Equal("nyheter", program.Host.Ui(() => program.Player.PlaybackDetails.AdCategory));
+        }
+
         [Theory]
         [InlineData(1004, "Denne videoen kan ikke vises i Sverige (SE)")]
         [InlineData(9999, "Fant ikke videoen.")]
@@ -103,6 +112,21 @@ namespace SELDENOR.Tests
         }
 
         [Fact]
+        public void AHandlerThePageAddsAfterTheSettingsHearsTheLoginRequest()
+        {
+            Backend.Server.State.Logout();
+            User.Global = null;
+            var program = Program.Start();
+            Assert.True(program.WaitForCall("PlayerLoaded"), program.Calls);
+            Assert.True(program.Host.WaitFor(() => Settings.Global != null));
+            var asked = new List<int>();
+            program.Host.Ui(() => program.Player.LoginRequested += (s, e) => asked.Add(e.Result.AssetId));
+
+            program.Script("Play", 1002);
+            Assert.True(program.Host.WaitFor(() => asked.Contains(1002)), program.Host.Screen());
+        }
+
+        [Fact]
         public void APlainUrlWithoutAutoPlayStartsFromThePosterAndEndsOnIt()
         {
             var program = Program.Start("videoUrl=http://media.example/media/testcard-300.wmv", "startPosition=58", "autoPlay=false");
@@ -112,6 +136,28 @@ namespace SELDENOR.Tests
             Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing), program.Host.Screen());
             Assert.True(program.WaitForCall("PlaybackCompleted(null)"), program.Calls);
             Assert.True(program.Shows("StartButton"), program.Host.Screen());
+        }
+
+        [Fact]
+        public void APlainUrlPlayedFromAProgrammesPosterEndsOnThePoster()
+        {
+            var program = Program.Start("assetId=1008", "autoPlay=false");
+            Assert.True(program.Host.WaitFor(() => program.Text("AssetTitleTextBlock") == "Kortfilm"), program.Host.Screen());
+
+            program.Script("Play", "http://media.example/media/testcard-300.wmv", 58.0);
+            Assert.True(program.WaitForCall("PlaybackCompleted(null)"), program.Calls);
+            Assert.True(program.Shows("StartButton"), program.Host.Screen());
+        }
+
+        [Fact]
+        public void AUrlPlayedAfterAProgrammeStartsFromItsOwnStartPosition()
+        {
+            var program = Program.Start("assetId=1001", "autoPlay=true");
+            Assert.True(program.Host.WaitFor(() => program.State == PlaybackState.Playing), program.Host.Screen());
+
+            program.Script("Play", "http://media.example/media/testcard-300.wmv", 58.0);
+            Assert.True(program.Host.WaitFor(() => program.Source.EndsWith("testcard-300.wmv") && program.State == PlaybackState.Playing), program.Host.Screen());
+            Assert.True(program.Host.Ui(() => program.Media.Position) >= TimeSpan.FromSeconds(58), program.Host.Screen());
         }
 
         [Fact]

@@ -878,7 +878,8 @@ namespace Obnoria.ViewModels
             }
             else if (Playback is global::Obnoria.Model.SimplePlayback)
             {
-                // Start playback from non OVP
+                // Start playback from non OVP (it has no playback details; those of a programme played before are not its own)
+                PlaybackDetails = null;
                 
                 // Request a new license if a licensing server is set
                 var simpleCasted = Playback as global::Obnoria.Model.SimpleLicensedPlayback;
@@ -931,9 +932,9 @@ namespace Obnoria.ViewModels
                         if (PlaybackReadyToStart != null)
                             PlaybackReadyToStart(this, new SimpleEventArgs<PlaybackDetails>(PlaybackDetails));
 
-                        if (AdOptions.IsAdsAllowed)
+                        if (!AdOptions.IsAdsAllowed)
                             PlaybackDetails.AdCategory = "";
-                        else if (AdOptions.OverrideAdCategory.Length > 0)
+                        else if (!string.IsNullOrEmpty(AdOptions.OverrideAdCategory))
                             PlaybackDetails.AdCategory = AdOptions.OverrideAdCategory;
 
                         PreferredAudioLanguage = PlaybackDetails.PreferredAudioLanguage;
@@ -1141,7 +1142,7 @@ namespace Obnoria.ViewModels
             // Turn off player screen if AutoPlay is off, or the the current video has not matching EndSuggetions
             if (!AutoPlay || EndSuggestions > 0)
             {
-                if (AssetMetadata == null || AssetMetadata.Id != PlaybackDetails.AssetId || EndSuggestions > 0)
+                if (AssetMetadata == null || PlaybackDetails == null || AssetMetadata.Id != PlaybackDetails.AssetId || EndSuggestions > 0)
                 {
                     if (Playback is Playback)
                         assetMetadataClient.Fetch(
