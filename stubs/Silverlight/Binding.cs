@@ -59,7 +59,10 @@ namespace System.Windows.Data
         }
 
         public PropertyPath Path { get; set; }
-        public object Source { get; set; }
+        object source;
+        /// <summary>The binding's own source; once set, even to null, the inherited DataContext no longer serves.</summary>
+        public object Source { get { return source; } set { source = value; SourceSet = true; } }
+        internal bool SourceSet { get; private set; }
         public string ElementName { get; set; }
         public RelativeSource RelativeSource { get; set; }
         public BindingMode Mode { get; set; }
@@ -125,13 +128,13 @@ namespace System.Windows.Data
 
         bool UsesDataContext
         {
-            get { return ParentBinding.Source == null && ParentBinding.ElementName == null && ParentBinding.RelativeSource == null; }
+            get { return !ParentBinding.SourceSet && ParentBinding.ElementName == null && ParentBinding.RelativeSource == null; }
         }
 
         object FindSource()
         {
             var b = ParentBinding;
-            if (b.Source != null) return b.Source;
+            if (b.SourceSet) return b.Source;
             if (b.ElementName != null) return FrameworkElement.FindNameFrom(target, b.ElementName);
             if (b.RelativeSource != null)
                 return b.RelativeSource.Mode == RelativeSourceMode.Self ? target : FindTemplatedParent(target);
@@ -157,7 +160,7 @@ namespace System.Windows.Data
         /// <summary>True when the source is found through the element tree (a name or the templated parent).</summary>
         internal bool FollowsTree
         {
-            get { return ParentBinding.Source == null && (ParentBinding.ElementName != null || ParentBinding.RelativeSource != null || property == FrameworkElement.DataContextProperty); }
+            get { return !ParentBinding.SourceSet && (ParentBinding.ElementName != null || ParentBinding.RelativeSource != null || property == FrameworkElement.DataContextProperty); }
         }
 
         internal void Refresh()

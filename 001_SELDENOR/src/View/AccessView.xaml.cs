@@ -179,7 +179,6 @@ namespace SELDENOR.View
         {
             return new Binding("CurrentStep")
             {
-                Source = this.DataContext,
                 Converter = new ValueToVisibilityConverter()
                 {
                     MatchVisibility = Visibility.Visible,

@@ -133,7 +133,6 @@ namespace SELDENOR.View {
 
         private Binding createVisibilityBinding(ProductProviderType pType) {
             Binding b = new Binding("SelectedProductProvider.Type") {
-                    Source = DataContext,
                     Converter = new ValueToVisibilityConverter() { MatchVisibility = Visibility.Visible, MismatchVisibility = Visibility.Collapsed, CompareValue = pType }
                 };
             return b;

@@ -37,16 +37,16 @@ namespace SELDENOR.View
             SelectedProductDetails.SetBinding(TextBlock.TextProperty, new Binding("SelectedProductGroup.Description"));
             Period.SetBinding(TextBlock.TextProperty, new Binding("SelectedProduct.PeriodName"));
             UpgradeText.SetBinding(TextBlock.TextProperty, new Binding("ProductSetup.Remarks"));
-            ProductValidUntil.SetBinding(TextBlock.TextProperty, new Binding("SelectedProduct.ValidTo") { Source = this.DataContext, Converter = dateToSConverter });
-            TimeAddedToEnddate.SetBinding(TextBlock.TextProperty, new Binding("SelectedProductProvider.TimeAddedToEnddate") { Source = this.DataContext, Converter = timespanToSConverter });
-            UpgradeInformation.SetBinding(VisibilityProperty, new Binding("SelectedProductProvider.TimeAddedToEnddate") { Source = this.DataContext, Converter = timespanToVisibilityConverter });
-            TotalPrice.SetBinding(TextBlock.TextProperty, new Binding("SelectedProduct.TotalPrice") { Converter = VtSConverter, Source = this.DataContext });
-            Price.SetBinding(TextBlock.TextProperty, new Binding("SelectedProduct.Price") { Converter = VtSConverter, Source = this.DataContext });
+            ProductValidUntil.SetBinding(TextBlock.TextProperty, new Binding("SelectedProduct.ValidTo") { Converter = dateToSConverter });
+            TimeAddedToEnddate.SetBinding(TextBlock.TextProperty, new Binding("SelectedProductProvider.TimeAddedToEnddate") { Converter = timespanToSConverter });
+            UpgradeInformation.SetBinding(VisibilityProperty, new Binding("SelectedProductProvider.TimeAddedToEnddate") { Converter = timespanToVisibilityConverter });
+            TotalPrice.SetBinding(TextBlock.TextProperty, new Binding("SelectedProduct.TotalPrice") { Converter = VtSConverter });
+            Price.SetBinding(TextBlock.TextProperty, new Binding("SelectedProduct.Price") { Converter = VtSConverter });
 
-            Binding periodBinding = new Binding("SelectedProduct.MinimumPeriods") { Source = this.DataContext, Converter = new ValueToVisibilityConverter() { CompareValue = 1, MatchVisibility = Visibility.Collapsed, MismatchVisibility = Visibility.Visible } };
+            Binding periodBinding = new Binding("SelectedProduct.MinimumPeriods") { Converter = new ValueToVisibilityConverter() { CompareValue = 1, MatchVisibility = Visibility.Collapsed, MismatchVisibility = Visibility.Visible } };
             LockInNote.SetBinding(VisibilityProperty, periodBinding);
 
-            Binding subscriptionTypeBinding = new Binding("SelectedProduct.PaymentType") { Source = this.DataContext, Converter = new ValueToVisibilityConverter() { CompareValue = PaymentType.SUBSCRIPTION, MatchVisibility = Visibility.Visible, MismatchVisibility = Visibility.Collapsed } };
+            Binding subscriptionTypeBinding = new Binding("SelectedProduct.PaymentType") { Converter = new ValueToVisibilityConverter() { CompareValue = PaymentType.SUBSCRIPTION, MatchVisibility = Visibility.Visible, MismatchVisibility = Visibility.Collapsed } };
             SubscriptionNotes.SetBinding(VisibilityProperty, subscriptionTypeBinding);
             #endregion Set Bindings
 
