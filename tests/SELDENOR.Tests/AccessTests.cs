@@ -147,6 +147,23 @@ namespace SELDENOR.Tests
         }
 
         [Fact]
+        public void APurchaseFilteredToAGroupWithoutProductsOrToNoGroupStaysOnTheProductStep()
+        {
+            var program = PlayingTheSubscriptionAsset();
+            var errors = new List<Exception>();
+            program.Host.Ui(() => program.Host.Application.UnhandledException += (s, e) => errors.Add(e.ExceptionObject));
+            var access = program.Host.Ui(() => Screen.Descendants((FrameworkElement)program.Host.Root).OfType<AccessView>().Single().ModelView);
+
+            program.Host.Ui(() => access.InitPurchase(access.CurrentPlayback, 2, 999)); // Obnoria Sport has no product 999
+            Assert.True(program.Host.WaitFor(() => access.ProductSetup != null && program.Shows("Obnoria Sport")), program.Host.Screen());
+            Assert.False(program.Shows("Obnoria Gull"));
+            program.Host.Ui(() => access.InitPurchase(access.CurrentPlayback, 99, -1)); // no group 99
+            Assert.True(program.Host.WaitFor(() => access.ProductSetup != null && !program.Shows("Obnoria Sport")), program.Host.Screen());
+            Assert.True(StepIs(program, "SubscriptionButton"));
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void ANewUserFillsTheRegistrationFormFieldByFieldThenGoesOnToPayment()
         {
             var program = SignedOut("assetId=1002", "autoPlay=true");

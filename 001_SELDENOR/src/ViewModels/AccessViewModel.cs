@@ -1325,7 +1325,7 @@ namespace SELDENOR.ViewModels
                 return;
             }
 
-            if (this.FilterProductGroupId > 0)
+            if (this.FilterProductGroupId > 0 && this.ProductSetup.ProductGroups.Count > 0)
             {
                 if (this.ProductSetup.ProductGroups[0].Products.Count > 0)
                 {
@@ -1354,6 +1354,10 @@ namespace SELDENOR.ViewModels
             }
             else
             {
+                if (pProductGroup.Products.Count == 0)
+                {
+                    return;
+                }
                 this.SelectedProduct = pProductGroup.Products[0];
             }
 
