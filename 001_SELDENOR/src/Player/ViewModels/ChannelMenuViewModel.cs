@@ -39,7 +39,7 @@ namespace SELDENOR.Player.ViewModels
             {
                 this.epg = value;
                 OnPropertyChanged("Epg");
-				foreach(ChannelAsset asset in this.Assets)
+				foreach(ChannelAsset asset in this.Assets ?? new List<ChannelAsset>())
 				{
 					asset.ChannelEpg = this.Epg.GetChannel(asset.ChannelId);
 				}

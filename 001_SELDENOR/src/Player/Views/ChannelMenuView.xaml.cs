@@ -35,10 +35,13 @@ namespace SELDENOR.Player.Views
 
             if (Settings.Global == null)
             {
-                SettingsLoader.OnSettingsLoaded += (s, e) =>
+                SettingsLoadedEvent settingsLoaded = null;
+                settingsLoaded = (s, e) =>
                 {
+                    SettingsLoader.OnSettingsLoaded -= settingsLoaded;
                     SetupViewModel();
                 };
+                SettingsLoader.OnSettingsLoaded += settingsLoaded;
             }
             else
             {
