@@ -70,12 +70,13 @@ namespace BrariNo
 							doneHandler (evt.Error, null);
 							return;
 						}
-						using (Stream stream = (Stream) evt.Result) {
-							try {
-								readResponse (stream);
-							} catch (System.Exception e) {
-								doneHandler (e, null);
-							}
+						// the stream stays open until readResponse has read it to its end
+						Stream stream = (Stream) evt.Result;
+						try {
+							readResponse (stream);
+						} catch (System.Exception e) {
+							stream.Dispose ();
+							doneHandler (e, null);
 						}
 					}, "DataLoader.GET");
 				};
@@ -99,36 +100,34 @@ namespace BrariNo
 				_req.Method = "POST";
 				_req.BeginGetRequestStream((reqStreamResult) => {
 					try {
-						using (Stream outStream = _req.EndGetRequestStream(reqStreamResult)) {
-							outStream.BeginWrite (data, 0, data.Length, delegate(IAsyncResult writeResult) {
-								Utils.RunProtected(delegate {
-									try {
-										if(_req == null) {
-											return;
-										}
-										outStream.EndWrite (writeResult);
-										outStream.Close ();
-										_req.BeginGetResponse ((rspStreamResult) => {
-											Utils.RunProtected(delegate {
-												try {
-													if(_req == null) {
-														return;
-													}
-													var rspResult = _req.EndGetResponse(rspStreamResult);
-													using(var stream = rspResult.GetResponseStream()) {
-														readResponse(stream);
-													}
-												} catch (Exception e) {
-													doneHandler (e, null);
-												}
-											}, "DataLoader.POST GetResponse");
-										}, null);
-									} catch (Exception e) {
-										doneHandler (e, null);
+						// closed once the write has ended
+						Stream outStream = _req.EndGetRequestStream(reqStreamResult);
+						outStream.BeginWrite (data, 0, data.Length, delegate(IAsyncResult writeResult) {
+							Utils.RunProtected(delegate {
+								try {
+									if(_req == null) {
+										return;
 									}
-								}, "DataLoader.POST.BeginWrite");
-							}, null);
-						}
+									outStream.EndWrite (writeResult);
+									outStream.Close ();
+									_req.BeginGetResponse ((rspStreamResult) => {
+										Utils.RunProtected(delegate {
+											try {
+												if(_req == null) {
+													return;
+												}
+												var rspResult = _req.EndGetResponse(rspStreamResult);
+												readResponse(rspResult.GetResponseStream());
+											} catch (Exception e) {
+												doneHandler (e, null);
+											}
+										}, "DataLoader.POST GetResponse");
+									}, null);
+								} catch (Exception e) {
+									doneHandler (e, null);
+								}
+							}, "DataLoader.POST.BeginWrite");
+						}, null);
 					} catch(Exception e) {
 						doneHandler (e, null);
 					}
@@ -138,23 +137,31 @@ namespace BrariNo
 
 	
 		
+		// Reads inStream to its end, a chunk at a time, then disposes it.
 		void readResponse(Stream inStream) {
 			byte[] responseBuffer = new byte[MAX_MESSAGE_LENGTH];
+			MemoryStream response = new MemoryStream();
+			AsyncCallback readDone = null;
 
-			inStream.BeginRead(responseBuffer, 0, responseBuffer.Length, delegate(IAsyncResult readResult)
+			readDone = delegate(IAsyncResult readResult)
 			{
 				Utils.RunProtected(delegate() {
 					try {
 						int numRead = inStream.EndRead(readResult);
+						if (numRead > 0) {
+							response.Write(responseBuffer, 0, numRead);
+							inStream.BeginRead(responseBuffer, 0, responseBuffer.Length, readDone, null);
+							return;
+						}
 						inStream.Dispose();
-						byte[] response = new byte[numRead];
-						Buffer.BlockCopy(responseBuffer, 0, response, 0, numRead);
-						doneHandler(null, response);
+						doneHandler(null, response.ToArray());
 					} catch (System.Exception e) {
+						inStream.Dispose();
 						doneHandler (e, null);
 					}
 				}, "DataLoader.readResponse");
-			}, null);
+			};
+			inStream.BeginRead(responseBuffer, 0, responseBuffer.Length, readDone, null);
 			
 		}
 

@@ -1,7 +1,8 @@
 // Stand-in server part: the monitoring service (configuration, module, pings, reports).
 // A service URL such as http://monitor.example/fennonia is answered by its path, whatever its host:
 //   GET  <service>/livepass.xml       the configuration, data/monitoring/<service path>/livepass.xml
-//                                     ({service} in it becomes the service URL asked for); none: 404
+//                                     ({service} in it becomes the service URL asked for); none: 404;
+//                                     a line at a time, 0.1 s apart, while ConfigSlow is set
 //   GET  <service>/LivePassModule.dll the module (stubs/LivePassModule), from beside the server
 //   GET  <service>/ping.ping          an error ping; POST <service>/livepass.report a module's report
 // Every request is recorded by the server; pings and reports are answered "OK".
@@ -42,7 +43,18 @@ namespace StandIn.Server
                 return context.Response.WriteAsync("No monitoring service at " + service);
             }
             context.Response.ContentType = "text/xml; charset=utf-8";
-            return context.Response.WriteAsync(File.ReadAllText(file).Replace("{service}", "http://" + context.Request.Host + service));
+            var text = File.ReadAllText(file).Replace("{service}", "http://" + context.Request.Host + service);
+            return state.ConfigSlow ? WriteSlowly(context, text) : context.Response.WriteAsync(text);
+        }
+
+        static async Task WriteSlowly(HttpContext context, string text)
+        {
+            foreach (var line in text.Split('\n'))
+            {
+                await context.Response.WriteAsync(line + "\n");
+                await context.Response.Body.FlushAsync();
+                await Task.Delay(100);
+            }
         }
     }
 }

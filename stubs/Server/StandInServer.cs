@@ -146,5 +146,8 @@ namespace StandIn.Server
 
         /// <summary>While true the TV site's settings answer 503.</summary>
         public bool SettingsDown { get; set; }
+
+        /// <summary>While true the monitoring service sends its configuration a line at a time, 0.1 s apart (a slow link).</summary>
+        public bool ConfigSlow { get; set; }
     }
 }

@@ -154,6 +154,20 @@ namespace BrariNo.Tests
             Assert.Equal(new[] { session.id + " 0 media.example" }, chosen.ToArray());
         }
 
+        // E2: the loader posts a body as a module's report does
+        [Fact]
+        public void A_DataLoader_post_sends_its_body_and_hands_back_the_answer()
+        {
+            var body = "{\"customer\":\"" + customer + "\"}";
+            var answers = new ConcurrentQueue<string>();
+
+            host.Ui(() => new DataLoader(ServiceUrl + "/livepass.report", (e, loader) => answers.Enqueue(e == null ? loader.Response.ToStr() : e.Message), DataLoadable.FromString(body), null));
+
+            Assert.True(host.WaitFor(() => answers.Count > 0), "no answer");
+            Assert.Equal("OK", answers.Single());
+            Assert.Contains(server.RecordsFor("/fennonia/livepass.report"), r => r.Body == body);
+        }
+
         // E3
         [Fact]
         public void Metrics_events_measurements_and_states_reach_the_module()
@@ -268,6 +282,20 @@ namespace BrariNo.Tests
             Assert.Equal(FennoniaNotification.ERROR_LOAD_MODULE, NextNote().code);
             Assert.False(host.Ui(() => LivePass.ready));
             Assert.NotEmpty(server.RecordsFor("/fennonia-nomodule/NoSuchModule.dll"));
+        }
+
+        [Fact]
+        public void Init_reads_a_configuration_that_comes_a_line_at_a_time_to_its_end()
+        {
+            server.State.ConfigSlow = true;
+            try
+            {
+                InitReady();
+            }
+            finally
+            {
+                server.State.ConfigSlow = false;
+            }
         }
 
         [Fact]
