@@ -126,7 +126,9 @@ namespace BrariNo
 
 				CheckInitDone();
 			} else {
-				if(_currentConfig == null) { // this wasn't the last one, ignore its error
+				if(_currentConfig == null) { // this wasn't the last one: drop it and ignore its error, the config's module is loaded when the config comes
+					_moduleLoader.Cleanup();
+					_moduleLoader = null;
 					return;
 				}
 				_debugStats["LivePass.moduleLoadError"] = err.ToString();

@@ -299,6 +299,30 @@ namespace BrariNo.Tests
         }
 
         [Fact]
+        public void Init_whose_stored_module_fails_before_the_configuration_comes_gives_11()
+        {
+            // as a session that loaded this service's module left it; the service no longer serves it
+            var service = "http://monitor.example/fennonia-nomodule?run=" + customer;
+            host.Ui(() =>
+            {
+                var last = (Dictionary<string, string>)PersistentConfig.SafeGetPropElse("lastSwfUrls", new Dictionary<string, string>());
+                last[service] = "http://monitor.example/fennonia-nomodule/NoSuchModule.dll";
+                PersistentConfig.SetProperty("lastSwfUrls", last);
+            });
+            server.State.ConfigSlow = true;
+            try
+            {
+                Init(service);
+
+                Assert.Equal(FennoniaNotification.ERROR_LOAD_MODULE, NextNote().code);
+            }
+            finally
+            {
+                server.State.ConfigSlow = false;
+            }
+        }
+
+        [Fact]
         public void Init_is_ignored_while_pending_or_ready_and_runs_again_after_an_error()
         {
             host.Ui(() =>
