@@ -16,7 +16,7 @@ namespace BrariNo
 			//
 			// Read in the UUID from persistent storage,
 			//
-			PersistentConfig.SafeGetPropElse(UUID_PROPERTY_NAME, null);
+			_uuid = Lang.ArrayFromRepr<uint>(PersistentConfig.SafeGetPropElse(UUID_PROPERTY_NAME, null) as uint[]);
 			
 			//
 			// Didn't read in anything from storage, or got the wrong kind of uuid

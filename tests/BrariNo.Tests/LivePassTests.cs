@@ -323,6 +323,20 @@ namespace BrariNo.Tests
         }
 
         [Fact]
+        public void Init_takes_the_uuid_stored_in_an_earlier_session()
+        {
+            host.Ui(() =>
+            {
+                Uuid.SetUuid(new uint[] { 7, 8, 9, 10 });
+                Uuid.Cleanup(); // the plug-in starts again
+            });
+
+            InitReady();
+
+            Assert.Equal(new uint[] { 7, 8, 9, 10 }, host.Ui(() => Uuid.uuid));
+        }
+
+        [Fact]
         public void Init_is_ignored_while_pending_or_ready_and_runs_again_after_an_error()
         {
             host.Ui(() =>
