@@ -63,7 +63,7 @@ namespace BrariNo {
 				line = line + priority + ": ";
 			}
 			foreach(object arg in args) {
-				line += arg.ToString ();
+				line += arg;
 			}
 
 			var finalLine = "[" + (humanReadableTime ? Utils.GetHumanReadableTime() : (Utils.GetEpochMilliseconds()/1000).ToString("F3")) + "] " + line;

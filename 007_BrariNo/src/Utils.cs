@@ -155,7 +155,7 @@ namespace BrariNo
 		public static string GetHumanReadableTime() 
 		{
 			DateTime dt = DateTime.Now;
-			return dt.ToString("hh:mm:ss.FFF");
+			return dt.ToString("HH:mm:ss.FFF");
 		}
 		
 		public static String TimeMsToString(double ticks) 
