@@ -154,6 +154,20 @@ namespace BrariNo.Tests
             Assert.Equal(new[] { session.id + " 0 media.example" }, chosen.ToArray());
         }
 
+        // E2: the loader posts a body as a module's report does
+        [Fact]
+        public void A_DataLoader_post_sends_its_body_and_hands_back_the_answer()
+        {
+            var body = "{\"customer\":\"" + customer + "\"}";
+            var answers = new ConcurrentQueue<string>();
+
+            host.Ui(() => new DataLoader(ServiceUrl + "/livepass.report", (e, loader) => answers.Enqueue(e == null ? loader.Response.ToStr() : e.Message), DataLoadable.FromString(body), null));
+
+            Assert.True(host.WaitFor(() => answers.Count > 0), "no answer");
+            Assert.Equal("OK", answers.Single());
+            Assert.Contains(server.RecordsFor("/fennonia/livepass.report"), r => r.Body == body);
+        }
+
         // E3
         [Fact]
         public void Metrics_events_measurements_and_states_reach_the_module()
@@ -268,6 +282,58 @@ namespace BrariNo.Tests
             Assert.Equal(FennoniaNotification.ERROR_LOAD_MODULE, NextNote().code);
             Assert.False(host.Ui(() => LivePass.ready));
             Assert.NotEmpty(server.RecordsFor("/fennonia-nomodule/NoSuchModule.dll"));
+        }
+
+        [Fact]
+        public void Init_reads_a_configuration_that_comes_a_line_at_a_time_to_its_end()
+        {
+            server.State.ConfigSlow = true;
+            try
+            {
+                InitReady();
+            }
+            finally
+            {
+                server.State.ConfigSlow = false;
+            }
+        }
+
+        [Fact]
+        public void Init_whose_stored_module_fails_before_the_configuration_comes_gives_11()
+        {
+            // as a session that loaded this service's module left it; the service no longer serves it
+            var service = "http://monitor.example/fennonia-nomodule?run=" + customer;
+            host.Ui(() =>
+            {
+                var last = (Dictionary<string, string>)PersistentConfig.SafeGetPropElse("lastSwfUrls", new Dictionary<string, string>());
+                last[service] = "http://monitor.example/fennonia-nomodule/NoSuchModule.dll";
+                PersistentConfig.SetProperty("lastSwfUrls", last);
+            });
+            server.State.ConfigSlow = true;
+            try
+            {
+                Init(service);
+
+                Assert.Equal(FennoniaNotification.ERROR_LOAD_MODULE, NextNote().code);
+            }
+            finally
+            {
+                server.State.ConfigSlow = false;
+            }
+        }
+
+        [Fact]
+        public void Init_takes_the_uuid_stored_in_an_earlier_session()
+        {
+            host.Ui(() =>
+            {
+                Uuid.SetUuid(new uint[] { 7, 8, 9, 10 });
+                Uuid.Cleanup(); // the plug-in starts again
+            });
+
+            InitReady();
+
+            Assert.Equal(new uint[] { 7, 8, 9, 10 }, host.Ui(() => Uuid.uuid));
         }
 
         [Fact]
