@@ -158,6 +158,8 @@ namespace SELDENOR.Tests
             program.Script("Play", "http://media.example/media/testcard-300.wmv", 58.0);
             Assert.True(program.Host.WaitFor(() => program.Source.EndsWith("testcard-300.wmv") && program.State == PlaybackState.Playing), program.Host.Screen());
             Assert.True(program.Host.Ui(() => program.Media.Position) >= TimeSpan.FromSeconds(58), program.Host.Screen());
+            // its end tells the page no programme's details (and comes before the next test's page is up)
+            Assert.True(program.WaitForCall("PlaybackCompleted(null)"), program.Calls);
         }
 
         [Fact]
