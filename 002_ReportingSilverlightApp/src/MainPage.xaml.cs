@@ -187,9 +187,9 @@ namespace ReportingSilverlightApp
             string myIpAndSp = "";
             string avaliableVideoBitrates = "";
 
-            while (string.IsNullOrWhiteSpace(myIpAndSp) || string.IsNullOrWhiteSpace(avaliableVideoBitrates))
+            while (!myIpAndSp.Contains(";") || string.IsNullOrWhiteSpace(avaliableVideoBitrates))
             {
-                if (string.IsNullOrWhiteSpace(myIpAndSp))
+                if (!myIpAndSp.Contains(";"))
                 {
                     myIpAndSp = GetMyIpAndAS();
                 }

@@ -130,9 +130,9 @@ namespace ReportingSilverlightApp2
 
             Thread.Sleep(1000);
 
-            while (string.IsNullOrWhiteSpace(myIpAndAS) || string.IsNullOrWhiteSpace(avaliableBitrates))
+            while (!myIpAndAS.Contains(";") || string.IsNullOrWhiteSpace(avaliableBitrates))
             {
-                if (string.IsNullOrWhiteSpace(myIpAndAS))
+                if (!myIpAndAS.Contains(";"))
                 {
                     myIpAndAS = GetMyIpAndAS();
                 }
@@ -420,6 +420,11 @@ namespace ReportingSilverlightApp2
             int i;
             TrackInfo[] trackInfoArray = new TrackInfo[0];
             this._smoothPlayer.Dispatcher.BeginInvoke(delegate {
+                if (this._smoothPlayer.VideoPlaybackTrack == null)
+                {
+                    result = "0";
+                    return;
+                }
                 trackInfoArray = this._smoothPlayer.VideoPlaybackTrack.Stream.AvailableTracks.ToArray();
             });
             while(string.IsNullOrWhiteSpace(result))

@@ -137,9 +137,9 @@ namespace UserControlledApplication
             String tempBitRate = "";
 
             Thread.Sleep(1000);
-            while (String.IsNullOrWhiteSpace(tempMyIpAndAS) || String.IsNullOrWhiteSpace(tempBitRate)) {
+            while (!tempMyIpAndAS.Contains(";") || String.IsNullOrWhiteSpace(tempBitRate)) {
                 
-                if (String.IsNullOrWhiteSpace(tempMyIpAndAS)) {
+                if (!tempMyIpAndAS.Contains(";")) {
                     tempMyIpAndAS = GetMyIpAndAS();
                 }
                 
@@ -186,7 +186,8 @@ namespace UserControlledApplication
                         SetDebugTextBlock(postReturned);
 
                         string parseReturned = postReturned.Substring(postReturned.LastIndexOf('=') + 1);
-                        ulong userPreferredRateLong = ulong.Parse(parseReturned);
+                        ulong userPreferredRateLong;
+                        ulong.TryParse(parseReturned, out userPreferredRateLong);
                         if (userPreferredRateLong != 0) {
                             _uiView.Dispatcher.BeginInvoke(() => setAllowedTrackFromBitrate(userPreferredRateLong));
                         }
@@ -333,6 +334,10 @@ namespace UserControlledApplication
             TrackInfo[] infos = new TrackInfo[0];
             
             _smoothPlayer.Dispatcher.BeginInvoke(() => {
+                if (_smoothPlayer.VideoPlaybackTrack == null) {
+                    result = "0";
+                    return;
+                }
                 infos =_smoothPlayer.VideoPlaybackTrack.Stream.AvailableTracks.ToArray();
             });
 
@@ -346,7 +351,7 @@ namespace UserControlledApplication
                         result = result + infos[infos.Count() - 1].Bitrate;
                     }
                     else { //If only one result is returned, there are no alternatives. Start downloading that.
-                        result = "0";
+                        result = infos[0].Bitrate.ToString();
                     }
                 }
                 Thread.Sleep(5);

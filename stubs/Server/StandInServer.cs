@@ -141,7 +141,7 @@ namespace StandIn.Server
         /// <summary>The bitrate cap the rate-control collector answers (0: none).</summary>
         public ulong MaxBitrate { get; set; }
 
-        /// <summary>While true the statistics collectors answer 503.</summary>
+        /// <summary>While true the statistics collectors and the address lookup answer 503.</summary>
         public bool CollectorDown { get; set; }
 
         /// <summary>While true the TV site's settings answer 503.</summary>

@@ -2,7 +2,7 @@
 // the AS from data/statistics/as.txt; receiveParams2.php and logger/logScript.php take the posts
 // (recorded by the server) and answer one line; the rate-control collector's line ends in
 // "=<maxBitrate>" (0: no cap), from data/statistics/maxbitrate.txt unless a run changes it.
-// A run can also take the collectors down (they answer 503).
+// A run can also take the collectors and the address lookup down (they answer 503).
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -19,7 +19,7 @@ namespace StandIn.Server
             state.MaxBitrate = ulong.Parse(File.ReadAllText(state.Data("statistics/maxbitrate.txt")).Trim());
 
             app.MapGet("/getIpAndAS.php", (HttpContext context) =>
-                context.Connection.RemoteIpAddress.MapToIPv4() + ";" + autonomousSystem);
+                state.CollectorDown ? Results.StatusCode(503) : Results.Text(context.Connection.RemoteIpAddress.MapToIPv4() + ";" + autonomousSystem));
 
             app.MapPost("/receiveParams2.php", async (HttpContext context) =>
             {

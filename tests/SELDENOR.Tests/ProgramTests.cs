@@ -166,6 +166,29 @@ namespace SELDENOR.Tests
         }
 
         [Fact]
+        public void StatisticsStartAfterAFailedAddressLookupOnceAProgrammeAfterARefusedOnePlays()
+        {
+            Func<int> lookups = () => Backend.Server.RecordsFor("/getIpAndAS.php").Count(r => r.Host == "logging.stats.example");
+            var before = lookups();
+            var program = Program.Start("assetId=1007", "autoPlay=true");
+            Backend.Server.State.CollectorDown = true;
+            try
+            {
+                Assert.True(program.WaitForCall("PlaybackFailed"), program.Calls);
+                Assert.True(program.Host.WaitFor(() => lookups() >= before + 2), "the statistics' start did not ask for the address again");
+            }
+            finally
+            {
+                Backend.Server.State.CollectorDown = false;
+            }
+            var clientId = program.Text("DebugText").Split(' ').Last();
+
+            program.Script("Play", 1001);
+            Assert.True(program.Host.WaitFor(() => Backend.Server.Records.Any(r => r.Host == "collector.stats.example:23500" && r.Body.Contains("event=InitialInformation") && r.Body.Contains("myIp=127.0.0.1&") && r.Body.Contains(clientId))),
+                string.Join("\n", Backend.Server.Records.Where(r => r.Body.Contains(clientId))));
+        }
+
+        [Fact]
         public void EachStreamThePlayerStartsIsMonitored()
         {
             var program = Program.Start("assetId=1008", "autoPlay=true");

@@ -54,6 +54,12 @@ namespace Statistics.Tests
                 .ToList();
         }
 
+        /// <summary>The address lookups the stand-in server has had on that host.</summary>
+        public static int Lookups(string host)
+        {
+            return Backend.Server.RecordsFor("/getIpAndAS.php").Count(r => r.Host == host);
+        }
+
         /// <summary>Waits for a post of that event and message to reach both the collector and the logger.</summary>
         public Dictionary<string, string> WaitForPost(string collector, string logger, string eventName, string message, int timeoutMs = 15000)
         {

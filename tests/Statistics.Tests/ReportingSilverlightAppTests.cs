@@ -1,3 +1,4 @@
+using TestSupport;
 using Xunit;
 
 namespace Statistics.Tests
@@ -23,6 +24,27 @@ namespace Statistics.Tests
             Assert.Equal("True", fullScreen["fullScreen"]);
             Assert.True(player.Host.WaitFor(() => player.Info.StartsWith("Received FullScreenChanged True")));
             player.Host.Click("Full Screen");
+        }
+
+        [Fact]
+        public void AFailedAddressLookupIsAskedAgainAndTheStartIsReported()
+        {
+            var lookups = Player.Lookups("cap.telemetry.example");
+            Player player;
+            Backend.Server.State.CollectorDown = true;
+            try
+            {
+                player = Player.Start(typeof(ReportingSilverlightApp.App));
+                Assert.True(player.Host.WaitFor(() => Player.Lookups("cap.telemetry.example") >= lookups + 2), "the failed lookup was not asked again");
+            }
+            finally
+            {
+                Backend.Server.State.CollectorDown = false;
+            }
+
+            var done = player.WaitForPost("click.telemetry.example", "cap.telemetry.example", "InitialInformation", "DONE");
+            Assert.Equal("127.0.0.1", done["myIp"]);
+            Assert.Equal("AS64500 ExampleNet", done["ispAS"]);
         }
     }
 }

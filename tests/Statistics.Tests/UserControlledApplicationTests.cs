@@ -44,6 +44,39 @@ namespace Statistics.Tests
         }
 
         [Fact]
+        public void AFailedAddressLookupIsAskedAgainAndAnErrorReplyLeavesTheReportingGoing()
+        {
+            var lookups = Player.Lookups(Logger);
+            Player player;
+            Backend.Server.State.CollectorDown = true;
+            try
+            {
+                player = Player.Start(typeof(UserControlledApplication.App));
+                Assert.True(player.Host.WaitFor(() => Player.Lookups(Logger) >= lookups + 2), "the failed lookup was not asked again");
+            }
+            finally
+            {
+                Backend.Server.State.CollectorDown = false;
+            }
+            var done = player.WaitForPost(Collector, Logger, "InitialInformation", "DONE");
+            Assert.Equal("127.0.0.1", done["myIp"]);
+
+            // the collector's error reply has no cap to read
+            Backend.Server.State.CollectorDown = true;
+            try
+            {
+                player.Host.Click("Pause");
+                Assert.True(player.Host.WaitFor(() => player.Posts(Logger, "/logger/logScript.php").Any(f => f["eventMessage"] == "Paused")));
+            }
+            finally
+            {
+                Backend.Server.State.CollectorDown = false;
+            }
+            player.Host.Click("Play");
+            player.WaitForPost(Collector, Logger, "PlayStateChanged", "Playing");
+        }
+
+        [Fact]
         public void ASizeChangeWithoutFullScreenIsNotReportedButFullScreenIs()
         {
             var player = Player.Start(typeof(UserControlledApplication.App));

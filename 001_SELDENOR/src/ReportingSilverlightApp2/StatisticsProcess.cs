@@ -112,10 +112,10 @@ namespace ReportingSilverlightApp2
             string getMyIpAndAS = "";
             string getAvaliableVideoBitrates = "";       
             Thread.Sleep(1000);
-            while(string.IsNullOrWhiteSpace(getMyIpAndAS) || 
+            while(!getMyIpAndAS.Contains(";") || 
                   string.IsNullOrWhiteSpace(getAvaliableVideoBitrates))
             {
-                if(string.IsNullOrWhiteSpace(getMyIpAndAS))
+                if(!getMyIpAndAS.Contains(";"))
                 {
                     getMyIpAndAS = GetMyIpAndAS();
                 }
@@ -366,6 +366,11 @@ namespace ReportingSilverlightApp2
             TrackInfo[] avaliableVideoBitrates = new TrackInfo[0];
             _smoothPlayer.Dispatcher.BeginInvoke(() =>
             {
+                if (_smoothPlayer.VideoPlaybackTrack == null)
+                {
+                    answer = "0";
+                    return;
+                }
                 avaliableVideoBitrates = _smoothPlayer.VideoPlaybackTrack.Stream.AvailableTracks.ToArray();
             });
             while(string.IsNullOrWhiteSpace(answer))
