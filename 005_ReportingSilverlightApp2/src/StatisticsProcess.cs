@@ -158,10 +158,20 @@ namespace ReportingSilverlightApp2
         #endregion
 
         #region Info thread
+        private Thread infoThread;
         private void StartInfoThread()
         {
-            Thread infoThread = new Thread(new ThreadStart(this.DoInfoThread));
-            infoThread.Start();
+            // the last info thread may still drain the queue: the new one waits for it to end, so that one posts at a time on the one web client
+            Thread lastInfoThread = this.infoThread;
+            this.infoThread = new Thread(new ThreadStart(delegate
+            {
+                if (lastInfoThread != null)
+                {
+                    lastInfoThread.Join();
+                }
+                this.DoInfoThread();
+            }));
+            this.infoThread.Start();
         }
 
         public void DoInfoThread()
@@ -199,7 +209,7 @@ namespace ReportingSilverlightApp2
                     this.eventQ.RemoveAt(0);
 
                     string playstate = toPost.playState.ToLower();
-                    if (toPost.eventName.Equals("PlayStateChanged") && (playstate.Equals("closed") || playstate.Equals("stopped") || toPost.sourceIpAndPort.Equals("127.0.0.1:80")))
+                    if (toPost.eventName.Equals("PlayStateChanged") && playstate.Equals(this._latestPlayState.ToLower()) && (playstate.Equals("closed") || playstate.Equals("stopped") || toPost.sourceIpAndPort.Equals("127.0.0.1:80")))
                     {
                         this.alive = false;
                     }
@@ -212,10 +222,20 @@ namespace ReportingSilverlightApp2
         #endregion
 
         #region Periodic  measurement thread
+        private Thread periodicThread;
         private void StartPeriodicMeasurmentThread()
         {
-            Thread infoThread = new Thread(new ThreadStart(this.DoPeriodicMeasurement));
-            infoThread.Start();
+            // the last periodic thread may still sleep out its minute: the new one waits for it to end, so that one sends each ALIVE
+            Thread lastPeriodicThread = this.periodicThread;
+            this.periodicThread = new Thread(new ThreadStart(delegate
+            {
+                if (lastPeriodicThread != null)
+                {
+                    lastPeriodicThread.Join();
+                }
+                this.DoPeriodicMeasurement();
+            }));
+            this.periodicThread.Start();
         }
 
         private void DoPeriodicMeasurement()

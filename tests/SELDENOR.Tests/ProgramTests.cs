@@ -166,6 +166,23 @@ namespace SELDENOR.Tests
         }
 
         [Fact]
+        public void AProgrammePlayedAfterAStopIsReportedWithTheOnePeriodicThread()
+        {
+            var program = Program.Start("assetId=1001", "autoPlay=true");
+            Assert.True(program.Host.WaitFor(() => (program.Text("DebugText") ?? "").StartsWith("Received ")), program.Host.Screen());
+            var clientId = program.Text("DebugText").Split(' ').Last();
+            Func<string, bool> posted = part => Backend.Server.Records.Any(r => r.Host == "collector.stats.example:23500" && r.Body.Contains(part) && r.Body.Contains(clientId));
+
+            program.Script("Stop");
+            Assert.True(program.Host.WaitFor(() => posted("eventMessage=Closed")), program.Host.Screen());
+            program.Host.Wait(500);
+            program.Script("Play", 1008);
+            Assert.True(program.Host.WaitFor(() => posted("eventMessage=Playing")), program.Host.Screen());
+            // the last periodic thread still sleeps out its minute: the restart starts no second one beside it
+            Assert.False(program.Host.WaitFor(() => posted("event=PeriodicNotification"), 2000));
+        }
+
+        [Fact]
         public void StatisticsStartAfterAFailedAddressLookupOnceAProgrammeAfterARefusedOnePlays()
         {
             Func<int> lookups = () => Backend.Server.RecordsFor("/getIpAndAS.php").Count(r => r.Host == "logging.stats.example");

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Microsoft.Web.Media.SmoothStreaming;
 using TestSupport;
@@ -81,6 +82,21 @@ namespace Statistics.Tests
         }
 
         [Fact]
+        public void APlayRightAfterAStopKeepsTheReportingGoing()
+        {
+            var player = Player.Start(typeof(ReportingSilverlightApp2.App));
+            player.WaitForPost(Collector, Logger, "InitialInformation", "DONE");
+
+            player.Host.Click("Stop");
+            player.Host.Click("Play");
+            player.WaitForPost(Collector, Logger, "PlayStateChanged", "Stopped");
+            player.WaitForPost(Collector, Logger, "PlayStateChanged", "Playing");
+            player.Host.Wait(500);
+            player.Host.Click("Full Screen");
+            player.WaitForPost(Collector, Logger, "FullScreenChanged", "True");
+        }
+
+        [Fact]
         public void AFailedAddressLookupIsAskedAgainAndTheStartIsReported()
         {
             var lookups = Player.Lookups(Logger);
@@ -102,13 +118,22 @@ namespace Statistics.Tests
         }
 
         [Fact]
-        public void SendsAliveEveryMinuteWhilePlaying()
+        public void SendsOneAliveAMinuteWhilePlayingAlsoAfterAStopAndAPlay()
         {
             var player = Player.Start(typeof(ReportingSilverlightApp2.App));
             player.WaitForPost(Collector, Logger, "InitialInformation", "DONE");
+            // a play within the minute after a stop restarts the reporting while the last periodic thread sleeps
+            player.Host.Click("Stop");
+            player.WaitForPost(Collector, Logger, "PlayStateChanged", "Stopped");
+            player.Host.Wait(500);
+            player.Host.Click("Play");
+            player.WaitForPost(Collector, Logger, "PlayStateChanged", "Playing");
+            var restarted = DateTime.UtcNow;
 
             var alive = player.WaitForPost(Collector, Logger, "PeriodicNotification", "ALIVE", 75000);
             Assert.Equal("Playing", alive["playState"]);
+            player.Host.Wait(Math.Max(0, 65000 - (int)(DateTime.UtcNow - restarted).TotalMilliseconds));
+            Assert.Single(player.Posts(Collector, "/receiveParams2.php"), f => f["event"] == "PeriodicNotification");
         }
     }
 }

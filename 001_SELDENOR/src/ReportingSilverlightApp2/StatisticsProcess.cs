@@ -181,7 +181,7 @@ namespace ReportingSilverlightApp2
                     }
                     eventQ.RemoveAt(0);
                     string playState = postInformation.playState.ToLower();
-                    if(postInformation.eventName.Equals("PlayStateChanged") && (playState.Equals("closed") || playState.Equals("stopped") || postInformation.sourceIpAndPort.Equals("127.0.0.1:80")))
+                    if(postInformation.eventName.Equals("PlayStateChanged") && playState.Equals(_latestPlayState.ToLower()) && (playState.Equals("closed") || playState.Equals("stopped") || postInformation.sourceIpAndPort.Equals("127.0.0.1:80")))
                     {
                         alive = false;
                     }
@@ -191,10 +191,20 @@ namespace ReportingSilverlightApp2
 
         private static AutoResetEvent autoEvent;
         private bool alive = true;
+        private Thread periodicThread;
         private void StartPeriodicMeasurmentThread()
         {
-            Thread thread = new Thread(new ThreadStart(DoPeriodicMeasurement));
-            thread.Start();
+            // the last periodic thread may still sleep out its minute: the new one waits for it to end, so that one sends each ALIVE
+            Thread lastPeriodicThread = periodicThread;
+            periodicThread = new Thread(new ThreadStart(() =>
+            {
+                if(lastPeriodicThread != null)
+                {
+                    lastPeriodicThread.Join();
+                }
+                DoPeriodicMeasurement();
+            }));
+            periodicThread.Start();
         }        
 
         
