@@ -6,6 +6,7 @@ using System.Threading;
 using System.Net;
 using System.Windows;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Microsoft.SilverlightMediaFramework.Core;
 
 namespace ReportingSilverlightApp
@@ -113,7 +114,7 @@ namespace ReportingSilverlightApp
                 }
                 else
                 {
-                    eventQ.Add(informationObject);
+                    lock (eventQ) eventQ.Add(informationObject);
                     autoEvent.Set();
                 }
             }
@@ -212,7 +213,7 @@ namespace ReportingSilverlightApp
             _myIp = split[0].Trim();
             _ispAS = split[1].Trim();
             _avaliableVideoBitrates = avaliableVideoBitrates;
-            _previousVideoBitrate = _videoBitrate;
+            _previousVideoBitrate = string.IsNullOrEmpty(_videoBitrate) ? "0" : _videoBitrate;
 
             RegisterEvent(false, false, true, false, false);
             _initDone = true;
@@ -231,10 +232,11 @@ namespace ReportingSilverlightApp
                 autoEvent.WaitOne();
                 while (eventQ.Count > 0)
                 {
-                    PostInformation postObject = eventQ.FirstOrDefault();
+                    PostInformation postObject;
+                    lock (eventQ) postObject = eventQ.FirstOrDefault();
                     SetDebugTextBlock(PostMyInformation("http://click.telemetry.example/receiveParams2.php", postObject));
                     PostMyInformation("http://cap.telemetry.example/logger/logScript.php", postObject);
-                    eventQ.RemoveAt(0);
+                    lock (eventQ) eventQ.RemoveAt(0);
                 }
             }
         }
@@ -258,6 +260,7 @@ namespace ReportingSilverlightApp
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void RegisterEvent(bool playStateEvent, bool bitrateEvent, bool initialInfo, bool periodic, bool fullScreen)
         {
             if (playStateEvent)
@@ -479,12 +482,14 @@ namespace ReportingSilverlightApp
         {
             if (type.Equals("get"))
             {
+                _myClient.DownloadStringCompleted -= new DownloadStringCompletedEventHandler(svcDownloadCompleted);
                 _myClient.DownloadStringCompleted += new DownloadStringCompletedEventHandler(svcDownloadCompleted);
                 _myClient.DownloadStringAsync(new Uri(url));
             }
 
             if (type.Equals("post"))
             {
+                _myClient.UploadStringCompleted -= new UploadStringCompletedEventHandler(svcUploadCompleted);
                 _myClient.UploadStringCompleted += new UploadStringCompletedEventHandler(svcUploadCompleted);
                 _myClient.UploadStringAsync(new Uri(url), "POST", postMessage);
             }

@@ -8,6 +8,7 @@ using System.Windows.Browser;
 using System.Threading;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace ReportingSilverlightApp2
 {
@@ -149,7 +150,7 @@ namespace ReportingSilverlightApp2
             this._myIp = toSplit[0].Trim();
             this._ispAS = toSplit[1].Trim();
             this._avaliableVideoBitrates = avaliableBitrates;
-            this._previousVideoBitrate = this._videoBitrate;
+            this._previousVideoBitrate = string.IsNullOrEmpty(this._videoBitrate) ? "0" : this._videoBitrate;
             this._latestPlayState = this.GetPlayState();
             RegisterEvent(false, false, true, false, false);
             _initDone = true;
@@ -187,7 +188,8 @@ namespace ReportingSilverlightApp2
                 #region waitForClickSignal
                 while (this.eventQ.Count > 0)
                 {
-                    PostInformation toPost = this.eventQ.FirstOrDefault();
+                    PostInformation toPost;
+                    lock (this.eventQ) toPost = this.eventQ.FirstOrDefault();
                     string resultClick = PostMyInformation("http://collector.example:23500/receiveParams2.php", toPost);
                     if (resultClick.StartsWith("System"))
                     {
@@ -206,7 +208,7 @@ namespace ReportingSilverlightApp2
                         _myClient = new WebClient();
                     }
 
-                    this.eventQ.RemoveAt(0);
+                    lock (this.eventQ) this.eventQ.RemoveAt(0);
 
                     string playstate = toPost.playState.ToLower();
                     if (toPost.eventName.Equals("PlayStateChanged") && playstate.Equals(this._latestPlayState.ToLower()) && (playstate.Equals("closed") || playstate.Equals("stopped") || toPost.sourceIpAndPort.Equals("127.0.0.1:80")))
@@ -286,12 +288,13 @@ namespace ReportingSilverlightApp2
                 this.informationObject.sourceIpAndPort = sourceIpAndPort;
                 if (this.eventQ.Count <= 1000)
                 {
-                    this.eventQ.Add(this.informationObject);
+                    lock (this.eventQ) this.eventQ.Add(this.informationObject);
                     StatisticsProcess.autoEvent.Set();
                 }
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void RegisterEvent(bool playStateEvent, bool bitrateEvent, bool initialInfo, bool periodic, bool fullScreen)
         {
             if (playStateEvent)
@@ -520,10 +523,12 @@ namespace ReportingSilverlightApp2
         private void SendHttpMessage(string url, string type, string postMessage)
         {
             if (type.Equals("get")) {
+                _myClient.DownloadStringCompleted -= new DownloadStringCompletedEventHandler(svcDownloadCompleted);
                 _myClient.DownloadStringCompleted += new DownloadStringCompletedEventHandler(svcDownloadCompleted);
                 _myClient.DownloadStringAsync(new Uri(url));
             }
             if (type.Equals("post")) {
+                _myClient.UploadStringCompleted -= new UploadStringCompletedEventHandler(svcUploadCompleted);
                 _myClient.UploadStringCompleted += new UploadStringCompletedEventHandler(svcUploadCompleted);
                 _myClient.UploadStringAsync(new Uri(url), "POST", postMessage);
             }

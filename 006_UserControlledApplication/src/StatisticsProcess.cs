@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -159,7 +160,7 @@ namespace UserControlledApplication
             _avaliableVideoBitrates = tempBitRate;
 
 
-            _previousVideoBitrate = _videoBitrate;
+            _previousVideoBitrate = String.IsNullOrEmpty(_videoBitrate) ? "0" : _videoBitrate;
             
 
             RegisterEvent(false, false, true, false, false);
@@ -180,7 +181,8 @@ namespace UserControlledApplication
 
                     while (eventQ.Count > 0) {
 
-                        PostInformation info = eventQ.FirstOrDefault();
+                        PostInformation info;
+                        lock (eventQ) info = eventQ.FirstOrDefault();
 
                         string postReturned = PostMyInformation(PostCore + "receiveParams2.php", info);
                         SetDebugTextBlock(postReturned);
@@ -194,7 +196,7 @@ namespace UserControlledApplication
 
                         SetDebugTextBlock(parseReturned);
                         string postResult = PostMyInformation(LogPath, info);
-                        eventQ.RemoveAt(0);
+                        lock (eventQ) eventQ.RemoveAt(0);
 
                     }
                 }
@@ -216,6 +218,7 @@ namespace UserControlledApplication
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void RegisterEvent(bool playStateEvent, bool bitrateEvent, bool initialInfo, bool periodic, bool fullScreen)
         {
             if (playStateEvent )
@@ -438,10 +441,12 @@ namespace UserControlledApplication
 
         private void SendHttpMessage(String url, String type, String postMessage) {
             if (type.Equals("get")) {
+                _myClient.DownloadStringCompleted -= new DownloadStringCompletedEventHandler(svcDownloadCompleted);
                 _myClient.DownloadStringCompleted += new DownloadStringCompletedEventHandler(svcDownloadCompleted);
                 _myClient.DownloadStringAsync(new Uri(url));
             }
             if (type.Equals("post")) {
+                _myClient.UploadStringCompleted -= new UploadStringCompletedEventHandler(svcUploadCompleted);
                 _myClient.UploadStringCompleted += new UploadStringCompletedEventHandler(svcUploadCompleted);
                 _myClient.UploadStringAsync(new Uri(url), "POST", postMessage);
             }
@@ -500,7 +505,7 @@ namespace UserControlledApplication
                 }
                 else {
 
-                    eventQ.Add(this.informationObject);
+                    lock (eventQ) eventQ.Add(this.informationObject);
                     StatisticsProcess.autoEvent.Set();
                 }
             }

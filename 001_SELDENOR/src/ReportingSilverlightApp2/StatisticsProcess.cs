@@ -6,6 +6,7 @@ using Microsoft.Web.Media.SmoothStreaming;
 using System.Threading;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace ReportingSilverlightApp2
 {
@@ -133,7 +134,7 @@ namespace ReportingSilverlightApp2
             _myIp = answerArray[0].Trim();
             _ispAS = answerArray[1].Trim();
             _avaliableVideoBitrates = getAvaliableVideoBitrates;
-            _previousVideoBitrate = _videoBitrate;
+            _previousVideoBitrate = string.IsNullOrEmpty(_videoBitrate) ? "0" : _videoBitrate;
             _latestPlayState = GetPlayState();
             RegisterEvent(false, false, true, false, false);
             _initDone = true;
@@ -162,7 +163,8 @@ namespace ReportingSilverlightApp2
                 autoEvent.WaitOne();
                 while(eventQ.Count > 0)
                 {
-                    PostInformation postInformation = eventQ.FirstOrDefault();
+                    PostInformation postInformation;
+                    lock(eventQ) postInformation = eventQ.FirstOrDefault();
                     string answer = PostMyInformation("http://collector.stats.example:23500/receiveParams2.php", postInformation);
                     if(answer.StartsWith("System"))
                     {
@@ -179,7 +181,7 @@ namespace ReportingSilverlightApp2
                     {
                         _myClient = new WebClient();
                     }
-                    eventQ.RemoveAt(0);
+                    lock(eventQ) eventQ.RemoveAt(0);
                     string playState = postInformation.playState.ToLower();
                     if(postInformation.eventName.Equals("PlayStateChanged") && playState.Equals(_latestPlayState.ToLower()) && (playState.Equals("closed") || playState.Equals("stopped") || postInformation.sourceIpAndPort.Equals("127.0.0.1:80")))
                     {
@@ -263,11 +265,12 @@ namespace ReportingSilverlightApp2
                 {
                     return;
                 }
-                eventQ.Add(informationObject);
+                lock(eventQ) eventQ.Add(informationObject);
                 autoEvent.Set();
             }
         }
         
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void RegisterEvent(bool playStateEvent, bool bitrateEvent, bool initialInfo, bool periodic, bool fullScreen)
         {
             if(playStateEvent)
@@ -497,11 +500,13 @@ namespace ReportingSilverlightApp2
         {
             if (type.Equals("get"))
             {
+                _myClient.DownloadStringCompleted -= svcDownloadCompleted;
                 _myClient.DownloadStringCompleted += svcDownloadCompleted;
                 _myClient.DownloadStringAsync(new Uri(url));
             }
             if (type.Equals("post"))
             {
+                _myClient.UploadStringCompleted -= svcUploadCompleted;
                 _myClient.UploadStringCompleted += svcUploadCompleted;
                 _myClient.UploadStringAsync(new Uri(url), "POST", postMessage);
             }
