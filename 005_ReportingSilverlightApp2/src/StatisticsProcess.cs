@@ -8,6 +8,7 @@ using System.Windows.Browser;
 using System.Threading;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace ReportingSilverlightApp2
 {
@@ -130,9 +131,9 @@ namespace ReportingSilverlightApp2
 
             Thread.Sleep(1000);
 
-            while (string.IsNullOrWhiteSpace(myIpAndAS) || string.IsNullOrWhiteSpace(avaliableBitrates))
+            while (!myIpAndAS.Contains(";") || string.IsNullOrWhiteSpace(avaliableBitrates))
             {
-                if (string.IsNullOrWhiteSpace(myIpAndAS))
+                if (!myIpAndAS.Contains(";"))
                 {
                     myIpAndAS = GetMyIpAndAS();
                 }
@@ -149,7 +150,7 @@ namespace ReportingSilverlightApp2
             this._myIp = toSplit[0].Trim();
             this._ispAS = toSplit[1].Trim();
             this._avaliableVideoBitrates = avaliableBitrates;
-            this._previousVideoBitrate = this._videoBitrate;
+            this._previousVideoBitrate = string.IsNullOrEmpty(this._videoBitrate) ? "0" : this._videoBitrate;
             this._latestPlayState = this.GetPlayState();
             RegisterEvent(false, false, true, false, false);
             _initDone = true;
@@ -158,10 +159,20 @@ namespace ReportingSilverlightApp2
         #endregion
 
         #region Info thread
+        private Thread infoThread;
         private void StartInfoThread()
         {
-            Thread infoThread = new Thread(new ThreadStart(this.DoInfoThread));
-            infoThread.Start();
+            // the last info thread may still drain the queue: the new one waits for it to end, so that one posts at a time on the one web client
+            Thread lastInfoThread = this.infoThread;
+            this.infoThread = new Thread(new ThreadStart(delegate
+            {
+                if (lastInfoThread != null)
+                {
+                    lastInfoThread.Join();
+                }
+                this.DoInfoThread();
+            }));
+            this.infoThread.Start();
         }
 
         public void DoInfoThread()
@@ -177,7 +188,8 @@ namespace ReportingSilverlightApp2
                 #region waitForClickSignal
                 while (this.eventQ.Count > 0)
                 {
-                    PostInformation toPost = this.eventQ.FirstOrDefault();
+                    PostInformation toPost;
+                    lock (this.eventQ) toPost = this.eventQ.FirstOrDefault();
                     string resultClick = PostMyInformation("http://collector.example:23500/receiveParams2.php", toPost);
                     if (resultClick.StartsWith("System"))
                     {
@@ -196,10 +208,10 @@ namespace ReportingSilverlightApp2
                         _myClient = new WebClient();
                     }
 
-                    this.eventQ.RemoveAt(0);
+                    lock (this.eventQ) this.eventQ.RemoveAt(0);
 
                     string playstate = toPost.playState.ToLower();
-                    if (toPost.eventName.Equals("PlayStateChanged") && (playstate.Equals("closed") || playstate.Equals("stopped") || toPost.sourceIpAndPort.Equals("127.0.0.1:80")))
+                    if (toPost.eventName.Equals("PlayStateChanged") && playstate.Equals(this._latestPlayState.ToLower()) && (playstate.Equals("closed") || playstate.Equals("stopped") || toPost.sourceIpAndPort.Equals("127.0.0.1:80")))
                     {
                         this.alive = false;
                     }
@@ -212,10 +224,20 @@ namespace ReportingSilverlightApp2
         #endregion
 
         #region Periodic  measurement thread
+        private Thread periodicThread;
         private void StartPeriodicMeasurmentThread()
         {
-            Thread infoThread = new Thread(new ThreadStart(this.DoPeriodicMeasurement));
-            infoThread.Start();
+            // the last periodic thread may still sleep out its minute: the new one waits for it to end, so that one sends each ALIVE
+            Thread lastPeriodicThread = this.periodicThread;
+            this.periodicThread = new Thread(new ThreadStart(delegate
+            {
+                if (lastPeriodicThread != null)
+                {
+                    lastPeriodicThread.Join();
+                }
+                this.DoPeriodicMeasurement();
+            }));
+            this.periodicThread.Start();
         }
 
         private void DoPeriodicMeasurement()
@@ -266,12 +288,13 @@ namespace ReportingSilverlightApp2
                 this.informationObject.sourceIpAndPort = sourceIpAndPort;
                 if (this.eventQ.Count <= 1000)
                 {
-                    this.eventQ.Add(this.informationObject);
+                    lock (this.eventQ) this.eventQ.Add(this.informationObject);
                     StatisticsProcess.autoEvent.Set();
                 }
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void RegisterEvent(bool playStateEvent, bool bitrateEvent, bool initialInfo, bool periodic, bool fullScreen)
         {
             if (playStateEvent)
@@ -420,6 +443,11 @@ namespace ReportingSilverlightApp2
             int i;
             TrackInfo[] trackInfoArray = new TrackInfo[0];
             this._smoothPlayer.Dispatcher.BeginInvoke(delegate {
+                if (this._smoothPlayer.VideoPlaybackTrack == null)
+                {
+                    result = "0";
+                    return;
+                }
                 trackInfoArray = this._smoothPlayer.VideoPlaybackTrack.Stream.AvailableTracks.ToArray();
             });
             while(string.IsNullOrWhiteSpace(result))
@@ -495,10 +523,12 @@ namespace ReportingSilverlightApp2
         private void SendHttpMessage(string url, string type, string postMessage)
         {
             if (type.Equals("get")) {
+                _myClient.DownloadStringCompleted -= new DownloadStringCompletedEventHandler(svcDownloadCompleted);
                 _myClient.DownloadStringCompleted += new DownloadStringCompletedEventHandler(svcDownloadCompleted);
                 _myClient.DownloadStringAsync(new Uri(url));
             }
             if (type.Equals("post")) {
+                _myClient.UploadStringCompleted -= new UploadStringCompletedEventHandler(svcUploadCompleted);
                 _myClient.UploadStringCompleted += new UploadStringCompletedEventHandler(svcUploadCompleted);
                 _myClient.UploadStringAsync(new Uri(url), "POST", postMessage);
             }

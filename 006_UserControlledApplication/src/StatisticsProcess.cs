@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -137,9 +138,9 @@ namespace UserControlledApplication
             String tempBitRate = "";
 
             Thread.Sleep(1000);
-            while (String.IsNullOrWhiteSpace(tempMyIpAndAS) || String.IsNullOrWhiteSpace(tempBitRate)) {
+            while (!tempMyIpAndAS.Contains(";") || String.IsNullOrWhiteSpace(tempBitRate)) {
                 
-                if (String.IsNullOrWhiteSpace(tempMyIpAndAS)) {
+                if (!tempMyIpAndAS.Contains(";")) {
                     tempMyIpAndAS = GetMyIpAndAS();
                 }
                 
@@ -159,7 +160,7 @@ namespace UserControlledApplication
             _avaliableVideoBitrates = tempBitRate;
 
 
-            _previousVideoBitrate = _videoBitrate;
+            _previousVideoBitrate = String.IsNullOrEmpty(_videoBitrate) ? "0" : _videoBitrate;
             
 
             RegisterEvent(false, false, true, false, false);
@@ -180,20 +181,22 @@ namespace UserControlledApplication
 
                     while (eventQ.Count > 0) {
 
-                        PostInformation info = eventQ.FirstOrDefault();
+                        PostInformation info;
+                        lock (eventQ) info = eventQ.FirstOrDefault();
 
                         string postReturned = PostMyInformation(PostCore + "receiveParams2.php", info);
                         SetDebugTextBlock(postReturned);
 
                         string parseReturned = postReturned.Substring(postReturned.LastIndexOf('=') + 1);
-                        ulong userPreferredRateLong = ulong.Parse(parseReturned);
+                        ulong userPreferredRateLong;
+                        ulong.TryParse(parseReturned, out userPreferredRateLong);
                         if (userPreferredRateLong != 0) {
                             _uiView.Dispatcher.BeginInvoke(() => setAllowedTrackFromBitrate(userPreferredRateLong));
                         }
 
                         SetDebugTextBlock(parseReturned);
                         string postResult = PostMyInformation(LogPath, info);
-                        eventQ.RemoveAt(0);
+                        lock (eventQ) eventQ.RemoveAt(0);
 
                     }
                 }
@@ -215,6 +218,7 @@ namespace UserControlledApplication
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void RegisterEvent(bool playStateEvent, bool bitrateEvent, bool initialInfo, bool periodic, bool fullScreen)
         {
             if (playStateEvent )
@@ -333,6 +337,10 @@ namespace UserControlledApplication
             TrackInfo[] infos = new TrackInfo[0];
             
             _smoothPlayer.Dispatcher.BeginInvoke(() => {
+                if (_smoothPlayer.VideoPlaybackTrack == null) {
+                    result = "0";
+                    return;
+                }
                 infos =_smoothPlayer.VideoPlaybackTrack.Stream.AvailableTracks.ToArray();
             });
 
@@ -346,7 +354,7 @@ namespace UserControlledApplication
                         result = result + infos[infos.Count() - 1].Bitrate;
                     }
                     else { //If only one result is returned, there are no alternatives. Start downloading that.
-                        result = "0";
+                        result = infos[0].Bitrate.ToString();
                     }
                 }
                 Thread.Sleep(5);
@@ -433,10 +441,12 @@ namespace UserControlledApplication
 
         private void SendHttpMessage(String url, String type, String postMessage) {
             if (type.Equals("get")) {
+                _myClient.DownloadStringCompleted -= new DownloadStringCompletedEventHandler(svcDownloadCompleted);
                 _myClient.DownloadStringCompleted += new DownloadStringCompletedEventHandler(svcDownloadCompleted);
                 _myClient.DownloadStringAsync(new Uri(url));
             }
             if (type.Equals("post")) {
+                _myClient.UploadStringCompleted -= new UploadStringCompletedEventHandler(svcUploadCompleted);
                 _myClient.UploadStringCompleted += new UploadStringCompletedEventHandler(svcUploadCompleted);
                 _myClient.UploadStringAsync(new Uri(url), "POST", postMessage);
             }
@@ -495,7 +505,7 @@ namespace UserControlledApplication
                 }
                 else {
 
-                    eventQ.Add(this.informationObject);
+                    lock (eventQ) eventQ.Add(this.informationObject);
                     StatisticsProcess.autoEvent.Set();
                 }
             }
