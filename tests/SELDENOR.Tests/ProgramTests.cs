@@ -282,6 +282,16 @@ namespace SELDENOR.Tests
             Assert.True(program.Host.WaitFor(() => updates().Count(u => u == updated("User", "LOGGED_IN")) == 2), program.Calls);
             program.Script("FetchCurrentUser");
             Assert.Equal(updated("User", "USER_AVAILABLE"), updates().Last());
+            // a logout whose request fails leaves the user signed in
+            var logout = Settings.Global.GetDataSource("LogoutService");
+            var logoutUrl = logout.Url;
+            logout.Url = new Uri("http://webtv.example/no-such-logout.do");
+            program.Script("Logout");
+            Assert.True(program.Host.WaitFor(() => Backend.Server.Records.Any(r => r.Path == "/no-such-logout.do")), program.Calls);
+            program.Host.Wait(500);
+            program.Script("FetchCurrentUser");
+            Assert.Equal(updated("User", "USER_AVAILABLE"), updates().Last());
+            logout.Url = logoutUrl;
             program.Script("Logout");
             Assert.True(program.Host.WaitFor(() => updates().Contains(updated("null", "LOGGED_OUT"))), program.Calls);
             program.Script("FetchCurrentUser");

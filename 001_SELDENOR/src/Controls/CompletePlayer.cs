@@ -342,8 +342,11 @@ namespace SELDENOR.Controls
         void userAuthentication_UserLoggedOut(object sender, SimpleEventArgs<bool> e)
         {
             hideLoginView();
-            Obnoria.Data.User.Global = null;
-            OnUserAuthenticationUpdated(null, AuthenticationStatus.LOGGED_OUT);
+            if (e.Result)
+            {
+                Obnoria.Data.User.Global = null;
+                OnUserAuthenticationUpdated(null, AuthenticationStatus.LOGGED_OUT);
+            }
         }
 
         void userAuthentication_UserAuthenticated(object sender, SimpleEventArgs<Obnoria.Data.User> e)
