@@ -70,13 +70,14 @@ namespace BrariNo
 							doneHandler (evt.Error, null);
 							return;
 						}
-						// the stream stays open until readResponse has read it to its end
-						Stream stream = (Stream) evt.Result;
-						try {
-							readResponse (stream);
-						} catch (System.Exception e) {
-							stream.Dispose ();
-							doneHandler (e, null);
+						Stream stream = (Stream) evt.Result; // open until readResponse has read it to its end
+						{
+							try {
+								readResponse (stream);
+							} catch (System.Exception e) {
+								stream.Dispose ();
+								doneHandler (e, null);
+							}
 						}
 					}, "DataLoader.GET");
 				};
@@ -100,34 +101,35 @@ namespace BrariNo
 				_req.Method = "POST";
 				_req.BeginGetRequestStream((reqStreamResult) => {
 					try {
-						// closed once the write has ended
-						Stream outStream = _req.EndGetRequestStream(reqStreamResult);
-						outStream.BeginWrite (data, 0, data.Length, delegate(IAsyncResult writeResult) {
-							Utils.RunProtected(delegate {
-								try {
-									if(_req == null) {
-										return;
-									}
-									outStream.EndWrite (writeResult);
-									outStream.Close ();
-									_req.BeginGetResponse ((rspStreamResult) => {
-										Utils.RunProtected(delegate {
-											try {
-												if(_req == null) {
-													return;
+						Stream outStream = _req.EndGetRequestStream(reqStreamResult); // closed once the write has ended
+						{
+							outStream.BeginWrite (data, 0, data.Length, delegate(IAsyncResult writeResult) {
+								Utils.RunProtected(delegate {
+									try {
+										if(_req == null) {
+											return;
+										}
+										outStream.EndWrite (writeResult);
+										outStream.Close ();
+										_req.BeginGetResponse ((rspStreamResult) => {
+											Utils.RunProtected(delegate {
+												try {
+													if(_req == null) {
+														return;
+													}
+													var rspResult = _req.EndGetResponse(rspStreamResult);
+													readResponse(rspResult.GetResponseStream());
+												} catch (Exception e) {
+													doneHandler (e, null);
 												}
-												var rspResult = _req.EndGetResponse(rspStreamResult);
-												readResponse(rspResult.GetResponseStream());
-											} catch (Exception e) {
-												doneHandler (e, null);
-											}
-										}, "DataLoader.POST GetResponse");
-									}, null);
-								} catch (Exception e) {
-									doneHandler (e, null);
-								}
-							}, "DataLoader.POST.BeginWrite");
-						}, null);
+											}, "DataLoader.POST GetResponse");
+										}, null);
+									} catch (Exception e) {
+										doneHandler (e, null);
+									}
+								}, "DataLoader.POST.BeginWrite");
+							}, null);
+						}
 					} catch(Exception e) {
 						doneHandler (e, null);
 					}
