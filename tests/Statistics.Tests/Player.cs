@@ -55,9 +55,26 @@ namespace Statistics.Tests
         }
 
         /// <summary>The address lookups the stand-in server has had on that host.</summary>
-        public static int Lookups(string host)
+        static int Lookups(string host)
         {
             return Backend.Server.RecordsFor("/getIpAndAS.php").Count(r => r.Host == host);
+        }
+
+        /// <summary>Starts the program while its address lookup (on that host) fails, until it has asked twice.</summary>
+        public static Player StartWhileTheLookupFails(Type app, string lookupHost)
+        {
+            var lookups = Lookups(lookupHost);
+            Backend.Server.State.CollectorDown = true;
+            try
+            {
+                var player = Start(app);
+                Assert.True(player.Host.WaitFor(() => Lookups(lookupHost) >= lookups + 2), "the failed lookup was not asked again");
+                return player;
+            }
+            finally
+            {
+                Backend.Server.State.CollectorDown = false;
+            }
         }
 
         /// <summary>Waits for a post of that event and message to reach both the collector and the logger.</summary>

@@ -99,18 +99,7 @@ namespace Statistics.Tests
         [Fact]
         public void AFailedAddressLookupIsAskedAgainAndTheStartIsReported()
         {
-            var lookups = Player.Lookups(Logger);
-            Player player;
-            Backend.Server.State.CollectorDown = true;
-            try
-            {
-                player = Player.Start(typeof(ReportingSilverlightApp2.App));
-                Assert.True(player.Host.WaitFor(() => Player.Lookups(Logger) >= lookups + 2), "the failed lookup was not asked again");
-            }
-            finally
-            {
-                Backend.Server.State.CollectorDown = false;
-            }
+            var player = Player.StartWhileTheLookupFails(typeof(ReportingSilverlightApp2.App), Logger);
 
             var done = player.WaitForPost(Collector, Logger, "InitialInformation", "DONE");
             Assert.Equal("127.0.0.1", done["myIp"]);

@@ -1,4 +1,3 @@
-using TestSupport;
 using Xunit;
 
 namespace Statistics.Tests
@@ -29,18 +28,7 @@ namespace Statistics.Tests
         [Fact]
         public void AFailedAddressLookupIsAskedAgainAndTheStartIsReported()
         {
-            var lookups = Player.Lookups("cap.telemetry.example");
-            Player player;
-            Backend.Server.State.CollectorDown = true;
-            try
-            {
-                player = Player.Start(typeof(ReportingSilverlightApp.App));
-                Assert.True(player.Host.WaitFor(() => Player.Lookups("cap.telemetry.example") >= lookups + 2), "the failed lookup was not asked again");
-            }
-            finally
-            {
-                Backend.Server.State.CollectorDown = false;
-            }
+            var player = Player.StartWhileTheLookupFails(typeof(ReportingSilverlightApp.App), "cap.telemetry.example");
 
             var done = player.WaitForPost("click.telemetry.example", "cap.telemetry.example", "InitialInformation", "DONE");
             Assert.Equal("127.0.0.1", done["myIp"]);

@@ -46,18 +46,7 @@ namespace Statistics.Tests
         [Fact]
         public void AFailedAddressLookupIsAskedAgainAndAnErrorReplyLeavesTheReportingGoing()
         {
-            var lookups = Player.Lookups(Logger);
-            Player player;
-            Backend.Server.State.CollectorDown = true;
-            try
-            {
-                player = Player.Start(typeof(UserControlledApplication.App));
-                Assert.True(player.Host.WaitFor(() => Player.Lookups(Logger) >= lookups + 2), "the failed lookup was not asked again");
-            }
-            finally
-            {
-                Backend.Server.State.CollectorDown = false;
-            }
+            var player = Player.StartWhileTheLookupFails(typeof(UserControlledApplication.App), Logger);
             var done = player.WaitForPost(Collector, Logger, "InitialInformation", "DONE");
             Assert.Equal("127.0.0.1", done["myIp"]);
 
