@@ -163,16 +163,22 @@ namespace ReportingSilverlightApp2
         private void StartInfoThread()
         {
             // the last info thread may still drain the queue: the new one waits for it to end, so that one posts at a time on the one web client
-            Thread lastInfoThread = this.infoThread;
-            this.infoThread = new Thread(new ThreadStart(delegate
+            this.infoThread = StartAfter(this.infoThread, this.DoInfoThread);
+        }
+
+        // starts the work on a new thread that first waits for the last one to end
+        private static Thread StartAfter(Thread lastThread, ThreadStart work)
+        {
+            Thread thread = new Thread(new ThreadStart(delegate
             {
-                if (lastInfoThread != null)
+                if (lastThread != null)
                 {
-                    lastInfoThread.Join();
+                    lastThread.Join();
                 }
-                this.DoInfoThread();
+                work();
             }));
-            this.infoThread.Start();
+            thread.Start();
+            return thread;
         }
 
         public void DoInfoThread()
@@ -228,16 +234,7 @@ namespace ReportingSilverlightApp2
         private void StartPeriodicMeasurmentThread()
         {
             // the last periodic thread may still sleep out its minute: the new one waits for it to end, so that one sends each ALIVE
-            Thread lastPeriodicThread = this.periodicThread;
-            this.periodicThread = new Thread(new ThreadStart(delegate
-            {
-                if (lastPeriodicThread != null)
-                {
-                    lastPeriodicThread.Join();
-                }
-                this.DoPeriodicMeasurement();
-            }));
-            this.periodicThread.Start();
+            this.periodicThread = StartAfter(this.periodicThread, this.DoPeriodicMeasurement);
         }
 
         private void DoPeriodicMeasurement()

@@ -145,16 +145,22 @@ namespace ReportingSilverlightApp2
         private void StartInfoThread()
         {
             // the last info thread may still drain the queue: the new one waits for it to end, so that one posts at a time on the one web client
-            Thread lastInfoThread = infoThread;
-            infoThread = new Thread(new ThreadStart(() =>
+            infoThread = StartAfter(infoThread, DoInfoThread);
+        }
+
+        // starts the work on a new thread that first waits for the last one to end
+        private static Thread StartAfter(Thread lastThread, ThreadStart work)
+        {
+            Thread thread = new Thread(new ThreadStart(() =>
             {
-                if(lastInfoThread != null)
+                if(lastThread != null)
                 {
-                    lastInfoThread.Join();
+                    lastThread.Join();
                 }
-                DoInfoThread();
+                work();
             }));
-            infoThread.Start();
+            thread.Start();
+            return thread;
         }
         public void DoInfoThread()
         {
@@ -197,16 +203,7 @@ namespace ReportingSilverlightApp2
         private void StartPeriodicMeasurmentThread()
         {
             // the last periodic thread may still sleep out its minute: the new one waits for it to end, so that one sends each ALIVE
-            Thread lastPeriodicThread = periodicThread;
-            periodicThread = new Thread(new ThreadStart(() =>
-            {
-                if(lastPeriodicThread != null)
-                {
-                    lastPeriodicThread.Join();
-                }
-                DoPeriodicMeasurement();
-            }));
-            periodicThread.Start();
+            periodicThread = StartAfter(periodicThread, DoPeriodicMeasurement);
         }        
 
         
