@@ -20,23 +20,10 @@ namespace SELDENOR.Tests
     /// <summary>A13–A19: the access flow in the running player: login, resend password, products, registration, payment, navigation.</summary>
     public class AccessTests
     {
-        /// <summary>The program started with nobody signed in, on the server or in the player.</summary>
-        static Program SignedOut(params string[] initParams)
-        {
-            return SignedOutAt(null, initParams);
-        }
-
-        static Program SignedOutAt(Size? size, params string[] initParams)
-        {
-            Backend.Server.State.Logout();
-            User.Global = null;
-            return Program.StartAt(size, initParams);
-        }
-
         /// <summary>The program, with ola signed in by page script, playing the asset that needs a subscription.</summary>
         static Program PlayingTheSubscriptionAsset(string referrer = "")
         {
-            var program = SignedOut();
+            var program = Program.SignedOut();
             Assert.True(program.WaitForCall("PlayerLoaded"), program.Calls);
             Assert.True(program.Host.WaitFor(() => Settings.Global != null));
             program.Host.Ui(() => SELDENOR.Player.Model.Settings.GetDefault(referrer));
@@ -50,7 +37,7 @@ namespace SELDENOR.Tests
         /// <summary>The program with nobody signed in, showing the login page script's AuthenticateUser asked for; updates gets each UserAuthenticationUpdated.</summary>
         static Program LoginAskedByPageScript(List<string> updates)
         {
-            var program = SignedOut();
+            var program = Program.SignedOut();
             Assert.True(program.WaitForCall("PlayerLoaded"), program.Calls);
             Assert.True(program.Host.WaitFor(() => Settings.Global != null));
             program.Host.Ui(() => program.Player.UserAuthenticationUpdated += (s, e) => updates.Add(e.Message));
@@ -67,7 +54,7 @@ namespace SELDENOR.Tests
         [Fact]
         public void PlayingAnAssetThatNeedsLoginShowsTheLoginWhichChecksAndResumesPlayback()
         {
-            var program = SignedOut("assetId=1002", "autoPlay=true");
+            var program = Program.SignedOut("assetId=1002", "autoPlay=true");
 
             Assert.True(program.Host.WaitFor(() => program.Shows("LoginButton")), program.Host.Screen());
             Assert.False(program.Shows("LoginButtonMini"));
@@ -96,7 +83,7 @@ namespace SELDENOR.Tests
         [Fact]
         public void TheLoginShownAgainHasItsPasswordClearedAsWellAsItsName()
         {
-            var program = SignedOut("assetId=1002", "autoPlay=true");
+            var program = Program.SignedOut("assetId=1002", "autoPlay=true");
             Assert.True(program.Host.WaitFor(() => program.Shows("LoginButton")), program.Host.Screen());
             program.Host.Type("LoginNameBox", "ola");
             program.Host.Type("PasswordElement", "feil");
@@ -109,7 +96,7 @@ namespace SELDENOR.Tests
         [Fact]
         public void AtASmallSizeTheLoginShowsItsMiniPanelWhichLogsInAndPlays()
         {
-            var program = SignedOutAt(new Size(480, 270), "assetId=1002", "autoPlay=true");
+            var program = Program.SignedOutAt(new Size(480, 270), "assetId=1002", "autoPlay=true");
 
             Assert.True(program.Host.WaitFor(() => program.Shows("LoginButtonMini")), program.Host.Screen());
             Assert.False(program.Shows("LoginButton"));
@@ -125,7 +112,7 @@ namespace SELDENOR.Tests
         [Fact]
         public void ResendPasswordChecksTheAddressPostsItAndShowsTheReceipt()
         {
-            var program = SignedOut("assetId=1002", "autoPlay=true");
+            var program = Program.SignedOut("assetId=1002", "autoPlay=true");
             Assert.True(program.Host.WaitFor(() => program.Shows("LoginButton")), program.Host.Screen());
 
             program.Host.Click("Glemt passord?");
@@ -179,7 +166,7 @@ namespace SELDENOR.Tests
         [Fact]
         public void ANewUserFillsTheRegistrationFormFieldByFieldThenGoesOnToPayment()
         {
-            var program = SignedOut("assetId=1002", "autoPlay=true");
+            var program = Program.SignedOut("assetId=1002", "autoPlay=true");
             Assert.True(program.Host.WaitFor(() => program.Shows("LoginButton")), program.Host.Screen());
             program.Host.Click("Ny bruker");
             Assert.True(program.Host.WaitFor(() => program.Shows("Obnoria Gull")), program.Host.Screen());
@@ -282,7 +269,7 @@ namespace SELDENOR.Tests
         [Fact]
         public void TheRoadmapFollowsTheStepsAndBackAndCloseWork()
         {
-            var program = SignedOut("assetId=1002", "autoPlay=true");
+            var program = Program.SignedOut("assetId=1002", "autoPlay=true");
             Assert.True(program.Host.WaitFor(() => program.Shows("LoginButton")), program.Host.Screen());
             Assert.True(StepIs(program, "WelcomeButton"));
 

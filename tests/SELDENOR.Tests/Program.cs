@@ -36,6 +36,19 @@ namespace SELDENOR.Tests
             return last = new Program { Host = PluginHost.Start(typeof(SELDENOR.App), parameters, page) };
         }
 
+        /// <summary>The program started with nobody signed in, on the server or in the player.</summary>
+        public static Program SignedOut(params string[] initParams)
+        {
+            return SignedOutAt(null, initParams);
+        }
+
+        public static Program SignedOutAt(System.Windows.Size? size, params string[] initParams)
+        {
+            Backend.Server.State.Logout();
+            Obnoria.Data.User.Global = null;
+            return StartAt(size, initParams);
+        }
+
         /// <summary>
         /// The players' statistics share one web client and one signal per process (the plug-in runs one
         /// player, and its statistics end with its page): the last player's statistics stop following its

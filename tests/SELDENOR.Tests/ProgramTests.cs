@@ -114,9 +114,7 @@ namespace SELDENOR.Tests
         [Fact]
         public void AHandlerThePageAddsAfterTheSettingsHearsTheLoginRequest()
         {
-            Backend.Server.State.Logout();
-            User.Global = null;
-            var program = Program.Start();
+            var program = Program.SignedOut();
             Assert.True(program.WaitForCall("PlayerLoaded"), program.Calls);
             Assert.True(program.Host.WaitFor(() => Settings.Global != null));
             var asked = new List<int>();
@@ -266,9 +264,7 @@ namespace SELDENOR.Tests
         [Fact]
         public void PageScriptSignsInAndOutAndAsksForTheUser()
         {
-            Backend.Server.State.Logout();
-            User.Global = null;
-            var program = Program.Start();
+            var program = Program.SignedOut();
             Assert.True(program.WaitForCall("PlayerLoaded"), program.Calls);
             Assert.True(program.Host.WaitFor(() => Settings.Global != null));
             Func<string, string, string> updated = (data, message) => "Player.UserAuthenticationUpdated(CompletePlayer, {Data: " + data + ", Message: \"" + message + "\"})";
