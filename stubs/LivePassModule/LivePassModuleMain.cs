@@ -1,4 +1,4 @@
-// Stand-in for the LivePass monitoring module: the assembly that BrariNo (007) downloads from the
+// Stand-in for the LivePass monitoring module: the assembly that BrariNo downloads from the
 // URL the monitoring service's configuration names, loads and creates by reflection
 // (BrariNo.LivePassModuleMain). It holds only the members the loader calls. It keeps each session
 // with its content info, state and resource, and reports each session's start, state changes,
