@@ -11,9 +11,9 @@ namespace Obnoria.Data.oldAndBad
     {
         public delegate void UserObjectReadyEvent(object sender, LoginCompletedEventArgs e);
 
-        event UserObjectReadyEvent hi;
+        event UserObjectReadyEvent userObjectReady;
         public event UserObjectReadyEvent OnUserObjectReady
-        { add { hi += value; } remove { hi -= value; } }
+        { add { userObjectReady += value; } remove { userObjectReady -= value; } }
 
         public UserObjectService()
         { }
@@ -29,9 +29,9 @@ namespace Obnoria.Data.oldAndBad
         {
             if (e.Error != null)
             {
-                if (hi != null)
+                if (userObjectReady != null)
                 {
-                    hi(this, new LoginCompletedEventArgs(e.Error));
+                    userObjectReady(this, new LoginCompletedEventArgs(e.Error));
                 }
             }
             else
@@ -64,9 +64,9 @@ namespace Obnoria.Data.oldAndBad
                     };
                 }
 
-                if (hi != null)
+                if (userObjectReady != null)
                 {
-                    hi(this, new LoginCompletedEventArgs(loginResult));
+                    userObjectReady(this, new LoginCompletedEventArgs(loginResult));
                 }
             }
         }
