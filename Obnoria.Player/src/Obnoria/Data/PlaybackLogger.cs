@@ -23,11 +23,10 @@ namespace Obnoria.Data
                 if (e.Result is PlaybackEntryLog)
                 {
                     var entryLog = e.Result as PlaybackEntryLog;
-                    var logType = entryLog.LogType;
-                    switch (logType)
+                    switch (entryLog.LogType)
                     {
                         case PlaybackLogType.PlaybackEntryStarted:
-                            LogPlayback(sender, (PlaybackEntryLog)entryLog);
+                            LogPlayback(sender, entryLog);
                             break;
                     }
                 }
