@@ -98,9 +98,7 @@ namespace Obnoria.Data
 
 			try
 			{
-                string str = pValue.Trim();
-                int ret = int.Parse(str);
-                return ret;
+                return int.Parse(pValue.Trim());
 			}
 			catch
 			{
@@ -272,8 +270,7 @@ namespace Obnoria.Data
 
 			try
 			{
-				string str = pValue.Trim();
-				return bool.Parse(str);
+				return bool.Parse(pValue.Trim());
 			}
 			catch
 			{
@@ -440,8 +437,7 @@ namespace Obnoria.Data
 		public static DateTime ConvertJavaMilliSecondsToDateTime(long javaMS)
 		{
 		    DateTime dt1970 = new DateTime(1970,1,1, 0, 0, 0, DateTimeKind.Utc);
-			DateTime time = dt1970.Add(new TimeSpan(javaMS*10000)).ToLocalTime();
-			return time;
+			return dt1970.Add(new TimeSpan(javaMS*TimeSpan.TicksPerMillisecond)).ToLocalTime();
 		}
 
         #region ParseColor
