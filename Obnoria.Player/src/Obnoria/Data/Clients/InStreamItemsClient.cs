@@ -30,14 +30,14 @@ namespace Obnoria.Data.Clients
         {
             // Each element is reported as removed and then added again, so listeners replace any
             // copy they already hold with the freshly parsed item.
-            T video;
+            T item;
             foreach (XElement element in InStreamData)
             {
-                video = ParseItem(element);
-                if (video != null)
+                item = ParseItem(element);
+                if (item != null)
                 {
-                    OnItemRemoved(video);
-                    OnItemAdded(video);
+                    OnItemRemoved(item);
+                    OnItemAdded(item);
                 }
             }
         }
@@ -48,27 +48,27 @@ namespace Obnoria.Data.Clients
         /// </summary>
         protected override void OnCollectionChanged(object s, NotifyCollectionChangedEventArgs e)
         {
-            T selectedVideo;
-            T video;
+            T oldItem;
+            T item;
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
                     foreach (XElement element in e.NewItems)
                     {
-                        video = ParseItem(element);
-                        if (video != null)
+                        item = ParseItem(element);
+                        if (item != null)
                         {
-                            OnItemAdded(video);
+                            OnItemAdded(item);
                         }
                     }                    
                     break;
                 case NotifyCollectionChangedAction.Remove:
                     foreach (XElement element in e.OldItems)
                     {
-                        video = ParseItem(element);
-                        if (video != null)
+                        item = ParseItem(element);
+                        if (item != null)
                         {
-                            OnItemRemoved(video);
+                            OnItemRemoved(item);
                         }
                     }
                     break;
@@ -77,18 +77,18 @@ namespace Obnoria.Data.Clients
                 case NotifyCollectionChangedAction.Replace:
                     foreach (XElement element in e.OldItems)
                     {
-                        selectedVideo = ParseItem(element);
-                        if (selectedVideo != null)
+                        oldItem = ParseItem(element);
+                        if (oldItem != null)
                         {
-                            OnItemRemoved(selectedVideo);
+                            OnItemRemoved(oldItem);
                         }
                     }
                     foreach (XElement element in e.NewItems)
                     {
-                        video = ParseItem(element);
-                        if (video != null)
+                        item = ParseItem(element);
+                        if (item != null)
                         {
-                            OnItemAdded(video);
+                            OnItemAdded(item);
                         }
                     }
                     break;
