@@ -18,26 +18,26 @@ namespace Obnoria.Data.Mappers
     {
       // Elements() on an XDocument yields only the root element, so this query produces at most
       // one AssetMetadata.
-      var temp = from properties in document.Elements()
+      var metadata = from root in document.Elements()
         select new AssetMetadata
                  {
                    // The programme Id comes from the Program element's id attribute, while
                    // CategoryId further down comes from the root element's own id attribute.
-                   Id = ParseUtility.ParseInt(properties.Element("Program").Attribute("id"), 0),
-                   Title = ParseUtility.ParseString(properties.Element("Program").Element("Title"), ""),
-                   Text = ParseUtility.ParseString(properties.Element("Program").Element("Text"), string.Empty),
-                   TxTime = ParseUtility.ParseDateTime(properties.Element("Program").Element("TxTime"), "dd.MM.yyyy HH:mm:ss", DateTime.MinValue),
+                   Id = ParseUtility.ParseInt(root.Element("Program").Attribute("id"), 0),
+                   Title = ParseUtility.ParseString(root.Element("Program").Element("Title"), ""),
+                   Text = ParseUtility.ParseString(root.Element("Program").Element("Text"), string.Empty),
+                   TxTime = ParseUtility.ParseDateTime(root.Element("Program").Element("TxTime"), "dd.MM.yyyy HH:mm:ss", DateTime.MinValue),
                    Item = new Item
                             {
-                              Id = properties.Element("ProgramItem") != null ? ParseUtility.ParseInt(properties.Element("ProgramItem").Attribute("id"), 0) : 0,
-                              ImageUrl = properties.Element("ProgramItem") != null ? ParseUtility.ParseString(properties.Element("ProgramItem").Element("Picture"), "") : "",
-                              Title = properties.Element("ProgramItem") != null ? ParseUtility.ParseString(properties.Element("ProgramItem").Element("Title"), "") : "",
-                              Text = properties.Element("ProgramItem") != null ? ParseUtility.ParseString(properties.Element("ProgramItem").Element("Text"), "") : "",
-                              TimeBegin = properties.Element("ProgramItem") != null ? TimeSpan.FromSeconds(ParseUtility.ParseDouble(properties.Element("ProgramItem").Element("TimeBegin"), 0)) : TimeSpan.FromSeconds(0),
-                              TimeEnd = properties.Element("ProgramItem") != null ? TimeSpan.FromSeconds(ParseUtility.ParseDouble(properties.Element("ProgramItem").Element("TimeEnd"), 0)) : TimeSpan.FromSeconds(0)
+                              Id = root.Element("ProgramItem") != null ? ParseUtility.ParseInt(root.Element("ProgramItem").Attribute("id"), 0) : 0,
+                              ImageUrl = root.Element("ProgramItem") != null ? ParseUtility.ParseString(root.Element("ProgramItem").Element("Picture"), "") : "",
+                              Title = root.Element("ProgramItem") != null ? ParseUtility.ParseString(root.Element("ProgramItem").Element("Title"), "") : "",
+                              Text = root.Element("ProgramItem") != null ? ParseUtility.ParseString(root.Element("ProgramItem").Element("Text"), "") : "",
+                              TimeBegin = root.Element("ProgramItem") != null ? TimeSpan.FromSeconds(ParseUtility.ParseDouble(root.Element("ProgramItem").Element("TimeBegin"), 0)) : TimeSpan.FromSeconds(0),
+                              TimeEnd = root.Element("ProgramItem") != null ? TimeSpan.FromSeconds(ParseUtility.ParseDouble(root.Element("ProgramItem").Element("TimeEnd"), 0)) : TimeSpan.FromSeconds(0)
                             },
-                   Suggestions = properties.Element("ProgramSuggestions") == null ? new List<AssetSuggestion>() :
-						                     (from ps in properties.Element("ProgramSuggestions").Descendants("ProgramSuggestion")
+                   Suggestions = root.Element("ProgramSuggestions") == null ? new List<AssetSuggestion>() :
+						                     (from ps in root.Element("ProgramSuggestions").Descendants("ProgramSuggestion")
 						                      select new AssetSuggestion
 						                             {
 						                               // Descendants matches ProgramSuggestion elements at
@@ -50,8 +50,8 @@ namespace Obnoria.Data.Mappers
 						                               TxTime = ParseUtility.ParseDateTime(ps.Element("TxTime"), "dd.MM.yyyy HH:mm:ss", DateTime.MinValue),
 						                               CategoryId = ParseUtility.ParseInt(ps.Element("CategoryId"), 0)
 						                             }).ToList(),
-                   CategoryId = ParseUtility.ParseInt(properties.Attribute("id"), 0),
-                   CategoryProperties = (from p in (from p in properties.Descendants("Property")
+                   CategoryId = ParseUtility.ParseInt(root.Attribute("id"), 0),
+                   CategoryProperties = (from p in (from p in root.Descendants("Property")
                                                     group p by ParseUtility.ParseString(p.Element("Name"), string.Empty))
                                          select new
                                                   {
@@ -68,11 +68,11 @@ namespace Obnoria.Data.Mappers
 
       // Each ProgramItem field is checked separately, so a missing segment gives Id 0, empty
       // strings and zero begin and end times. A TimeBegin of 90.5 becomes 1 minute 30.5 seconds.
-      if (temp.Count() <= 0)
+      if (metadata.Count() <= 0)
       {
         return null;
       }
-        return temp.First();
+        return metadata.First();
       }
     }
 }
