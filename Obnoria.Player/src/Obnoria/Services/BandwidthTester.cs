@@ -7,7 +7,7 @@ namespace Obnoria.Services
     class BandwidthTester
     {
         // The amount of overhead in the bandwidth calculations
-        private double hhiFactor = 1.05;
+        private double overheadFactor = 1.05;
 
         /// <summary>Event delegate for the BWTestFinished event</summary>
         public delegate void BWTestEventHandler(object sender, BWTestEventArgs e);
@@ -93,11 +93,11 @@ namespace Obnoria.Services
                     TimeSpan timeElapsed = end - StartTime;
                     // calculate the bandwith speed
                     // build size × 8 bits × overhead / elapsed milliseconds, rounded to the nearest 100
-                    int bandwidth = (int)Math.Round((testFileSize * 8 * hhiFactor) / (100.0 * timeElapsed.TotalMilliseconds)) * 100;
+                    int bandwidth = (int)Math.Round((testFileSize * 8 * overheadFactor) / (100.0 * timeElapsed.TotalMilliseconds)) * 100;
                     // create the data for the success event
-                    BWTestEventArgs e2 = new BWTestEventArgs(BWTestEventArgs.RESULT_TYPE.SUCCESS, bandwidth);
+                    BWTestEventArgs successArgs = new BWTestEventArgs(BWTestEventArgs.RESULT_TYPE.SUCCESS, bandwidth);
                     // fire the success event
-                    OnBWTestFinished(e2);
+                    OnBWTestFinished(successArgs);
                 }
             }
         }
