@@ -84,8 +84,8 @@ namespace Obnoria.Services
             namedBitrates = new Dictionary<int, string>();
             namedColors = new Dictionary<int, Brush>();
 
-            ResourceManager range = new ResourceManager(typeof(PlayerStrings));
-            var qualityOptions = range.GetString("StreamManager_QualityOptions");
+            ResourceManager resources = new ResourceManager(typeof(PlayerStrings));
+            var qualityOptions = resources.GetString("StreamManager_QualityOptions");
             if (!string.IsNullOrEmpty(qualityOptions))
             {
                 try
