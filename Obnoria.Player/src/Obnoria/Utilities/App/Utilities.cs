@@ -58,14 +58,14 @@ namespace Obnoria.Utilities.App
       this.player.Loaded += player_Loaded;
       // Each player event is forwarded to a script callback named after a JavascriptCallbackName
       // value, passing along the event's payload.
-      this.player.PlaybackCompleted += (s, e2) => callbacks.InvokeCallback(JavascriptCallbackName.PlaybackCompleted.ToString(), e2.Result);
-      this.player.PlaybackStarted += (s, e2) => callbacks.InvokeCallback(JavascriptCallbackName.PlaybackStarted.ToString(), e2.Result);
-      this.player.CloseRequested += (s, e2) => callbacks.InvokeCallback(JavascriptCallbackName.PlayerClosed.ToString());
-      this.player.PlaybackFailed += (s, e2) => callbacks.InvokeCallback(JavascriptCallbackName.PlaybackFailed.ToString(), e2.Message, e2.Data);
+      this.player.PlaybackCompleted += (s, args) => callbacks.InvokeCallback(JavascriptCallbackName.PlaybackCompleted.ToString(), args.Result);
+      this.player.PlaybackStarted += (s, args) => callbacks.InvokeCallback(JavascriptCallbackName.PlaybackStarted.ToString(), args.Result);
+      this.player.CloseRequested += (s, args) => callbacks.InvokeCallback(JavascriptCallbackName.PlayerClosed.ToString());
+      this.player.PlaybackFailed += (s, args) => callbacks.InvokeCallback(JavascriptCallbackName.PlaybackFailed.ToString(), args.Message, args.Data);
 
-      this.player.PlayerFailed += (s, e2) => callbacks.InvokeCallback(JavascriptCallbackName.PlayerFailed.ToString(), e2.Result.Message);
+      this.player.PlayerFailed += (s, args) => callbacks.InvokeCallback(JavascriptCallbackName.PlayerFailed.ToString(), args.Result.Message);
 
-      Application.Current.Host.Content.FullScreenChanged += (s, e2) => callbacks.InvokeCallback(JavascriptCallbackName.FullscreenChanged.ToString(), Application.Current.Host.Content.IsFullScreen);
+      Application.Current.Host.Content.FullScreenChanged += (s, args) => callbacks.InvokeCallback(JavascriptCallbackName.FullscreenChanged.ToString(), Application.Current.Host.Content.IsFullScreen);
 
       // Runs after the handlers are attached, so startupPlayback is set before the player can load
       // and read it.
