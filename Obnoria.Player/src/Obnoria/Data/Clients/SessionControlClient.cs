@@ -12,9 +12,9 @@ namespace Obnoria.Data.Clients
 
         protected override void OnRequestCompleted(object sender, SimpleEventArgs<string> e)
         {
-            var isStillLoggedIn = e.Result.Contains("sessionLoggedOut");
+            var isLoggedOut = e.Result.Contains("sessionLoggedOut");
 
-            OnFetchCompleted(!isStillLoggedIn);
+            OnFetchCompleted(!isLoggedOut);
         }
 
         internal SessionControlClient(Source source)
