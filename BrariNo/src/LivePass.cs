@@ -87,7 +87,7 @@ namespace BrariNo
 
 				options = FennoniaLightSession.SetJoinStartTime(options);
 
-				List<string> s2 = new List<string>();
+				List<string> candidateResources = new List<string>();
 
 				string svrName = null;
 				if (tags != null) {
@@ -101,19 +101,19 @@ namespace BrariNo
 					svrName = "unknown";
 				}
 				else {
-					s2.Add(svrName);
+					candidateResources.Add(svrName);
 				}
 
-				FennoniaLightSession cls = new FennoniaLightSession(
-					new FennoniaContentInfo(contentName, s2, tags) { monitoringOptions = options } );
+				FennoniaLightSession session = new FennoniaLightSession(
+					new FennoniaContentInfo(contentName, candidateResources, tags) { monitoringOptions = options } );
 
 				if (streamer != null) {
-					LivePass.addStreamer(streamer, cls);
+					LivePass.addStreamer(streamer, session);
 				}
 
-				cls.startMonitor(streamer, svrName);
+				session.startMonitor(streamer, svrName);
 
-				return (cls);
+				return (session);
 			}, "LivePass.createMonitoringSession", null);
 		}
 
@@ -137,10 +137,10 @@ namespace BrariNo
 					return;
 				}
 
-				FennoniaLightSession cls = LivePass.getMonitoringSession(streamer);
-				if (cls != null) {
-					cls.stopMonitor();
-					cls.cleanup();
+				FennoniaLightSession session = LivePass.getMonitoringSession(streamer);
+				if (session != null) {
+					session.stopMonitor();
+					session.cleanup();
 					LivePass.removeStreamer(streamer);
 				}
 			}, "LivePass.cleanupMonitoringSession");
