@@ -151,13 +151,13 @@ namespace BrariNo
 		//
 		private static void ourInitHandler(FennoniaNotification note)
 		{
-			if (note.code == 0) {
+			if (note.code == FennoniaNotification.SUCCESS_LIVEPASS_READY) {
 				LivePass._currentState = LivePass.STATE_READY;
 
 				LivePass._statsTimer = new ProtectedTimer(1000,
 					delegate { Trace.Stats(LivePass.stats); }, "LP.Stats");
             }
-			else if (note.code == 10 || note.code == 11) {
+			else if (note.code == FennoniaNotification.ERROR_LOAD_CONFIGURATION || note.code == FennoniaNotification.ERROR_LOAD_MODULE) {
 				LivePass._currentState = LivePass.STATE_ERROR;
 			}
 

@@ -56,7 +56,7 @@ namespace BrariNo
 				LivePassConfigLoaded ();
 			}, e => {
 				if (_initDoneCbk != null) {
-					_initDoneCbk(new FennoniaNotification(10, "Error loading module: " + e.ToString (), null));
+					_initDoneCbk(new FennoniaNotification(FennoniaNotification.ERROR_LOAD_CONFIGURATION, "Error loading module: " + e.ToString (), null));
 				}
 			});
 			_debugStats = new Dictionary<string, string>();
@@ -134,7 +134,7 @@ namespace BrariNo
 				_debugStats["LivePass.moduleLoadError"] = err.ToString();
 				Utils.ReportErrorContinue("Error: failed to load the module " + _moduleLoader.ModuleUrl, true);
 				if(_initDoneCbk != null) {
-					_initDoneCbk (new FennoniaNotification (11, err.ToString(), null));
+					_initDoneCbk (new FennoniaNotification (FennoniaNotification.ERROR_LOAD_MODULE, err.ToString(), null));
 				}
 				Cleanup();
 			}
@@ -182,10 +182,10 @@ namespace BrariNo
 			_moduleInstance = Reflection.CreateInstance(TESTAPI_GetModuleClass("LivePassModuleMain", "BrariNo", ""));
 			
 			var loadOptions = new Dictionary<string, object>();
-			loadOptions ["loaderVersionMajor"] = 2;
-			loadOptions ["loaderVersionMinor"] = 17;
-			loadOptions ["loaderVersionRelease"] = 0;
-			loadOptions ["loaderVersionSvn"] = 37266;
+			loadOptions ["loaderVersionMajor"] = LivePassVersion.VERSION_MAJOR;
+			loadOptions ["loaderVersionMinor"] = LivePassVersion.VERSION_MINOR;
+			loadOptions ["loaderVersionRelease"] = LivePassVersion.VERSION_RELEASE;
+			loadOptions ["loaderVersionSvn"] = LivePassVersion.VERSION_SVN;
 			loadOptions ["traceSenderId"] = Trace.senderId;
 			loadOptions ["loaderNotificationCallback"] = (Action<object>) ReportNotificationApi;
 
@@ -277,7 +277,7 @@ namespace BrariNo
 				}
 			}
 			if(_initDoneCbk != null) {
-				_initDoneCbk(new FennoniaNotification(0, "Fennonia LivePass is ready", null));
+				_initDoneCbk(new FennoniaNotification(FennoniaNotification.SUCCESS_LIVEPASS_READY, "Fennonia LivePass is ready", null));
 			}
 		}
 		
