@@ -70,7 +70,7 @@ namespace BrariNo
 							doneHandler (evt.Error, null);
 							return;
 						}
-						Stream stream = (Stream) evt.Result; // open until readResponse has read it to its end
+						Stream stream = evt.Result; // open until readResponse has read it to its end
 						{
 							try {
 								readResponse (stream);

@@ -39,7 +39,7 @@ namespace BrariNo
 		
 		public void ChangeInterval(int milliSecs)
 		{
-			_timer.Interval = TimeSpan.FromMilliseconds ((double) milliSecs);
+			_timer.Interval = TimeSpan.FromMilliseconds (milliSecs);
 			_timer.Start();
 		}
 		
@@ -59,7 +59,7 @@ namespace BrariNo
 		public static object DelayAction(Action doWork, int timeMs, string debugMsg)
 		{
         	var myDispatcherTimer = new DispatcherTimer();
-            myDispatcherTimer.Interval = TimeSpan.FromMilliseconds ((double) timeMs) ;
+            myDispatcherTimer.Interval = TimeSpan.FromMilliseconds (timeMs) ;
             myDispatcherTimer.Tick += (s, args) =>
         	{
         		myDispatcherTimer.Stop();

@@ -144,7 +144,7 @@ namespace BrariNo
 		
 		public static double GetTickCountMs()
 		{
-			return (double)(Environment.TickCount + _tickCountOffsetMs);
+			return Environment.TickCount + _tickCountOffsetMs;
 		}
 		
 		public static void UpdateTickCountOffsetMs(double offset)
@@ -244,11 +244,11 @@ namespace BrariNo
 		// PRNG. From our point of view, returns 32 random bits as an unsigned int
 		public static uint NextRandom32()
 		{
-			return (uint) ( (double)randGenerator.NextDouble() * uint.MaxValue) ;
+			return (uint) (randGenerator.NextDouble() * uint.MaxValue) ;
 		}
 		
 		public static double NextRandom() {
-			return (double)randGenerator.NextDouble();
+			return randGenerator.NextDouble();
 		}
 		
 
