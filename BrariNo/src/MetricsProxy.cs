@@ -69,8 +69,7 @@ namespace BrariNo {
 			try {
 				var module = LivePassInit.Module;
 				Utils.Assert (module != null, "NumPending and LivePass not ready");
-				var ret = Reflection.InvokeMethod ("metricsNumPending", module, _apiId);
-				return (int) ret;
+				return (int) Reflection.InvokeMethod ("metricsNumPending", module, _apiId);
 			} catch (Exception e) {
 				Utils.UncaughtException ("NumPending", e);
 				return 0;

@@ -84,7 +84,7 @@ namespace BrariNo
 		// consumes any and all nested breadcrumbs (see finally, above)
 		private static void RunCatchExceptions(Action f, string msg)
 		{
-			var res = RunCatchExceptionsResult(()=> { f(); return default(object); }, msg, default(object));
+			RunCatchExceptionsResult(()=> { f(); return default(object); }, msg, default(object));
 		}
 		
 //-------------------------------------------------------------------------------------------------		

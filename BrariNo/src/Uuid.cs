@@ -27,8 +27,7 @@ namespace BrariNo
 			
 			if (_uuid == null)
 			{
-				uint[] ul = new uint[4];
-				_uuid = ul ;
+				_uuid = new uint[4] ;
 			}
 		}
 
@@ -63,8 +62,7 @@ namespace BrariNo
 		{
 			PersistentConfig.DeleteProperty (UUID_PROPERTY_NAME);
 			
-			uint[] ul = new uint[4];
-			_uuid = ul ;
+			_uuid = new uint[4] ;
 		}
 		
 		public static uint[] TESTAPI_uuidNoAssert { get { return _uuid; } }
