@@ -7,8 +7,7 @@ namespace BrariNo {
 		
 		internal MetricsProxy _metrics;
 		
-		public FennoniaGenericSession() :
-		base() {
+		public FennoniaGenericSession() {
 			_apiId = _nextSessionId++;
 			_metrics = new MetricsProxy(_apiId);
 		}
