@@ -184,29 +184,29 @@ namespace BrariNo
 		
 		public static void UncaughtException(string msg, Exception e)
 		{
-			string msg2 = "Uncaught exception " + msg;
+			string fullMsg = "Uncaught exception " + msg;
 			if (_breadCrumbs.Count > 0)
 			{
-				msg2 += " (crumbs: ";
+				fullMsg += " (crumbs: ";
 				bool first = true;
 				foreach (string crumb in _breadCrumbs)
 				{
 					if (!first) 
 					{
-						msg2 += ",";
+						fullMsg += ",";
 					}
-					msg2 += crumb;
+					fullMsg += crumb;
 					first = false;
 				}
-				msg2 += ")";
+				fullMsg += ")";
 			}
-            if (TESTAPI_reportError != null && TESTAPI_reportError(msg2, e))
+            if (TESTAPI_reportError != null && TESTAPI_reportError(fullMsg, e))
             {
                 return;
             }
-			msg2 += " " + e.ToString();
+			fullMsg += " " + e.ToString();
 			
-			Ping.Send(msg2);
+			Ping.Send(fullMsg);
 		}
 		
 		// Special-cased to *not* use exceptions..
