@@ -92,13 +92,13 @@ namespace BrariNo
 		{
 			StringBuilder sb = new StringBuilder();
 
-			foreach (KeyValuePair<string,string>  td in keyValues)
+			foreach (KeyValuePair<string,string>  pair in keyValues)
 			{
 				if (sb.Length > 0)
 				{
 					sb.Append("&");
 				}
-				sb.Append(HttpUtility.UrlEncode(td.Key) + "=" + HttpUtility.UrlEncode(td.Value));
+				sb.Append(HttpUtility.UrlEncode(pair.Key) + "=" + HttpUtility.UrlEncode(pair.Value));
 			}
 			return sb.ToString();
 		}
@@ -114,9 +114,9 @@ namespace BrariNo
 
 			Dictionary<string,string> keyValues = new Dictionary<string,string>() ;
             		
-			foreach (string td in args)
+			foreach (string arg in args)
 			{
-				string[] keyValue = td.Split(new char[] {'='});
+				string[] keyValue = arg.Split(new char[] {'='});
 				string key = HttpUtility.UrlDecode(keyValue[0]);
 				if (keyValue.Length == 1)
 				{
