@@ -36,13 +36,13 @@ namespace BrariNo
 				tags = new Dictionary<string,string>()  ;
 			}
 			
-			List<string> tmp = new List<string>();
+			List<string> tagNames = new List<string>();
 			foreach(string key in tags.Keys)
 			{
-				tmp.Add(key) ;
+				tagNames.Add(key) ;
 			}
 			
-			foreach (string t in tmp)
+			foreach (string t in tagNames)
 			{
 				string n = sanitizeString(t, "null", false, "tag name") ;
 				string v = sanitizeString(tags[t], "null", false, "tag value");
@@ -124,9 +124,9 @@ namespace BrariNo
 			cci.monitoringOptions = Reflection.GetField("monitoringOptions", from) as Dictionary<string,string> ;
 			
 			
-			object ibs = Reflection.GetField("resourceSelection", from);
-			if (ibs != null && (ibs is bool))
-			    cci.resourceSelection = (bool) ibs ;
+			object resourceSelection = Reflection.GetField("resourceSelection", from);
+			if (resourceSelection != null && (resourceSelection is bool))
+			    cci.resourceSelection = (bool) resourceSelection ;
 			
 			cci.sanitizeData();
 			
