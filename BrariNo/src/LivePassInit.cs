@@ -62,14 +62,14 @@ namespace BrariNo
 			_debugStats = new Dictionary<string, string>();
 			_configLoader.GatherStats (_debugStats);
 			
-			Dictionary<string, string> lastSwf = null;
+			Dictionary<string, string> lastModuleUrls = null;
 			try {
-				lastSwf = PersistentConfig.SafeGetPropElse (LAST_USED_MODULES, null) as Dictionary<string, string>;
+				lastModuleUrls = PersistentConfig.SafeGetPropElse (LAST_USED_MODULES, null) as Dictionary<string, string>;
 			} catch (Exception e) {
 				e.NullOp ();
 			}
-			if (lastSwf != null && lastSwf.ContainsKey (serviceUrl)) {
-				var alreadyLoadedModuleUrl = lastSwf [serviceUrl];
+			if (lastModuleUrls != null && lastModuleUrls.ContainsKey (serviceUrl)) {
+				var alreadyLoadedModuleUrl = lastModuleUrls [serviceUrl];
 				StartLoadingModule (alreadyLoadedModuleUrl);
 				
 				// NOTE: this is not good if the config loading fails – Module would be unproperly initialized ...
@@ -116,13 +116,13 @@ namespace BrariNo
 				// its loaded, all we need to do is check the init state of LP config:
 
 				// Save this state (in external container)
-				var lastSwf  = PersistentConfig.SafeGetPropElse (LAST_USED_MODULES, null) as Dictionary<string, string>;
-				if (lastSwf == null) {
-					lastSwf = new Dictionary<string, string>();
+				var lastModuleUrls  = PersistentConfig.SafeGetPropElse (LAST_USED_MODULES, null) as Dictionary<string, string>;
+				if (lastModuleUrls == null) {
+					lastModuleUrls = new Dictionary<string, string>();
 				} 
-				lastSwf [_serviceUrl] = _moduleLoader.ModuleUrl;
+				lastModuleUrls [_serviceUrl] = _moduleLoader.ModuleUrl;
 
-				PersistentConfig.SetProperty (LAST_USED_MODULES, lastSwf);
+				PersistentConfig.SetProperty (LAST_USED_MODULES, lastModuleUrls);
 
 				CheckInitDone();
 			} else {
