@@ -46,9 +46,9 @@ namespace BrariNo
 			}
 
 			if (! url.StartsWith ("http")) {
-				var u = System.Windows.Browser.HtmlPage.Document.DocumentUri;
+				var pageUri = System.Windows.Browser.HtmlPage.Document.DocumentUri;
 				var relative = url;
-				url = u.Scheme + "://" + u.DnsSafeHost + ":" + u.Port;
+				url = pageUri.Scheme + "://" + pageUri.DnsSafeHost + ":" + pageUri.Port;
 				if (! relative.StartsWith ("/")) {
 					url = url + "/" + relative;
 				} else {
