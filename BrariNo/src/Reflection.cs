@@ -31,8 +31,8 @@ namespace BrariNo
 			return typeof(Reflection).Assembly.GetType(className);
 		}
 		
-		public static object CreateInstance(Type cls, params Object[] args) {
-			return cls.InvokeMember(null, BindingFlags.CreateInstance, null, cls, args);
+		public static object CreateInstance(Type type, params Object[] args) {
+			return type.InvokeMember(null, BindingFlags.CreateInstance, null, type, args);
 		}
 		public static bool HasMethod(String methodName, object obj) {
 			return obj.GetType().GetMethod(methodName) != null;
@@ -71,13 +71,13 @@ namespace BrariNo
 			return InvokeMethodWorker(obj.GetType(), obj, methodName, args);
 		}
 
-		public static bool HasStaticMethod(String methodName, Type cls) {
-			return cls.GetMethod(methodName) != null;
+		public static bool HasStaticMethod(String methodName, Type type) {
+			return type.GetMethod(methodName) != null;
 		}
 
-		public static object InvokeStaticMethod(String methodName, Type cls, params Object[]args)
+		public static object InvokeStaticMethod(String methodName, Type type, params Object[]args)
 		{
-			return InvokeMethodWorker(cls, cls, methodName, args);
+			return InvokeMethodWorker(type, type, methodName, args);
 		}
 
 		public static bool HasField(String propName, object obj) {
