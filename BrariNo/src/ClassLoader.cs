@@ -91,8 +91,8 @@ namespace BrariNo
 					return ;
 				}
 				
-				AssemblyPart asm = new AssemblyPart();
-				_assembly = asm.Load(e.Result);
+				AssemblyPart assemblyPart = new AssemblyPart();
+				_assembly = assemblyPart.Load(e.Result);
 			
 				if (_callback != null)
 				{
