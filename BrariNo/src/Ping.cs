@@ -158,13 +158,13 @@ namespace BrariNo
 		{
 			if (_pingUrl == null)
 			{
-				string testStr = "http://pings.example" ;
+				string serviceUrl = "http://pings.example" ;
 				string domain = "" ;
 				Uri currentURL = HtmlPage.Document.DocumentUri;
 				domain = currentURL.Scheme +"://"+ currentURL.DnsSafeHost+":"+currentURL.Port ;
 				if (domain.Contains("localhost:8888"))
-					testStr = domain ;
-				Init(testStr, 0, null);
+					serviceUrl = domain ;
+				Init(serviceUrl, 0, null);
 			}
 			
 			Trace.Error("Ping", msg);
@@ -183,9 +183,9 @@ namespace BrariNo
 			//
 			// Only one ping in queue per message..
 			//
-			foreach (string a in _outstanding)
+			foreach (string queued in _outstanding)
 			{
-				if (a == msg)
+				if (queued == msg)
 				{
 					return;
 				}
