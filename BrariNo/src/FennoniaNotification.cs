@@ -41,9 +41,9 @@ namespace BrariNo
 		public virtual void StoreCloningData(object dictObj)
 		{
 			
-			Dictionary<string, object> tr = new Dictionary<string, object>();
-			tr["data"] = _data;
-			Reflection.StoreCloningData(tr, dictObj);
+			Dictionary<string, object> cloningData = new Dictionary<string, object>();
+			cloningData["data"] = _data;
+			Reflection.StoreCloningData(cloningData, dictObj);
 		}
 
 	
