@@ -46,9 +46,9 @@ namespace BrariNo
 			}
 
 			if (! url.StartsWith ("http")) {
-				var u = System.Windows.Browser.HtmlPage.Document.DocumentUri;
+				var pageUri = System.Windows.Browser.HtmlPage.Document.DocumentUri;
 				var relative = url;
-				url = u.Scheme + "://" + u.DnsSafeHost + ":" + u.Port;
+				url = pageUri.Scheme + "://" + pageUri.DnsSafeHost + ":" + pageUri.Port;
 				if (! relative.StartsWith ("/")) {
 					url = url + "/" + relative;
 				} else {
@@ -70,7 +70,7 @@ namespace BrariNo
 							doneHandler (evt.Error, null);
 							return;
 						}
-						Stream stream = (Stream) evt.Result; // open until readResponse has read it to its end
+						Stream stream = evt.Result; // open until readResponse has read it to its end
 						{
 							try {
 								readResponse (stream);

@@ -56,20 +56,20 @@ namespace BrariNo
 				LivePassConfigLoaded ();
 			}, e => {
 				if (_initDoneCbk != null) {
-					_initDoneCbk(new FennoniaNotification(10, "Error loading module: " + e.ToString (), null));
+					_initDoneCbk(new FennoniaNotification(FennoniaNotification.ERROR_LOAD_CONFIGURATION, "Error loading module: " + e.ToString (), null));
 				}
 			});
 			_debugStats = new Dictionary<string, string>();
 			_configLoader.GatherStats (_debugStats);
 			
-			Dictionary<string, string> lastSwf = null;
+			Dictionary<string, string> lastModuleUrls = null;
 			try {
-				lastSwf = PersistentConfig.SafeGetPropElse (LAST_USED_MODULES, null) as Dictionary<string, string>;
+				lastModuleUrls = PersistentConfig.SafeGetPropElse (LAST_USED_MODULES, null) as Dictionary<string, string>;
 			} catch (Exception e) {
 				e.NullOp ();
 			}
-			if (lastSwf != null && lastSwf.ContainsKey (serviceUrl)) {
-				var alreadyLoadedModuleUrl = lastSwf [serviceUrl];
+			if (lastModuleUrls != null && lastModuleUrls.ContainsKey (serviceUrl)) {
+				var alreadyLoadedModuleUrl = lastModuleUrls [serviceUrl];
 				StartLoadingModule (alreadyLoadedModuleUrl);
 				
 				// NOTE: this is not good if the config loading fails – Module would be unproperly initialized ...
@@ -116,13 +116,13 @@ namespace BrariNo
 				// its loaded, all we need to do is check the init state of LP config:
 
 				// Save this state (in external container)
-				var lastSwf  = PersistentConfig.SafeGetPropElse (LAST_USED_MODULES, null) as Dictionary<string, string>;
-				if (lastSwf == null) {
-					lastSwf = new Dictionary<string, string>();
+				var lastModuleUrls  = PersistentConfig.SafeGetPropElse (LAST_USED_MODULES, null) as Dictionary<string, string>;
+				if (lastModuleUrls == null) {
+					lastModuleUrls = new Dictionary<string, string>();
 				} 
-				lastSwf [_serviceUrl] = _moduleLoader.ModuleUrl;
+				lastModuleUrls [_serviceUrl] = _moduleLoader.ModuleUrl;
 
-				PersistentConfig.SetProperty (LAST_USED_MODULES, lastSwf);
+				PersistentConfig.SetProperty (LAST_USED_MODULES, lastModuleUrls);
 
 				CheckInitDone();
 			} else {
@@ -134,7 +134,7 @@ namespace BrariNo
 				_debugStats["LivePass.moduleLoadError"] = err.ToString();
 				Utils.ReportErrorContinue("Error: failed to load the module " + _moduleLoader.ModuleUrl, true);
 				if(_initDoneCbk != null) {
-					_initDoneCbk (new FennoniaNotification (11, err.ToString(), null));
+					_initDoneCbk (new FennoniaNotification (FennoniaNotification.ERROR_LOAD_MODULE, err.ToString(), null));
 				}
 				Cleanup();
 			}
@@ -182,10 +182,10 @@ namespace BrariNo
 			_moduleInstance = Reflection.CreateInstance(TESTAPI_GetModuleClass("LivePassModuleMain", "BrariNo", ""));
 			
 			var loadOptions = new Dictionary<string, object>();
-			loadOptions ["loaderVersionMajor"] = 2;
-			loadOptions ["loaderVersionMinor"] = 17;
-			loadOptions ["loaderVersionRelease"] = 0;
-			loadOptions ["loaderVersionSvn"] = 37266;
+			loadOptions ["loaderVersionMajor"] = LivePassVersion.VERSION_MAJOR;
+			loadOptions ["loaderVersionMinor"] = LivePassVersion.VERSION_MINOR;
+			loadOptions ["loaderVersionRelease"] = LivePassVersion.VERSION_RELEASE;
+			loadOptions ["loaderVersionSvn"] = LivePassVersion.VERSION_SVN;
 			loadOptions ["traceSenderId"] = Trace.senderId;
 			loadOptions ["loaderNotificationCallback"] = (Action<object>) ReportNotificationApi;
 
@@ -277,7 +277,7 @@ namespace BrariNo
 				}
 			}
 			if(_initDoneCbk != null) {
-				_initDoneCbk(new FennoniaNotification(0, "Fennonia LivePass is ready", null));
+				_initDoneCbk(new FennoniaNotification(FennoniaNotification.SUCCESS_LIVEPASS_READY, "Fennonia LivePass is ready", null));
 			}
 		}
 		

@@ -84,7 +84,7 @@ namespace BrariNo
 		// consumes any and all nested breadcrumbs (see finally, above)
 		private static void RunCatchExceptions(Action f, string msg)
 		{
-			var res = RunCatchExceptionsResult(()=> { f(); return default(object); }, msg, default(object));
+			RunCatchExceptionsResult(()=> { f(); return default(object); }, msg, default(object));
 		}
 		
 //-------------------------------------------------------------------------------------------------		
@@ -92,13 +92,13 @@ namespace BrariNo
 		{
 			StringBuilder sb = new StringBuilder();
 
-			foreach (KeyValuePair<string,string>  td in keyValues)
+			foreach (KeyValuePair<string,string>  pair in keyValues)
 			{
 				if (sb.Length > 0)
 				{
 					sb.Append("&");
 				}
-				sb.Append(HttpUtility.UrlEncode(td.Key) + "=" + HttpUtility.UrlEncode(td.Value));
+				sb.Append(HttpUtility.UrlEncode(pair.Key) + "=" + HttpUtility.UrlEncode(pair.Value));
 			}
 			return sb.ToString();
 		}
@@ -114,9 +114,9 @@ namespace BrariNo
 
 			Dictionary<string,string> keyValues = new Dictionary<string,string>() ;
             		
-			foreach (string td in args)
+			foreach (string arg in args)
 			{
-				string[] keyValue = td.Split(new char[] {'='});
+				string[] keyValue = arg.Split(new char[] {'='});
 				string key = HttpUtility.UrlDecode(keyValue[0]);
 				if (keyValue.Length == 1)
 				{
@@ -144,7 +144,7 @@ namespace BrariNo
 		
 		public static double GetTickCountMs()
 		{
-			return (double)(Environment.TickCount + _tickCountOffsetMs);
+			return Environment.TickCount + _tickCountOffsetMs;
 		}
 		
 		public static void UpdateTickCountOffsetMs(double offset)
@@ -184,29 +184,29 @@ namespace BrariNo
 		
 		public static void UncaughtException(string msg, Exception e)
 		{
-			string msg2 = "Uncaught exception " + msg;
+			string fullMsg = "Uncaught exception " + msg;
 			if (_breadCrumbs.Count > 0)
 			{
-				msg2 += " (crumbs: ";
+				fullMsg += " (crumbs: ";
 				bool first = true;
 				foreach (string crumb in _breadCrumbs)
 				{
 					if (!first) 
 					{
-						msg2 += ",";
+						fullMsg += ",";
 					}
-					msg2 += crumb;
+					fullMsg += crumb;
 					first = false;
 				}
-				msg2 += ")";
+				fullMsg += ")";
 			}
-            if (TESTAPI_reportError != null && TESTAPI_reportError(msg2, e))
+            if (TESTAPI_reportError != null && TESTAPI_reportError(fullMsg, e))
             {
                 return;
             }
-			msg2 += " " + e.ToString();
+			fullMsg += " " + e.ToString();
 			
-			Ping.Send(msg2);
+			Ping.Send(fullMsg);
 		}
 		
 		// Special-cased to *not* use exceptions..
@@ -244,11 +244,11 @@ namespace BrariNo
 		// PRNG. From our point of view, returns 32 random bits as an unsigned int
 		public static uint NextRandom32()
 		{
-			return (uint) ( (double)randGenerator.NextDouble() * uint.MaxValue) ;
+			return (uint) (randGenerator.NextDouble() * uint.MaxValue) ;
 		}
 		
 		public static double NextRandom() {
-			return (double)randGenerator.NextDouble();
+			return randGenerator.NextDouble();
 		}
 		
 
