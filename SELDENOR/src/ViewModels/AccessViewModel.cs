@@ -1030,7 +1030,7 @@ namespace SELDENOR.ViewModels
                                                       }
                                                   };
             this.productService.OnProductSetupReady +=
-                new GetProductSetupReadyEvent(purchaseService_OnProductSetupReady);
+                new GetProductSetupReadyEvent(productService_OnProductSetupReady);
             this.registrationService = registrationService;
             this.registrationService.OnRegisterUser += registrationService_OnRegisterUser;
             this.purchaseService = purchaseService;
@@ -1316,7 +1316,7 @@ namespace SELDENOR.ViewModels
             this.productService.GetProductSetup(progId, filterProductGroupId, filterProductId);
         }
 
-        private void PurchaseViewModel_OnProductSetupReady(ProductSetup productSetup)
+        private void OnProductSetupReady(ProductSetup productSetup)
         {
             this.UiEnabled = true;
             if (this.ProductSetup.IsFree)
@@ -1371,7 +1371,7 @@ namespace SELDENOR.ViewModels
             this.CurrentStep = (this.IsLoggedIn ? MenuStep.Payment : MenuStep.Registration);
         }
 
-        private void purchaseService_OnProductSetupReady(object sender, GetProductSetupReadyEventArgs args)
+        private void productService_OnProductSetupReady(object sender, GetProductSetupReadyEventArgs args)
         {
             if (args.Error != null)
             {
@@ -1436,7 +1436,7 @@ namespace SELDENOR.ViewModels
                 }
             }
 
-            this.PurchaseViewModel_OnProductSetupReady(args.Result);
+            this.OnProductSetupReady(args.Result);
         }
 
         public void SubmitRegistration()
