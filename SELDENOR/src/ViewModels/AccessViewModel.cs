@@ -1343,9 +1343,9 @@ namespace SELDENOR.ViewModels
             if (pProduct != null)
             {
                 this.SelectedProduct = pProduct;
-                foreach (Product child in this.SelectedProductGroup.Products)
+                foreach (Product product in this.SelectedProductGroup.Products)
                 {
-                    if (child.Id == this.SelectedProduct.Id)
+                    if (product.Id == this.SelectedProduct.Id)
                     {
                         break;
                     }
@@ -1384,46 +1384,46 @@ namespace SELDENOR.ViewModels
             if (this.CurrentPlayback != null && this.CurrentPlayback.Asset != null && this.CurrentPlayback.Asset.Title != null)
             {
                 args.Result.ProgramName = this.CurrentPlayback.Asset.Title;
-                foreach (var productGroup4 in args.Result.ProductGroups)
+                foreach (var productGroup in args.Result.ProductGroups)
                 {
-                    productGroup4.ProgramName = this.CurrentPlayback.Asset.Title;
+                    productGroup.ProgramName = this.CurrentPlayback.Asset.Title;
                 }
             }
 
             this.ProductSetup = args.Result;
             if (this.FilterProductId > 0)
             {
-                var list = new List<Product>();
+                var productsToRemove = new List<Product>();
                 foreach (var productGroup in this.ProductSetup.ProductGroups)
                 {
                     foreach (var product in productGroup.Products)
                     {
                         if (product.Id != this.FilterProductId)
                         {
-                            list.Add(product);
+                            productsToRemove.Add(product);
                             continue;
                         }
                         this.FilterProductGroupId = productGroup.Id;
                     }
-                    foreach (var product2 in list)
+                    foreach (var productToRemove in productsToRemove)
                     {
-                        productGroup.Products.Remove(product2);
+                        productGroup.Products.Remove(productToRemove);
                     }
                 }
             }
             if (this.FilterProductGroupId > 0)
             {
-                var list2 = new List<ProductGroup>();
-                foreach (var productGroup2 in this.ProductSetup.ProductGroups)
+                var groupsToRemove = new List<ProductGroup>();
+                foreach (var productGroup in this.ProductSetup.ProductGroups)
                 {
-                    if (productGroup2.Id != this.FilterProductGroupId)
+                    if (productGroup.Id != this.FilterProductGroupId)
                     {
-                        list2.Add(productGroup2);
+                        groupsToRemove.Add(productGroup);
                     }
                 }
-                foreach (var productGroup3 in list2)
+                foreach (var groupToRemove in groupsToRemove)
                 {
-                    this.ProductSetup.ProductGroups.Remove(productGroup3);
+                    this.ProductSetup.ProductGroups.Remove(groupToRemove);
                 }
             }
 
