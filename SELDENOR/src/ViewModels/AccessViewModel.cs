@@ -1048,8 +1048,7 @@ namespace SELDENOR.ViewModels
 
             if (this.productService.isMock)
                 this.GetProductSetup(0, -1, -1);
-            var genderOptionData = new Collection<string> { "Kjønn...", "Kvinne", "Mann" };
-            this.GenderOptions = genderOptionData;
+            this.GenderOptions = new Collection<string> { "Kjønn...", "Kvinne", "Mann" };
             this.Gender = this.GenderOptions[0];
             this.MobilePrefix = "+47";
         }
@@ -1066,8 +1065,7 @@ namespace SELDENOR.ViewModels
             this.SelectedProduct = selectedProduct;
             this.SelectedProductProvider = this.SelectedProduct.ProductProviders[0];
             this.SelectedProductGroup = null;
-            var menuStep = this.IsLoggedIn ? MenuStep.Payment : MenuStep.Registration;
-            this.CurrentStep = menuStep;
+            this.CurrentStep = this.IsLoggedIn ? MenuStep.Payment : MenuStep.Registration;
         }
 
         public void ShowResendPasswordDialog()
