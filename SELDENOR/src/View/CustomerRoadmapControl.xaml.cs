@@ -38,16 +38,15 @@ namespace SELDENOR.View
         }
 
         private Binding createStepToBooleanBinding(AccessViewModel.MenuStep step) {
-            Binding b = new Binding("CurrentStep") {
+            return new Binding("CurrentStep") {
                 Converter = new ValueToBooleanConverter() { CompareValue = step }
             };
-            return b;
         }
 
         private Binding createStepsToBooleanBinding(Object[] steps) {
             Binding b = new Binding("CurrentStep");
             ValuesToBooleanConverter bc = new ValuesToBooleanConverter();
-            bc.CompareValues = (Object[])steps;
+            bc.CompareValues = steps;
             b.Converter = bc;
             return b;
         }

@@ -132,10 +132,9 @@ namespace SELDENOR.View {
         }
 
         private Binding createVisibilityBinding(ProductProviderType pType) {
-            Binding b = new Binding("SelectedProductProvider.Type") {
+            return new Binding("SelectedProductProvider.Type") {
                     Converter = new ValueToVisibilityConverter() { MatchVisibility = Visibility.Visible, MismatchVisibility = Visibility.Collapsed, CompareValue = pType }
                 };
-            return b;
         }
     }
 }
