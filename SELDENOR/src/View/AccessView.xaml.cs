@@ -113,7 +113,7 @@ namespace SELDENOR.View
             }
         }
 
-        void PaymentViewModel_OnPaymentComplete()
+        void ModelView_OnPaymentComplete()
         {
             this.ModelView.UiEnabled = true;
 
@@ -167,7 +167,7 @@ namespace SELDENOR.View
 
         #region Private helpers
 
-        private void loginViewModel_OnLogin(LoginResult loginResult)
+        private void ModelView_OnLogin(LoginResult loginResult)
         {
             if (this.OnLogin != null)
             {
