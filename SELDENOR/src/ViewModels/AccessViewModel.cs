@@ -1030,7 +1030,7 @@ namespace SELDENOR.ViewModels
                                                       }
                                                   };
             this.productService.OnProductSetupReady +=
-                new GetProductSetupReadyEvent(purchaseService_OnProductSetupReady);
+                new GetProductSetupReadyEvent(productService_OnProductSetupReady);
             this.registrationService = registrationService;
             this.registrationService.OnRegisterUser += registrationService_OnRegisterUser;
             this.purchaseService = purchaseService;
@@ -1048,8 +1048,7 @@ namespace SELDENOR.ViewModels
 
             if (this.productService.isMock)
                 this.GetProductSetup(0, -1, -1);
-            var genderOptionData = new Collection<string> { "Kjønn...", "Kvinne", "Mann" };
-            this.GenderOptions = genderOptionData;
+            this.GenderOptions = new Collection<string> { "Kjønn...", "Kvinne", "Mann" };
             this.Gender = this.GenderOptions[0];
             this.MobilePrefix = "+47";
         }
@@ -1066,8 +1065,7 @@ namespace SELDENOR.ViewModels
             this.SelectedProduct = selectedProduct;
             this.SelectedProductProvider = this.SelectedProduct.ProductProviders[0];
             this.SelectedProductGroup = null;
-            var menuStep = this.IsLoggedIn ? MenuStep.Payment : MenuStep.Registration;
-            this.CurrentStep = menuStep;
+            this.CurrentStep = this.IsLoggedIn ? MenuStep.Payment : MenuStep.Registration;
         }
 
         public void ShowResendPasswordDialog()
@@ -1316,7 +1314,7 @@ namespace SELDENOR.ViewModels
             this.productService.GetProductSetup(progId, filterProductGroupId, filterProductId);
         }
 
-        private void PurchaseViewModel_OnProductSetupReady(ProductSetup productSetup)
+        private void OnProductSetupReady(ProductSetup productSetup)
         {
             this.UiEnabled = true;
             if (this.ProductSetup.IsFree)
@@ -1343,9 +1341,9 @@ namespace SELDENOR.ViewModels
             if (pProduct != null)
             {
                 this.SelectedProduct = pProduct;
-                foreach (Product child in this.SelectedProductGroup.Products)
+                foreach (Product product in this.SelectedProductGroup.Products)
                 {
-                    if (child.Id == this.SelectedProduct.Id)
+                    if (product.Id == this.SelectedProduct.Id)
                     {
                         break;
                     }
@@ -1371,7 +1369,7 @@ namespace SELDENOR.ViewModels
             this.CurrentStep = (this.IsLoggedIn ? MenuStep.Payment : MenuStep.Registration);
         }
 
-        private void purchaseService_OnProductSetupReady(object sender, GetProductSetupReadyEventArgs args)
+        private void productService_OnProductSetupReady(object sender, GetProductSetupReadyEventArgs args)
         {
             if (args.Error != null)
             {
@@ -1384,46 +1382,46 @@ namespace SELDENOR.ViewModels
             if (this.CurrentPlayback != null && this.CurrentPlayback.Asset != null && this.CurrentPlayback.Asset.Title != null)
             {
                 args.Result.ProgramName = this.CurrentPlayback.Asset.Title;
-                foreach (var productGroup4 in args.Result.ProductGroups)
+                foreach (var productGroup in args.Result.ProductGroups)
                 {
-                    productGroup4.ProgramName = this.CurrentPlayback.Asset.Title;
+                    productGroup.ProgramName = this.CurrentPlayback.Asset.Title;
                 }
             }
 
             this.ProductSetup = args.Result;
             if (this.FilterProductId > 0)
             {
-                var list = new List<Product>();
+                var productsToRemove = new List<Product>();
                 foreach (var productGroup in this.ProductSetup.ProductGroups)
                 {
                     foreach (var product in productGroup.Products)
                     {
                         if (product.Id != this.FilterProductId)
                         {
-                            list.Add(product);
+                            productsToRemove.Add(product);
                             continue;
                         }
                         this.FilterProductGroupId = productGroup.Id;
                     }
-                    foreach (var product2 in list)
+                    foreach (var productToRemove in productsToRemove)
                     {
-                        productGroup.Products.Remove(product2);
+                        productGroup.Products.Remove(productToRemove);
                     }
                 }
             }
             if (this.FilterProductGroupId > 0)
             {
-                var list2 = new List<ProductGroup>();
-                foreach (var productGroup2 in this.ProductSetup.ProductGroups)
+                var groupsToRemove = new List<ProductGroup>();
+                foreach (var productGroup in this.ProductSetup.ProductGroups)
                 {
-                    if (productGroup2.Id != this.FilterProductGroupId)
+                    if (productGroup.Id != this.FilterProductGroupId)
                     {
-                        list2.Add(productGroup2);
+                        groupsToRemove.Add(productGroup);
                     }
                 }
-                foreach (var productGroup3 in list2)
+                foreach (var groupToRemove in groupsToRemove)
                 {
-                    this.ProductSetup.ProductGroups.Remove(productGroup3);
+                    this.ProductSetup.ProductGroups.Remove(groupToRemove);
                 }
             }
 
@@ -1436,7 +1434,7 @@ namespace SELDENOR.ViewModels
                 }
             }
 
-            this.PurchaseViewModel_OnProductSetupReady(args.Result);
+            this.OnProductSetupReady(args.Result);
         }
 
         public void SubmitRegistration()
