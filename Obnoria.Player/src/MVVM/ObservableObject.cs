@@ -39,8 +39,7 @@ namespace MVVM
             PropertyChangedEventHandler handler = PropertyChanged;
             if (handler != null)
             {
-                var eventArgs = new PropertyChangedEventArgs(propertyName);
-                handler(this, eventArgs);
+                handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 

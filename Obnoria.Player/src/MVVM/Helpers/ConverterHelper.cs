@@ -36,8 +36,7 @@ namespace MVVM.Helpers
             {
                 try
                 {
-                    value = typeConverter.ConvertFrom(value);
-                    return value;
+                    return typeConverter.ConvertFrom(value);
                 }
                 catch
                 {

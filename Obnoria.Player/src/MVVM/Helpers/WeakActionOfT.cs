@@ -50,8 +50,7 @@ namespace MVVM.Helpers
         }
         public void ExecuteWithObject(object parameter)
         {
-            var parameterCasted = (T)parameter;
-            Execute(parameterCasted);
+            Execute((T)parameter);
         }
     }
 }
