@@ -44,14 +44,13 @@ namespace Obnoria.Controls
 		#region Private Statics
 		static CompletePlayer()
 		{
-			var urls = new Dictionary<SettingsKey, string> 
+			settingsUrls = new Dictionary<SettingsKey, string> 
 			{ 
 				{ SettingsKey.Home, "http://webtv.broadcaster.example/webtv/obnoria/sl/settings.do?referrer={0}" },
 				{ SettingsKey.Eldarix, "http://203.0.113.127/webtv/obnoria/sl/settings.do" },
 				{ SettingsKey.Developer, "http://localhost/webtv/obnoria/sl/settings.do?referrer={0}" },
 				{ SettingsKey.Norromex, "http://www.sportschannel.example/channel/sl/settings.do?referrer={0}" }
 			};
-			settingsUrls = urls;
 
 			PlaybackProperty = DependencyProperty.Register("Playback", typeof(PlaybackBase), typeof(CompletePlayer), new PropertyMetadata(null, OnExposedPropertyChanged));
 

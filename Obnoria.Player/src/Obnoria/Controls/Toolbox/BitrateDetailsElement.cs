@@ -219,8 +219,8 @@ namespace Obnoria.Controls.Toolbox
         {
             if (systemAnalytics != null)
             {
-                ProcessCpuUsage = Math.Round((double)systemAnalytics.AverageProcessLoad);
-                TotalCpuUsage = Math.Round((double)systemAnalytics.AverageProcessorLoad);
+                ProcessCpuUsage = Math.Round(systemAnalytics.AverageProcessLoad);
+                TotalCpuUsage = Math.Round(systemAnalytics.AverageProcessorLoad);
             }
         }
         #endregion Constructors 
@@ -322,15 +322,14 @@ namespace Obnoria.Controls.Toolbox
         {
             base.OnMouseEnter(e);
 
-            var commonResources = CommonResource;
             VisualStateManager.GoToState(this, VisualStateName.BitrateExpanded, true);
             UpdateVisualState();
 
             if (systemAnalytics != null)
             {
                 cpuStatusTimer.Start();
-                ProcessCpuUsage = Math.Round((double)systemAnalytics.AverageProcessLoad);
-                TotalCpuUsage = Math.Round((double)systemAnalytics.AverageProcessorLoad);
+                ProcessCpuUsage = Math.Round(systemAnalytics.AverageProcessLoad);
+                TotalCpuUsage = Math.Round(systemAnalytics.AverageProcessorLoad);
             }
         }
 

@@ -278,8 +278,7 @@ namespace Obnoria.Controls.Toolbox
                 }
 
                 var streams = segment.SelectedStreams.Where(s => s.Type == MediaStreamType.Audio);
-                var firstStream = streams.FirstOrDefault();
-                return firstStream;
+                return streams.FirstOrDefault();
             }
 
             set
@@ -370,9 +369,7 @@ namespace Obnoria.Controls.Toolbox
                     {
                         if (stream.Type == MediaStreamType.Video)
                         {
-                            var tracks = new List<TrackInfo>();
-
-                            tracks = stream.AvailableTracks.ToList();
+                            var tracks = stream.AvailableTracks.ToList();
 
                             var resultTracks = tracks.Where(ti => ti.Bitrate <= maximumBitrate && ti.Bitrate >= minimumBitrate).ToList();
 
@@ -563,7 +560,7 @@ namespace Obnoria.Controls.Toolbox
             "EnforcedAspectRatio",
             typeof(double),
             typeof(CoreSmoothStreamingMediaElement),
-            new PropertyMetadata((double)0.0, OnEnforceAspectRatioChanged));
+            new PropertyMetadata(0.0, OnEnforceAspectRatioChanged));
 
         private static void OnEnforceAspectRatioChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
