@@ -890,13 +890,13 @@ namespace Obnoria.Controls
 
 		protected virtual void AddItemToMarkerData(ItemBase item)
 		{
-			var m = new ItemMarker
+			var marker = new ItemMarker
 			{
 				Item = item,
 				Time = item.TimeBegin + mediaElement.StartPosition,
 				Duration = item.TimeEnd - item.TimeBegin
 			};
-			videoPlayer.MarkerData.Markers.Add(m);
+			videoPlayer.MarkerData.Markers.Add(marker);
 		}
 
 		protected virtual void RemoveItemFromMarkerData(ItemBase item)
@@ -1015,9 +1015,9 @@ namespace Obnoria.Controls
 		/// </summary>
 		protected void RetrieveUserObject()
 		{
-            var obj = new UserObjectService();
-			obj.OnUserObjectReady += new UserObjectService.UserObjectReadyEvent(UserObjectService_OnUserObjectReady);
-			obj.GetUserObject();
+            var userObjectService = new UserObjectService();
+			userObjectService.OnUserObjectReady += new UserObjectService.UserObjectReadyEvent(UserObjectService_OnUserObjectReady);
+			userObjectService.GetUserObject();
 		}
 
 		private void UserObjectService_OnUserObjectReady(object sender, LoginCompletedEventArgs e)

@@ -226,17 +226,17 @@ namespace Obnoria.Controls.Toolbox
         #region UpdateUI
         private void UpdatePlayback()
         {
-            Playback item = Playback as Playback;
-            if (item != null)
+            Playback playback = Playback as Playback;
+            if (playback != null)
             {
                 if (assetIdTextBox != null)
-                    assetIdTextBox.Text = item.AssetId.ToString();
+                    assetIdTextBox.Text = playback.AssetId.ToString();
                 if (itemIdTextBox != null)
-                    itemIdTextBox.Text = item.ItemId.ToString();
+                    itemIdTextBox.Text = playback.ItemId.ToString();
                 if (maxBandwidthTextBox != null)
-                    maxBandwidthTextBox.Text = item.MaximumBandwidth.ToString();
+                    maxBandwidthTextBox.Text = playback.MaximumBandwidth.ToString();
                 if (startPositionTextBox != null)
-                    startPositionTextBox.Text = item.StartPosition.TotalSeconds.ToString();
+                    startPositionTextBox.Text = playback.StartPosition.TotalSeconds.ToString();
                 if (autoPlayCheckBox != null)
                     autoPlayCheckBox.IsChecked = AutoPlay;
             }
@@ -261,20 +261,20 @@ namespace Obnoria.Controls.Toolbox
         #region Event handlers
         private void submitButton_Click(object sender, RoutedEventArgs e)
         {
-            Playback item = new Playback();
+            Playback playback = new Playback();
             if (assetIdTextBox != null)
-                item.AssetId = ParseUtility.ParseInt(assetIdTextBox.Text, 0);
+                playback.AssetId = ParseUtility.ParseInt(assetIdTextBox.Text, 0);
             if (itemIdTextBox != null)
-                item.ItemId = ParseUtility.ParseInt(itemIdTextBox.Text, 0);
+                playback.ItemId = ParseUtility.ParseInt(itemIdTextBox.Text, 0);
             if (maxBandwidthTextBox != null)
-                item.MaximumBandwidth = ParseUtility.ParseInt(maxBandwidthTextBox.Text, 0);
+                playback.MaximumBandwidth = ParseUtility.ParseInt(maxBandwidthTextBox.Text, 0);
             if (autoPlayCheckBox != null)
                 AutoPlay = autoPlayCheckBox.IsChecked ?? false;
             if (startPositionTextBox != null)
-                item.StartPosition = TimeSpan.FromSeconds(ParseUtility.ParseInt(startPositionTextBox.Text, 0));
+                playback.StartPosition = TimeSpan.FromSeconds(ParseUtility.ParseInt(startPositionTextBox.Text, 0));
 
-            if (item.AssetId != 0)
-                Playback = item;
+            if (playback.AssetId != 0)
+                Playback = playback;
 
             //bubble up the event by raising our own event
             if (CloseClick != null)
