@@ -28,15 +28,15 @@ namespace Obnoria.Converters
 
       if (value != null && CompareValue != null)
       {
-        double value2, comparator;
+        double valueNumber, compareValueNumber;
 
         try
         {
           // Both values are written and read in the invariant culture, so 2.5 or "2.5" reads as
           // 2.5 whatever the UI culture is. If either string fails to parse, the catch returns
           // MismatchVisibility.
-          value2 = double.Parse(System.Convert.ToString(value, CultureInfo.InvariantCulture), System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
-          comparator = double.Parse(System.Convert.ToString(CompareValue, CultureInfo.InvariantCulture), System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+          valueNumber = double.Parse(System.Convert.ToString(value, CultureInfo.InvariantCulture), System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+          compareValueNumber = double.Parse(System.Convert.ToString(CompareValue, CultureInfo.InvariantCulture), System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
         }
         catch(Exception)
         {
@@ -45,12 +45,12 @@ namespace Obnoria.Converters
 
         // With GREATER_THAN, a value of 5 against a CompareValue of 3 matches. Equal numbers, or
         // any comparator other than GREATER_THAN or LESS_THAN, fall through to MismatchVisibility.
-        if (Comparator == ValueComparator.GREATER_THAN && value2 > comparator)
+        if (Comparator == ValueComparator.GREATER_THAN && valueNumber > compareValueNumber)
         {
           return MatchVisibility;
         }
 
-        if (Comparator == ValueComparator.LESS_THAN && value2 < comparator)
+        if (Comparator == ValueComparator.LESS_THAN && valueNumber < compareValueNumber)
         {
           return MatchVisibility;
         }
