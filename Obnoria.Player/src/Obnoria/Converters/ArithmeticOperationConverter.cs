@@ -32,8 +32,8 @@ namespace Obnoria.Converters
                 double operand1, operand2;
                 double result = 0;
 
-                operand1 = Double.Parse(string.Format(CultureInfo.InvariantCulture, System.Convert.ToString(value, CultureInfo.InvariantCulture), new object[0]), CultureInfo.InvariantCulture.NumberFormat);
-                operand2 = Double.Parse(string.Format(CultureInfo.InvariantCulture, System.Convert.ToString(parameter, CultureInfo.InvariantCulture), new object[0]), CultureInfo.InvariantCulture.NumberFormat);
+                operand1 = Double.Parse(string.Format(CultureInfo.InvariantCulture, System.Convert.ToString(value, CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture.NumberFormat);
+                operand2 = Double.Parse(string.Format(CultureInfo.InvariantCulture, System.Convert.ToString(parameter, CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture.NumberFormat);
 
                 switch (this.Operator)
                 {

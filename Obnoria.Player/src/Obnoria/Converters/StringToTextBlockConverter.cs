@@ -15,8 +15,7 @@ namespace Obnoria.Converters
                 return new TextBlock() { Text = "" };
             }
 
-            TextBlock result  = toRichText(value.ToString());
-            return result;
+            return toRichText(value.ToString());
         }
 
         private TextBlock toRichText(string pText)
