@@ -839,7 +839,7 @@ namespace Obnoria.ViewModels
             }
             else
             {
-                var playback = Playback as global::Obnoria.Model.Playback;
+                var playback = Playback as Playback;
 
                 if (startTimer != null)
                     startTimer.Stop();
@@ -860,9 +860,9 @@ namespace Obnoria.ViewModels
                 startTimer.Stop();
             LocalStartTime = DateTime.MinValue;
 
-            if (Playback is global::Obnoria.Model.Playback)
+            if (Playback is Playback)
             {
-                var casted = Playback as global::Obnoria.Model.Playback;
+                var casted = Playback as Playback;
 
                 // Start playback from OVP
                 if (casted.AssetId > 0)
@@ -871,18 +871,18 @@ namespace Obnoria.ViewModels
                     if (bandwidth == 0 || bandwidth > MaximumAllowedBandwidth)
                         bandwidth = MaximumAllowedBandwidth;
                     CurrentSmoothMaxBandwidthBits = bandwidth * 1000;
-                    if (string.IsNullOrWhiteSpace(casted.Referrer) && !string.IsNullOrWhiteSpace(global::Obnoria.Model.Settings.Global.Referrer))
+                    if (string.IsNullOrWhiteSpace(casted.Referrer) && !string.IsNullOrWhiteSpace(Settings.Global.Referrer))
                         casted.Referrer = Settings.Global.Referrer;
                     playbackDetailsClient.Fetch(casted);
                 }
             }
-            else if (Playback is global::Obnoria.Model.SimplePlayback)
+            else if (Playback is SimplePlayback)
             {
                 // Start playback from non OVP (it has no playback details; those of a programme played before are not its own)
                 PlaybackDetails = null;
                 
                 // Request a new license if a licensing server is set
-                var simpleCasted = Playback as global::Obnoria.Model.SimpleLicensedPlayback;
+                var simpleCasted = Playback as SimpleLicensedPlayback;
                 if (simpleCasted != null && simpleCasted.LicensingUri != null)
                 {
                     DrmLicenseRequested(this, new SimpleEventArgs<ExplicitLicenseAcquirer>(
@@ -890,7 +890,7 @@ namespace Obnoria.ViewModels
                         { LicenseServerUriOverride = simpleCasted.LicensingUri }));
                 }
                 
-                Video = new Video { VideoUri = ((global::Obnoria.Model.SimplePlayback)Playback).SourceUri, IsFallbackStream = false };
+                Video = new Video { VideoUri = ((SimplePlayback)Playback).SourceUri, IsFallbackStream = false };
                 blockStopAndEndEvents = false;
             }
         }
