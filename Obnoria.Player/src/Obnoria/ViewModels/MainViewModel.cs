@@ -824,8 +824,8 @@ namespace Obnoria.ViewModels
         void itemsClient_FetchCompleted(object sender, SimpleEventArgs<List<XElement>> e)
         {
             if (InstreamEnvelopesReceived != null && e.Result != null)
-                foreach (XElement x in e.Result)
-                    InstreamEnvelopesReceived(this, new SimpleEventArgs<XElement>(x));
+                foreach (XElement envelope in e.Result)
+                    InstreamEnvelopesReceived(this, new SimpleEventArgs<XElement>(envelope));
         }
 
         private void PrepareAsset()
@@ -862,18 +862,18 @@ namespace Obnoria.ViewModels
 
             if (Playback is Playback)
             {
-                var casted = Playback as Playback;
+                var playback = Playback as Playback;
 
                 // Start playback from OVP
-                if (casted.AssetId > 0)
+                if (playback.AssetId > 0)
                 {
-                    var bandwidth = casted.MaximumBandwidth;
+                    var bandwidth = playback.MaximumBandwidth;
                     if (bandwidth == 0 || bandwidth > MaximumAllowedBandwidth)
                         bandwidth = MaximumAllowedBandwidth;
                     CurrentSmoothMaxBandwidthBits = bandwidth * 1000;
-                    if (string.IsNullOrWhiteSpace(casted.Referrer) && !string.IsNullOrWhiteSpace(Settings.Global.Referrer))
-                        casted.Referrer = Settings.Global.Referrer;
-                    playbackDetailsClient.Fetch(casted);
+                    if (string.IsNullOrWhiteSpace(playback.Referrer) && !string.IsNullOrWhiteSpace(Settings.Global.Referrer))
+                        playback.Referrer = Settings.Global.Referrer;
+                    playbackDetailsClient.Fetch(playback);
                 }
             }
             else if (Playback is SimplePlayback)
@@ -882,12 +882,12 @@ namespace Obnoria.ViewModels
                 PlaybackDetails = null;
                 
                 // Request a new license if a licensing server is set
-                var simpleCasted = Playback as SimpleLicensedPlayback;
-                if (simpleCasted != null && simpleCasted.LicensingUri != null)
+                var licensedPlayback = Playback as SimpleLicensedPlayback;
+                if (licensedPlayback != null && licensedPlayback.LicensingUri != null)
                 {
                     DrmLicenseRequested(this, new SimpleEventArgs<ExplicitLicenseAcquirer>(
-                        new ExplicitLicenseAcquirer(simpleCasted.AssetId)
-                        { LicenseServerUriOverride = simpleCasted.LicensingUri }));
+                        new ExplicitLicenseAcquirer(licensedPlayback.AssetId)
+                        { LicenseServerUriOverride = licensedPlayback.LicensingUri }));
                 }
                 
                 Video = new Video { VideoUri = ((SimplePlayback)Playback).SourceUri, IsFallbackStream = false };
@@ -949,13 +949,13 @@ namespace Obnoria.ViewModels
                         break;
 
                     case PlaybackStatus.GEO_BLOCKED:
-                        var abuseMessage = string.Format(rm.GetString("Playback_AssetGeoBlocked"),
+                        var geoBlockedMessage = string.Format(rm.GetString("Playback_AssetGeoBlocked"),
                                                          e.Result.GeoCountry, e.Result.GeoCountryCode,
                                                          e.Result.GeoIpAddress);
-                        Message = new UiMessage { Message = abuseMessage };
+                        Message = new UiMessage { Message = geoBlockedMessage };
 
                         EventHandler<DataAndMessageEventArgs<PlaybackDetails, string>> geoBlockedHandler = PlaybackGeoBlocked;
-                        if (geoBlockedHandler != null) geoBlockedHandler(this, new DataAndMessageEventArgs<PlaybackDetails, string>(PlaybackDetails, abuseMessage));
+                        if (geoBlockedHandler != null) geoBlockedHandler(this, new DataAndMessageEventArgs<PlaybackDetails, string>(PlaybackDetails, geoBlockedMessage));
 
                         break;
 
