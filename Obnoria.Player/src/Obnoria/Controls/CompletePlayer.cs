@@ -44,14 +44,13 @@ namespace Obnoria.Controls
 		#region Private Statics
 		static CompletePlayer()
 		{
-			var urls = new Dictionary<SettingsKey, string> 
+			settingsUrls = new Dictionary<SettingsKey, string> 
 			{ 
 				{ SettingsKey.Home, "http://webtv.broadcaster.example/webtv/obnoria/sl/settings.do?referrer={0}" },
 				{ SettingsKey.Eldarix, "http://203.0.113.127/webtv/obnoria/sl/settings.do" },
 				{ SettingsKey.Developer, "http://localhost/webtv/obnoria/sl/settings.do?referrer={0}" },
 				{ SettingsKey.Norromex, "http://www.sportschannel.example/channel/sl/settings.do?referrer={0}" }
 			};
-			settingsUrls = urls;
 
 			PlaybackProperty = DependencyProperty.Register("Playback", typeof(PlaybackBase), typeof(CompletePlayer), new PropertyMetadata(null, OnExposedPropertyChanged));
 
@@ -891,13 +890,13 @@ namespace Obnoria.Controls
 
 		protected virtual void AddItemToMarkerData(ItemBase item)
 		{
-			var m = new ItemMarker
+			var marker = new ItemMarker
 			{
 				Item = item,
 				Time = item.TimeBegin + mediaElement.StartPosition,
 				Duration = item.TimeEnd - item.TimeBegin
 			};
-			videoPlayer.MarkerData.Markers.Add(m);
+			videoPlayer.MarkerData.Markers.Add(marker);
 		}
 
 		protected virtual void RemoveItemFromMarkerData(ItemBase item)
@@ -1016,9 +1015,9 @@ namespace Obnoria.Controls
 		/// </summary>
 		protected void RetrieveUserObject()
 		{
-            var obj = new UserObjectService();
-			obj.OnUserObjectReady += new UserObjectService.UserObjectReadyEvent(UserObjectService_OnUserObjectReady);
-			obj.GetUserObject();
+            var userObjectService = new UserObjectService();
+			userObjectService.OnUserObjectReady += new UserObjectService.UserObjectReadyEvent(UserObjectService_OnUserObjectReady);
+			userObjectService.GetUserObject();
 		}
 
 		private void UserObjectService_OnUserObjectReady(object sender, LoginCompletedEventArgs e)
