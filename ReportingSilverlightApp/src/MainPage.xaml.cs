@@ -185,14 +185,14 @@ namespace ReportingSilverlightApp
         /// </summary>
         public void DoInitThread()
         {
-            string myIpAndSp = "";
+            string myIpAndAS = "";
             string avaliableVideoBitrates = "";
 
-            while (!myIpAndSp.Contains(";") || string.IsNullOrWhiteSpace(avaliableVideoBitrates))
+            while (!myIpAndAS.Contains(";") || string.IsNullOrWhiteSpace(avaliableVideoBitrates))
             {
-                if (!myIpAndSp.Contains(";"))
+                if (!myIpAndAS.Contains(";"))
                 {
-                    myIpAndSp = GetMyIpAndAS();
+                    myIpAndAS = GetMyIpAndAS();
                 }
 
                 if (string.IsNullOrWhiteSpace(avaliableVideoBitrates))
@@ -209,7 +209,7 @@ namespace ReportingSilverlightApp
                 Thread.Sleep(100);
             }
 
-            string[] split = myIpAndSp.Split(';');
+            string[] split = myIpAndAS.Split(';');
             _myIp = split[0].Trim();
             _ispAS = split[1].Trim();
             _avaliableVideoBitrates = avaliableVideoBitrates;
@@ -373,31 +373,31 @@ namespace ReportingSilverlightApp
         public string GetAvaliableVideoBitrates()
         {
             string result = "";
-            long[] array = new long[1];
-            array[0] = -1;
+            long[] bitrates = new long[1];
+            bitrates[0] = -1;
             _myPlayer.Dispatcher.BeginInvoke(delegate
             {
-                array = _myPlayer.AvailableVideoBitrates.ToArray();
+                bitrates = _myPlayer.AvailableVideoBitrates.ToArray();
             });
             while (string.IsNullOrWhiteSpace(result))
             {
-                if (array.FirstOrDefault() == -1)
+                if (bitrates.FirstOrDefault() == -1)
                 {
                     // Not yet set...
                 }
                 else
                 {
-                    if (array.FirstOrDefault() != 0)
+                    if (bitrates.FirstOrDefault() != 0)
                     {
-                        for (int i = 0; i < array.Count() - 1; i++)
+                        for (int i = 0; i < bitrates.Count() - 1; i++)
                         {
-                            result += (array[i] + " - ");
+                            result += (bitrates[i] + " - ");
                         }
-                        result += array[array.Count() - 1];
+                        result += bitrates[bitrates.Count() - 1];
                     }
                     else
                     {
-                        result = array.FirstOrDefault() + "";
+                        result = bitrates.FirstOrDefault() + "";
                     }
                 }
                 Thread.Sleep(5);
