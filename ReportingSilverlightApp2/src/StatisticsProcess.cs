@@ -268,8 +268,8 @@ namespace ReportingSilverlightApp2
             }
 
             public void DoWork() {
-                Thread commonThread = new Thread(new ThreadStart(DoWorkCore));
-                commonThread.Start();
+                Thread newThread = new Thread(new ThreadStart(DoWorkCore));
+                newThread.Start();
             }
 
             private void DoWorkCore() {
@@ -339,8 +339,8 @@ namespace ReportingSilverlightApp2
 
 
             PostInformation informationObject = new PostInformation(this._eventCause, this._eventMessage, this._latestPlayState, this._fullScreen, guidString, averageProcessorLoad, averageProcessLoad, this._videoBitrate, this._avaliableVideoBitrates, this._myIp, this._ispAS, sourceIpAndPort, timeIncrement);
-            RegistrationTask getAverageProcessorLoad = new RegistrationTask(this, this.eventQ, informationObject);
-            getAverageProcessorLoad.DoWork();
+            RegistrationTask registrationTask = new RegistrationTask(this, this.eventQ, informationObject);
+            registrationTask.DoWork();
         }
 
     public class PostInformation {
