@@ -391,7 +391,7 @@ namespace ReportingSilverlightApp2
             }
 
             float resultFloat = float.Parse(result);
-            double roundedResult = Math.Round((double)resultFloat, 1);
+            double roundedResult = Math.Round(resultFloat, 1);
             result = roundedResult.ToString();
 
             return result;
@@ -406,7 +406,7 @@ namespace ReportingSilverlightApp2
                 Thread.Sleep(5);
             }
             float resultFloat = float.Parse(result);
-            double roundedResult = Math.Round((double)resultFloat, 1);
+            double roundedResult = Math.Round(resultFloat, 1);
             result = roundedResult.ToString();
 
             return result;
