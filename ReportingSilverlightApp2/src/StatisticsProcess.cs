@@ -437,7 +437,6 @@ namespace ReportingSilverlightApp2
 
         public string GetAvaliableVideoBitrates() {
             string result = "";
-            int i;
             TrackInfo[] trackInfoArray = new TrackInfo[0];
             this._smoothPlayer.Dispatcher.BeginInvoke(delegate {
                 if (this._smoothPlayer.VideoPlaybackTrack == null)
@@ -451,7 +450,7 @@ namespace ReportingSilverlightApp2
             {
                 if (trackInfoArray.Count() != 0)
                 {
-                    for (i = 0; i < trackInfoArray.Count() - 1; i++)
+                    for (int i = 0; i < trackInfoArray.Count() - 1; i++)
                     {
                         result = result + trackInfoArray[i].Bitrate.ToString() + " - ";
                     }
