@@ -110,30 +110,30 @@ namespace ReportingSilverlightApp2
         }
         public void DoInitThread()
         {
-            string getMyIpAndAS = "";
-            string getAvaliableVideoBitrates = "";       
+            string myIpAndAS = "";
+            string avaliableBitrates = "";       
             Thread.Sleep(1000);
-            while(!getMyIpAndAS.Contains(";") || 
-                  string.IsNullOrWhiteSpace(getAvaliableVideoBitrates))
+            while(!myIpAndAS.Contains(";") || 
+                  string.IsNullOrWhiteSpace(avaliableBitrates))
             {
-                if(!getMyIpAndAS.Contains(";"))
+                if(!myIpAndAS.Contains(";"))
                 {
-                    getMyIpAndAS = GetMyIpAndAS();
+                    myIpAndAS = GetMyIpAndAS();
                 }
-                if(string.IsNullOrWhiteSpace(getAvaliableVideoBitrates))
+                if(string.IsNullOrWhiteSpace(avaliableBitrates))
                 {
-                    getAvaliableVideoBitrates = GetAvaliableVideoBitrates();
+                    avaliableBitrates = GetAvaliableVideoBitrates();
                 }
-                if(getAvaliableVideoBitrates.Equals("0"))
+                if(avaliableBitrates.Equals("0"))
                 {
-                    getAvaliableVideoBitrates = "";
+                    avaliableBitrates = "";
                 }
                 Thread.Sleep(100);
             }
-            string[] answerArray = getMyIpAndAS.Split(';');
+            string[] answerArray = myIpAndAS.Split(';');
             _myIp = answerArray[0].Trim();
             _ispAS = answerArray[1].Trim();
-            _avaliableVideoBitrates = getAvaliableVideoBitrates;
+            _avaliableVideoBitrates = avaliableBitrates;
             _previousVideoBitrate = string.IsNullOrEmpty(_videoBitrate) ? "0" : _videoBitrate;
             _latestPlayState = GetPlayState();
             RegisterEvent(false, false, true, false, false);
