@@ -488,8 +488,8 @@ namespace ReportingSilverlightApp2
         string GetTimeSinceStart()
         {
             TimeSpan delta = DateTime.UtcNow - _clientStartUpTime;
-            double _deltaTime = delta.TotalSeconds;
-            string realtime = Math.Round(_deltaTime, 2).ToString();
+            double deltaTime = delta.TotalSeconds;
+            string realtime = Math.Round(deltaTime, 2).ToString();
             return realtime;
         }
 
