@@ -154,9 +154,9 @@ namespace UserControlledApplication
                 Thread.Sleep(100);
             }
 
-            string[] ss = tempMyIpAndAS.Split(';');
-            _myIp = ss[0].Trim();
-            _ispAS = ss[1].Trim();
+            string[] split = tempMyIpAndAS.Split(';');
+            _myIp = split[0].Trim();
+            _ispAS = split[1].Trim();
             _avaliableVideoBitrates = tempBitRate;
 
 
@@ -209,8 +209,8 @@ namespace UserControlledApplication
 
         private void DoPeriodicMeasurement() {
             while (true) {
-                bool result = _latestPlayState.Equals("Paused") || _latestPlayState.Equals("Stopped");
-                if (_initDone && !result) {
+                bool isNotPlaying = _latestPlayState.Equals("Paused") || _latestPlayState.Equals("Stopped");
+                if (_initDone && !isNotPlaying) {
                     RegisterEvent(false, false, false, true, false);
                 }
                 
@@ -269,17 +269,17 @@ namespace UserControlledApplication
             string timeIncrement = GetTimeSinceStart();
             string clientId = _guid.ToString();
 
-            string avgProcLoad = "" ;
+            string avgProcessLoad = "" ;
             string avgProcessorLoad = "" ;
             string sourceIpAndPort = "" ;
             
-            PostInformation pi = new PostInformation(_eventCause, _eventMessage, _latestPlayState, _fullScreen, clientId, 
-                avgProcessorLoad, avgProcLoad,
+            PostInformation informationObject = new PostInformation(_eventCause, _eventMessage, _latestPlayState, _fullScreen, clientId, 
+                avgProcessorLoad, avgProcessLoad,
                 _videoBitrate, _avaliableVideoBitrates, _myIp, _ispAS, 
                 sourceIpAndPort, timeIncrement);
 
-            RegistrationTask invoker = new RegistrationTask( this, eventQ, pi) ;
-            invoker.DoWork();
+            RegistrationTask registrationTask = new RegistrationTask( this, eventQ, informationObject) ;
+            registrationTask.DoWork();
         }
 
         public String GetAverageProcessorLoad()
@@ -496,10 +496,10 @@ namespace UserControlledApplication
              **/
             private void DoWorkCore() {
                 string avgProcessorLoad = statisticsProcess.GetAverageProcessorLoad();
-                string avgProcLoad = statisticsProcess.GetAverageProcessLoad();
+                string avgProcessLoad = statisticsProcess.GetAverageProcessLoad();
                 string sourceIpAndPort = statisticsProcess.GetSourceIpAndPort();
                 this.informationObject.avgProcessorLoad = avgProcessorLoad;
-                this.informationObject.avgProcessLoad = avgProcLoad;
+                this.informationObject.avgProcessLoad = avgProcessLoad;
                 this.informationObject.sourceIpAndPort = sourceIpAndPort;
                 if (eventQ.Count > 1000) { //Implements a watchdog timer that stops "screams" of messages. 
                 }
