@@ -88,7 +88,7 @@ namespace UserControlledApplication
 
         private void setAllowedTrackFromBitrate(ulong rate) {
             
-            ulong highRate = rate + (ulong)1;
+            ulong highRate = rate + 1;
 
             foreach (SegmentInfo seginfo in _smoothPlayer.ManifestInfo.Segments)
             {
