@@ -195,7 +195,7 @@ namespace UserControlledApplication
                         }
 
                         SetDebugTextBlock(parseReturned);
-                        string postResult = PostMyInformation(LogPath, info);
+                        PostMyInformation(LogPath, info);
                         lock (eventQ) eventQ.RemoveAt(0);
 
                     }
