@@ -268,8 +268,8 @@ namespace ReportingSilverlightApp2
             }
 
             public void DoWork() {
-                Thread commonThread = new Thread(new ThreadStart(DoWorkCore));
-                commonThread.Start();
+                Thread newThread = new Thread(new ThreadStart(DoWorkCore));
+                newThread.Start();
             }
 
             private void DoWorkCore() {
@@ -339,8 +339,8 @@ namespace ReportingSilverlightApp2
 
 
             PostInformation informationObject = new PostInformation(this._eventCause, this._eventMessage, this._latestPlayState, this._fullScreen, guidString, averageProcessorLoad, averageProcessLoad, this._videoBitrate, this._avaliableVideoBitrates, this._myIp, this._ispAS, sourceIpAndPort, timeIncrement);
-            RegistrationTask getAverageProcessorLoad = new RegistrationTask(this, this.eventQ, informationObject);
-            getAverageProcessorLoad.DoWork();
+            RegistrationTask registrationTask = new RegistrationTask(this, this.eventQ, informationObject);
+            registrationTask.DoWork();
         }
 
     public class PostInformation {
@@ -391,7 +391,7 @@ namespace ReportingSilverlightApp2
             }
 
             float resultFloat = float.Parse(result);
-            double roundedResult = Math.Round((double)resultFloat, 1);
+            double roundedResult = Math.Round(resultFloat, 1);
             result = roundedResult.ToString();
 
             return result;
@@ -406,7 +406,7 @@ namespace ReportingSilverlightApp2
                 Thread.Sleep(5);
             }
             float resultFloat = float.Parse(result);
-            double roundedResult = Math.Round((double)resultFloat, 1);
+            double roundedResult = Math.Round(resultFloat, 1);
             result = roundedResult.ToString();
 
             return result;
@@ -437,7 +437,6 @@ namespace ReportingSilverlightApp2
 
         public string GetAvaliableVideoBitrates() {
             string result = "";
-            int i;
             TrackInfo[] trackInfoArray = new TrackInfo[0];
             this._smoothPlayer.Dispatcher.BeginInvoke(delegate {
                 if (this._smoothPlayer.VideoPlaybackTrack == null)
@@ -451,7 +450,7 @@ namespace ReportingSilverlightApp2
             {
                 if (trackInfoArray.Count() != 0)
                 {
-                    for (i = 0; i < trackInfoArray.Count() - 1; i++)
+                    for (int i = 0; i < trackInfoArray.Count() - 1; i++)
                     {
                         result = result + trackInfoArray[i].Bitrate.ToString() + " - ";
                     }
